@@ -196,9 +196,9 @@ public class CurriculumProvider : MonoBehaviour {
                 if (level == null)
                 {
                     level = new Level(
-                        levelId: levelElement.Attribute("levelId").Value,
-                        name: levelElement.Attribute("name").Value,
-                        levelSortLevel: Int32.Parse((levelElement.Attribute("LevelSortLevel").Value)));
+                        LevelId: levelElement.Attribute("levelId").Value,
+                        Description: levelElement.Attribute("name").Value,
+                        SortLevel: Int32.Parse((levelElement.Attribute("LevelSortLevel").Value)));
                     result[subject].Add(level, new Dictionary<Topic, List<Skill>>());
                 }
 
@@ -208,13 +208,13 @@ public class CurriculumProvider : MonoBehaviour {
                 if (topic == null)
                 {
                     topic = new Topic(
-                        topicId: int.Parse(topicElement.Attribute("topicId").Value),
-                        levelId: level.LevelId,
-                        subjectId: subject.SubjectId,
-                        curriculumId: "TDv4",
-                        packId: int.Parse(topicElement.Attribute("packId").Value),
-                        name: topicElement.Attribute("name").Value,
-                        topicSortLevel: int.Parse(topicElement.Attribute("topicSortLevel").Value));
+                        TopicId: int.Parse(topicElement.Attribute("topicId").Value),
+                        LevelId: level.LevelId,
+                        SubjectId: subject.SubjectId,
+                        SourceId: "TDv4",
+                        PackId: int.Parse(topicElement.Attribute("packId").Value),
+                        Name: topicElement.Attribute("name").Value,
+                        SortLevel: int.Parse(topicElement.Attribute("topicSortLevel").Value));
                     result[subject][level].Add(topic, new List<Skill>());
                 }
 
@@ -308,8 +308,8 @@ public class CurriculumProvider : MonoBehaviour {
                 id: int.Parse(journalElement.Attribute("JournalId").Value),
                 topic: journalElement.Attribute("JournalTopic").Value,
                 skill: journalElement.Attribute("JournalSkill").Value,
-                skillId: int.Parse(journalElement.Attribute("ContextSkillId").Value),
-                pngUrlArray: sorted.Select(pair => pair.Value).ToArray());
+                skillID: int.Parse(journalElement.Attribute("ContextSkillId").Value),
+                pageURLs: sorted.Select(pair => pair.Value).ToArray());
         }
 
         throw new ArgumentException(string.Format("No journal found for skill {0} in pack {1}.", skillID, packID), "xml");

@@ -196,6 +196,17 @@ public class GameReport {
 	}
 
 	/// <summary>
+	/// The question reports as the game service's 118 command takes them: per question, in order,
+	/// "QuestionID|ChosenAnswerID|CorrectAnswerID|seconds to answer|PackID|SkillID", all joined by "|".
+	/// </summary>
+	public string ToPipedServiceString () {
+		return "|".Join(QuestionReports.Select(report => "|".Join(
+			report.QuestionID, report.ChosenAnswerID, report.CorrectAnswerID,
+			(int) (report.AnswerTimestamp - report.QuestionTimestamp).TotalSeconds,
+			report.PackID, report.SkillID)).ToArray());
+	}
+
+	/// <summary>
 	/// This output is the stored format that Parse reads back; changing any label or bracket here
 	/// breaks old saved reports.
 	/// </summary>

@@ -293,7 +293,7 @@ public abstract class GameService :
 	public void SendGameReport (GameReport report, Mission mission,
 			Action<string> callback, Action<string> errback)
 	{
-		const GameServiceCommand command = GameServiceCommand.FinalGameData;
+		const GameServiceCommand command = GameServiceCommand.SendGameReport;
 		const String delimiter = "|";
 
 		var missionId = (int) mission;

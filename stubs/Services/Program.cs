@@ -202,22 +202,15 @@ class Rewards
 
     public Rewards(string dataDir, string repo, GameServiceStandIn game)
     {
-        var resources = repo == null ? null : Path.Combine(repo, "src", "Resources");
-        manifestPath = resources != null && Directory.Exists(resources) ? Directory.GetFiles(resources, "RewardsManifest.*").FirstOrDefault(f => !f.EndsWith(".meta")) : null;
-        if (manifestPath != null)
+        manifestPath = Path.Combine(repo, "src", "Resources", "RewardsManifest.xml");
+        foreach (var cat in XDocument.Load(manifestPath).Descendants("rewardcategory"))
         {
-            foreach (var cat in XDocument.Load(manifestPath).Descendants("rewardcategory"))
-            {
-                if (!CategoryIds.TryGetValue(cat.Descendants("name").FirstOrDefault()?.Value.Trim() ?? "", out var cid)) continue;
-                foreach (var r in cat.Descendants("reward").Where(r => (string)r.Attribute("active") == "True"))
-                    if (int.TryParse((string)r.Attribute("id"), out var id) && int.TryParse(r.Descendants("tokenvalue").FirstOrDefault()?.Value, out var price))
-                        catalog[id] = new Item(cid, price, (string)r.Attribute("purchasable") == "True");
-            }
+            if (!CategoryIds.TryGetValue(cat.Descendants("name").FirstOrDefault()?.Value.Trim() ?? "", out var cid)) continue;
+            foreach (var r in cat.Descendants("reward").Where(r => (string)r.Attribute("active") == "True"))
+                if (int.TryParse((string)r.Attribute("id"), out var id) && int.TryParse(r.Descendants("tokenvalue").FirstOrDefault()?.Value, out var price))
+                    catalog[id] = new Item(cid, price, (string)r.Attribute("purchasable") == "True");
         }
-        else
-            foreach (var f in Lines(Path.Combine(dataDir, "prices.txt")))
-                catalog[int.Parse(f[0])] = new Item(int.Parse(f[1]), int.Parse(f[2]), f[3] == "True");
-        Console.WriteLine($"rewards: {catalog.Count} priced rewards from {manifestPath ?? "data/prices.txt"}");
+        Console.WriteLine($"rewards: {catalog.Count} priced rewards from {manifestPath}");
         foreach (var u in game.Users) accounts[u.GameName] = new Account { Tokens = u.Tokens };
         game.TokensOf = name => { lock (Program.Gate) return For(name).Tokens; };
         game.GameNameChanged += (oldName, newName) =>

@@ -50,6 +50,8 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
+		public bool useGUILayout { get; set; } = true;
+
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
 
 		public Coroutine StartCoroutine(string methodName, object value = null)

@@ -84,6 +84,11 @@ namespace UnityEngine
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); URLOpened?.Invoke(url); }
 	}
 
+	public static class SystemInfo
+	{
+		public static string deviceModel { get { return "PC"; } }
+	}
+
 	public enum QualityLevel { Fastest, Fast, Simple, Good, Beautiful, Fantastic }
 
 	public static class QualitySettings

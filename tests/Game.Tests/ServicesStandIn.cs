@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>The services stand-in, started once for the tests that call the outside services; the game's requests are redirected to it.</summary>
+	public sealed class ServicesStandIn : IDisposable
+	{
+		readonly Process process;
+
+		public ServicesStandIn()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var repo = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "Game.slnx")))
+				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+			foreach (var argument in new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Services.dll"), "--port", Port.ToString(), "--repo", repo })
+				start.ArgumentList.Add(argument);
+			process = Process.Start(start);
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
+			{
+			}
+			process.OutputDataReceived += (sender, e) => { };
+			process.BeginOutputReadLine();
+			Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:" + Port);
+		}
+
+		public int Port { get; }
+
+		public void Dispose()
+		{
+			process.Kill(true);
+			process.Dispose();
+		}
+	}
+
+	[CollectionDefinition("services")]
+	public class ServicesCollection : ICollectionFixture<ServicesStandIn>
+	{
+	}
+}
