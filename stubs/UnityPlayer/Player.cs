@@ -7,6 +7,8 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 namespace UnityPlayer
 {
@@ -64,6 +66,18 @@ namespace UnityPlayer
 					if (double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 						return seconds;
 					break;
+				case "click":
+					Report(Click(argument), "click", argument);
+					return 0;
+				case "type":
+					var parts = argument.Split(new[] { ' ' }, 2);
+					var field = Find<InputField>(parts[0]);
+					Report(field != null && field.TypeText(parts.Length > 1 ? parts[1] : string.Empty), "type", parts[0]);
+					return 0;
+				case "key":
+				case "mouse":
+				case "axis":
+					return Hold(words[0], argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 				case "dump":
 					Console.WriteLine(Dump());
 					return 0;
@@ -75,11 +89,66 @@ namespace UnityPlayer
 			return 0;
 		}
 
-		/// <summary>What the game shows: the loaded scenes.</summary>
+		/// <summary>key KEYCODE [SECONDS], mouse BUTTON [SECONDS], axis NAME VALUE [SECONDS].</summary>
+		static double Hold(string kind, string[] values)
+		{
+			var count = kind == "axis" ? 2 : 1;
+			float seconds = 0f, value = 0f;
+			if (values.Length < count || values.Length > count + 1
+				|| kind == "axis" && !float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value)
+				|| values.Length > count && !float.TryParse(values[count], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+			{
+				Console.WriteLine("Usage: key KEYCODE [SECONDS] | mouse BUTTON [SECONDS] | axis NAME VALUE [SECONDS]");
+				return 0;
+			}
+			KeyCode key;
+			int button;
+			if (kind == "key" && Enum.TryParse(values[0], true, out key))
+				Input.Press(key, seconds);
+			else if (kind == "mouse" && int.TryParse(values[0], out button))
+				Input.PressMouse(button, seconds);
+			else if (kind == "axis")
+				Input.SetAxis(values[0], value, seconds);
+			else
+				Console.WriteLine("Unknown " + kind + ": " + values[0]);
+			return 0;
+		}
+
+		static void Report(bool done, string command, string name)
+		{
+			if (!done)
+				Console.WriteLine(string.Format("Cannot {0} {1}: no such active, interactable control", command, name));
+		}
+
+		/// <summary>The active component of type T on the GameObject of that name.</summary>
+		static T Find<T>(string name) where T : Component
+		{
+			return Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name);
+		}
+
+		static bool Click(string name)
+		{
+			var selectable = Find<Selectable>(name);
+			return selectable != null && selectable.Press();
+		}
+
+		/// <summary>What the game shows: the loaded scenes, and every active Text, Button, Toggle and InputField.</summary>
 		public static string Dump()
 		{
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
-			return "Scenes: " + string.Join(", ", scenes);
+			var lines = new System.Collections.Generic.List<string> { "Scenes: " + string.Join(", ", scenes) };
+			foreach (var component in Object.FindObjectsOfType<Component>())
+			{
+				if (component is Text)
+					lines.Add(string.Format("Text {0}: {1}", component.name, ((Text)component).text.Replace("\n", " / ")));
+				else if (component is Toggle)
+					lines.Add(string.Format("Toggle {0}: {1}", component.name, ((Toggle)component).isOn ? "on" : "off"));
+				else if (component is InputField)
+					lines.Add(string.Format("InputField {0}: {1}", component.name, ((InputField)component).text));
+				else if (component is Button)
+					lines.Add(string.Format("Button {0}{1}", component.name, ((Button)component).interactable ? string.Empty : " (not interactable)"));
+			}
+			return string.Join(Environment.NewLine, lines);
 		}
 	}
 }
