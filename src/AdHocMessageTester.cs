@@ -20,7 +20,7 @@ public class AdHocMessageTester : MonoBehaviour
             //part of the match that has to do with messages
             match.MatchStarted += (sender, e) =>
             {
-                Timer testTimer = new Timer(time, seconds: 1);
+                Timer testTimer = new Timer(time, duration: 1);
                 testTimer.Stopped += (ttSender, tte) =>
                 {
                     // Sends messages 1 through 100, one per second; after the hundredth the timer

@@ -136,7 +136,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
     private void DrenchSuitEverywhere(NetworkInstanceId targetID) {
-        netHandler.CallRpcDrenchSuitEverywhere(targetID);
+        netHandler.RpcDrenchSuitEverywhere(targetID);
         var target = NetworkServer.FindLocalObject(targetID);
         OnSoakedPlayer(new SoakedPlayerEventArgs(avatar, target.GetComponent<Avatar>(), target.GetComponent<MobilitySuit>()));
     }
@@ -155,7 +155,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
     public void StartSpewing() {
-        netHandler.CallCmdStartSpewingAtServer();
+        netHandler.CmdStartSpewingAtServer();
     }
 
     public void StartSpewingAtServer() {
@@ -178,7 +178,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
     public void StopSpewing() {
-        netHandler.CallCmdStopSpewingAtServer();
+        netHandler.CmdStopSpewingAtServer();
     }
 
     public void StopSpewingAtServer() {
@@ -210,7 +210,7 @@ public class GoopSoaker : MonoBehaviour {
 
     public void Refill(float amount) {
         if (hasAuthority) {
-            netHandler.CallCmdRefillAtServer(amount);
+            netHandler.CmdRefillAtServer(amount);
         } else if (netHandler.isServer) {
             RefillAtServer(amount);
         }
@@ -226,7 +226,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
     private void RefillEverywhere(float amount) {
-        netHandler.CallRpcRefillEverywhere(amount);
+        netHandler.RpcRefillEverywhere(amount);
         AvailableGoop = Mathf.Min(Capacity, AvailableGoop + amount);
         OnGoopAvailabilityChanged(EventArgs.Empty);
         OnRefilled(EventArgs.Empty);

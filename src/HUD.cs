@@ -165,7 +165,7 @@ public class HUD : MonoBehaviour
                 // A specific denial code gets its own dialog. With no code, a dialog is shown only
                 // when the client is not going to retry by itself, so automatic retries stay
                 // silent.
-                if (e.ErrorCode != DenialResponse.ErrorCode.None)
+                if (e.ErrorCode != DenialResponse.ErrorCode.NoError)
                 {
                     string dialogTitle;
                     string dialogBody;

@@ -80,7 +80,7 @@ public class InputProvider : MonoBehaviour
 
                     var deltaPosition = position - mouseInteractions[i].position;
                     var phase = deltaPosition == Vector2.zero
-                              ? InteractionPhase.Stationary
+                              ? InteractionPhase.Still
                               : InteractionPhase.Moved;
 
                     var interaction = new Interaction

@@ -62,7 +62,7 @@ public class IntroductionSequence : MonoBehaviour
             if (!alreadyOnMainMenu && startupSequenceComplete)
             {
                 profileInitLabel.SetActive(false);
-                mainMenu.TransitionFromMenu();
+                mainMenu.TransitionFromMenu(null, 0.1f, authenticationMenu);
                 GameObject.FindWithTag("RingAnimation").GetComponent<MenuRingStack>()
                           .StackRing(mainMenu.ringColor, mainMenu.glowColor);
                 alreadyOnMainMenu = true;

@@ -57,7 +57,7 @@ public class Launcher : NetworkBehaviour {
 
             // Clients raise LaunchedPlayer from the RPC; here it is raised directly for the local
             // side.
-            CallRpcLaunch(suitComponent.netId);
+            RpcLaunch(suitComponent.netId);
             OnLaunchedPlayer(new LaunchedPlayerEventArgs(other.GetComponent<Avatar>(), suitComponent, this));
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VelocityFunctions;
 
 /// <summary>
 /// The MainMenu class manages the main menu interface. The MainMenu
@@ -321,7 +320,7 @@ public class MainMenu : MonoBehaviour, IMenu {
                 reviewMenu.RemoveCorruptReport(reportString);
                 continue;
             }
-            gameService.SendGameReport(gameReport, VelocityFunctions.Mission.Velocity,
+            gameService.SendGameReport(gameReport, Mission.Velocity,
             (response) =>
             {
                 // Entries leave the stored list only after a successful send; failures stay queued

@@ -187,7 +187,7 @@ public abstract class Match : NetworkBehaviour {
 		room.clientNames = PlayersByName.Keys.JoinWith(",");
 		gameRoom = room;
 
-		OnPlayerJoined(new PlayerJoinedEventArgs(player));
+		OnPlayerJoined(new PlayerJoinedEventArgs(player, isLocalPlayer: false));
 
 		// The player and team RPCs are sent one frame after the join.
 		this.AfterFrame(() => {

@@ -158,7 +158,7 @@ public class MobilitySuit : NetworkBehaviour
 			{
 				// A goop that runs out after the cleansing question was asked is reported as a
 				// failed cleanse rather than a plain timeout.
-				Ungoop((hasUsedCleansingAgent) ? UngoopReason.CleansingAgentFailed : UngoopReason.Time);
+				Ungoop((hasUsedCleansingAgent) ? UngoopReason.CleansingAgentFailed : UngoopReason.DurationExpired);
 			}
 		};
 

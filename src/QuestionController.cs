@@ -95,7 +95,7 @@ public class QuestionController : NetworkBehaviour
             curricula.RequestQuestions(SelectedCurriculum.PackId,
                                        SelectedCurriculum.TopicId,
                                        SelectedCurriculum.SkillIds,
-                                       onReady: () => PreloadQuestion());
+                                       onLoad: () => PreloadQuestion());
 
             match.PlayerJoined += (sender, e) =>
             {
@@ -135,12 +135,12 @@ public class QuestionController : NetworkBehaviour
 
         timeoutTimer.Clear();
 
-        question.Load(curricula.GetQuestionHeight(typical: true),
-                      curricula.GetAnswerHeight(typical: true),
-                      owner: this,
+        question.Load(curricula.GetQuestionHeight(isFullScreen: true),
+                      curricula.GetAnswerHeight(isFullScreen: true),
+                      loadingBehavior: this,
                       timeoutTimer: timeoutTimer,
-                      onLoad: loadedQuestion => preloadedQuestion = loadedQuestion,
-                      onFailure: failedURLs =>
+                      callback: loadedQuestion => preloadedQuestion = loadedQuestion,
+                      errback: failedURLs =>
                       {
                           Debug.LogWarning(failedURLs.ToEnumeratedString("Failed to load the following textures (skipping question)"));
                           PreloadQuestion();

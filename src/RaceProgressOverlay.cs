@@ -63,13 +63,13 @@ public class RaceProgressOverlay : MonoBehaviour
 		tokensByPlayer = new Dictionary<Player, PlayerToken>(16);
 		activeTokens = new List<PlayerToken>(16);
 		playerTokenPool = new Pool<PlayerToken>(
-			constructor: () => { throw new InvalidOperationException(); }, // Tokens are already part of the scene in overlay.
-			recycler: token =>
+			acquirer: () => { throw new InvalidOperationException(); }, // Tokens are already part of the scene in overlay.
+			resetter: token =>
 			{
 				token.Clear();
 				activeTokens.Remove(token);
 			},
-			restorer: token =>
+			preparer: token =>
 			{
 				activeTokens.Add(token);
 			},

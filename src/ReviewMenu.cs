@@ -95,7 +95,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
                 fetchedReportButton.transform.SetParent(reportListContentPanelGameObject.transform, false);
                 fetchedReportButton.gameObject.SetActive(true);
             },
-            normalCapacity: 64);
+            capacity: 64);
         // NOTE: This pooling operation is a slowdown for the game, but is used to ensure the game doesn't lag after transitioning from this Menu.
         foreach (Button button in reportListContentPanelGameObject.GetComponentsInChildren<Button>(true))
             if (button.name != "No Reports Text")
@@ -118,7 +118,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
                 questionReportPresenterGameObject.SetActive(true);
                 questionReportPresenterGameObject.transform.SetParent(reportContentPanelGameObject.transform, false);
             },
-            normalCapacity: 64);
+            capacity: 64);
         // NOTE: This pooling operation is a slowdown for the game, but is used to ensure the game doesn't lag after transitioning from this Menu.
         if (pooledQuestionReportPresenterPanelParent != null)
             foreach (QuestionReportPresenter questionReportPresenter in pooledQuestionReportPresenterPanelParent.GetComponentsInChildren<QuestionReportPresenter>())

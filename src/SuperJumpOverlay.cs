@@ -23,7 +23,7 @@ public class SuperJumpOverlay : MonoBehaviour
 
     private void Awake()
     {
-        FindObjectOfType<MatchProvider>().ProvideMatch(match =>
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match =>
         {
             match.PlayerJoined += (sender, e) =>
             {

@@ -44,7 +44,7 @@ public class SuperSpeed : NetworkBehaviour
         // removes it in OnDisable.
         enabled = false;
         // The match ending turns the power off through OnDisable.
-        FindObjectOfType<MatchProvider>().ProvideMatch(match => match.MatchEnded += (sender, e) => enabled = false);
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => enabled = false);
     }
 
     private void LateUpdate()

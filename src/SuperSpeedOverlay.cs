@@ -63,7 +63,7 @@ public class SuperSpeedOverlay : MonoBehaviour
             Debug.LogWarning("There are a different number of left lines and right lines.");
         }
         lineCount = Mathf.Max(leftLines.Count, rightLines.Count);
-        FindObjectOfType<MatchProvider>().ProvideMatch(match =>
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match =>
         {
             match.PlayerJoined += (sender, e) =>
             {

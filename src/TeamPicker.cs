@@ -106,7 +106,7 @@ public class TeamPicker : MonoBehaviour
 
 							// Joining before play shows the full picker; joining mid-play keeps
 							// only the team text, then hides everything after 3 seconds.
-							if (match.Phase == MatchPhase.PlayersJoining || match.Phase == MatchPhase.Setup)
+							if (match.Phase == MatchPhase.PlayersJoining || match.Phase == MatchPhase.PlayersRequired)
 							{
                                 this.Show();
 							}

@@ -159,9 +159,9 @@ public class VelocityClient : GameClient
 				{
 					this.GameReport = new GameReport(
 						gameName: LocalPlayerProfile.GameName,
-						playerID: LocalPlayerProfile.ProfileId,
+						profileID: LocalPlayerProfile.ProfileId,
 						gameID: match.GameRoom.gameRoomId,
-						gameStartTime: DateTime.Now
+						startTime: DateTime.Now
 					);
 				}
 				// Saved right away so that a crash before MatchEnded leaves a report that the next
@@ -286,7 +286,7 @@ public class VelocityClient : GameClient
 						// A disconnect before play has started has no progress worth recovering,
 						// so the unfinished report is discarded. From Play onward it is kept for
 						// recovery.
-						if( match.Phase == MatchPhase.None ||
+						if( match.Phase == MatchPhase.PlayersRequired ||
 							match.Phase == MatchPhase.PlayersJoining ||
 							match.Phase == MatchPhase.Countdown )
 						{

@@ -60,12 +60,11 @@ public class VelocityMatch : Match {
             return;
         }
         Initialize(room, curriculum, startingPhase);
-        // The Network-prefixed setters assign the SyncVars so clients receive these values. The
-        // join duration is a plain field and stays on the server.
-        NetworkrequiredPlayerCount = requiredPlayers;
-        NetworkmatchLapCount = requiredLaps;
+        // These are SyncVars; the join duration is a plain field and stays on the server.
+        requiredPlayerCount = requiredPlayers;
+        matchLapCount = requiredLaps;
         playerJoinSeconds = joinPhaseSeconds;
-        NetworkexpectsRematch = rematches;
+        expectsRematch = rematches;
     }
 
     public override void OnStartServer() {
@@ -80,7 +79,7 @@ public class VelocityMatch : Match {
             // A negative required count keeps the match in NotStarted through joins. Both checks
             // run on the same join, so reaching capacity can move straight from NotStarted to
             // Countdown.
-            if (Phase == MatchPhase.NotStarted && RequiredPlayerCount >= 0 && PlayerCount >= RequiredPlayerCount) {
+            if (Phase == MatchPhase.PlayersRequired && RequiredPlayerCount >= 0 && PlayerCount >= RequiredPlayerCount) {
                 SetPhase(MatchPhase.PlayersJoining);
             }
             if (Phase == MatchPhase.PlayersJoining && PlayerCount >= PlayerCapacity) {
@@ -118,19 +117,19 @@ public class VelocityMatch : Match {
     public override void OnStartClient() {
         base.OnStartClient();
         VelocityClient client = FindObjectOfType<VelocityClient>();
-        client.RegisterHandler((short)MessageType.PlayerProgressed, (NetworkMessage networkMessage) => {
+        client.RegisterHandler((short)CustomNetworkMsgType.PlayerProgressedInSection, (NetworkMessage networkMessage) => {
             PlayerProgressedMessage message = networkMessage.ReadMessage<PlayerProgressedMessage>();
             // Progress, regress and warp messages are always applied to the local player's avatar,
             // whichever player the server sent them for.
             OnLocalPlayerProgressed(new PlayerProgressedEventArgs(LocalPlayer.Avatar, message.triggersCompleted,
                                                                   message.triggersRequired, message.sectionIndex));
         });
-        client.RegisterHandler((short)MessageType.PlayerRegressed, (NetworkMessage networkMessage) => {
+        client.RegisterHandler((short)CustomNetworkMsgType.PlayerRegressedInSection, (NetworkMessage networkMessage) => {
             PlayerRegressedMessage message = networkMessage.ReadMessage<PlayerRegressedMessage>();
             OnLocalPlayerRegressed(new PlayerRegressedEventArgs(LocalPlayer.Avatar, message.mercyLimitReached,
                                                                 message.triggersRequired, message.sectionIndex));
         });
-        client.RegisterHandler((short)MessageType.PlayerWarped, (NetworkMessage networkMessage) => {
+        client.RegisterHandler((short)CustomNetworkMsgType.PlayerWarpedInSection, (NetworkMessage networkMessage) => {
             PlayerWarpedMessage message = networkMessage.ReadMessage<PlayerWarpedMessage>();
             OnLocalPlayerWarped(new PlayerWarpedEventArgs(LocalPlayer.Avatar, message.relief, message.sectionIndex));
         });
@@ -199,7 +198,7 @@ public class VelocityMatch : Match {
         if (rejoinSectionByGameName.TryGetValue(gameName, out CourseSection rejoinSection)) {
             rejoinSection.Add(suit, PowerColor.Yellow);
             rejoinSection.WarpPlayerToCheckpoint(suit, Checkpoint.Exit);
-            if (rejoinSection.TravelPower != PowerColor.None) {
+            if (rejoinSection.TravelPower != TravelPower.None) {
                 // Enabling the section's travel power waits one frame instead of running right
                 // after the warp.
                 this.AfterFrame(() => suit.SetTravelPowerEnabled(rejoinSection.TravelPower, true));
@@ -269,7 +268,7 @@ public class VelocityMatch : Match {
         // Clients receive the answer history only through this RPC, so it reaches them only when
         // points are earned.
         if (pointsEarned > 0) {
-            CallRpcPlayerScored(gameName, source, pointsEarned, player.Score, answerPointsEarnedByGameName[gameName].ToArray());
+            RpcPlayerScored(gameName, source, pointsEarned, player.Score, answerPointsEarnedByGameName[gameName].ToArray());
             OnPlayerScored(new PlayerScoredEventArgs(gameName, source, pointsEarned, player.Score,
                                                      answerPointsEarnedByGameName[gameName]));
         }
@@ -310,7 +309,7 @@ public class VelocityMatch : Match {
             // A zero bonus sends no score RPC or event, but lap completion below is still
             // reported.
             if (pointsEarned > 0) {
-                CallRpcPlayerScored(gameName, PointsSource.FinishLine, pointsEarned, player.Score,
+                RpcPlayerScored(gameName, PointsSource.FinishLine, pointsEarned, player.Score,
                                     answerPointsEarnedByGameName[gameName].ToArray());
                 OnPlayerScored(new PlayerScoredEventArgs(gameName, PointsSource.FinishLine, pointsEarned, player.Score,
                                                          answerPointsEarnedByGameName[gameName]));
@@ -332,7 +331,7 @@ public class VelocityMatch : Match {
         // ties take the lower place. If two players already have 2 laps, a third player reaching 2
         // laps is told position 3.
         int position = lapCountByGameName.Count(lapCount => lapCount.Value >= laps);
-        CallRpcPlayerCompletedLap(gameName, laps, MatchLapCount, position, player.Score);
+        RpcPlayerCompletedLap(gameName, laps, MatchLapCount, position, player.Score);
         OnPlayerCompletedLap(new PlayerCompletedLapEventArgs(gameName, laps, MatchLapCount, position, player.Score));
     }
 
@@ -390,8 +389,8 @@ public class VelocityMatch : Match {
             Debug.LogWarning("[Server] function 'System.Void VelocityMatch::SetRematchEndpoint(System.String,System.Int32)' called on client");
             return;
         }
-        NetworkrematchIpAddress = ipAddress;
-        NetworkrematchPort = port;
+        rematchIpAddress = ipAddress;
+        rematchPort = port;
     }
 
     public int? GetPlayerScore(string gameName) {

@@ -25,12 +25,15 @@ namespace Game.Tests
 			foreach (var argument in new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Services.dll"), "--port", Port.ToString(), "--repo", repo })
 				start.ArgumentList.Add(argument);
 			process = Process.Start(start);
-			string line;
-			while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
+			var listening = new System.Threading.ManualResetEventSlim();
+			new System.Threading.Thread(() =>
 			{
-			}
-			process.OutputDataReceived += (sender, e) => { };
-			process.BeginOutputReadLine();
+				string line;
+				while ((line = process.StandardOutput.ReadLine()) != null)
+					if (line.Contains("listening"))
+						listening.Set();
+			}) { IsBackground = true }.Start();
+			Assert.True(listening.Wait(30000), "the services stand-in did not start");
 			Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:" + Port);
 		}
 
