@@ -76,8 +76,8 @@ public class VelocityMatch : Match {
         playerSpawnLocationColliders = server.PlayerSpawnLocationsParent.GetComponentsInChildren<Collider>();
         nextPlayerSpawnLocationIndex = 0;
         PlayerJoined += (object sender, PlayerJoinedEventArgs e) => {
-            // A negative required count keeps the match in NotStarted through joins. Both checks
-            // run on the same join, so reaching capacity can move straight from NotStarted to
+            // A negative required count keeps the match in PlayersRequired through joins. Both checks
+            // run on the same join, so reaching capacity can move straight from PlayersRequired to
             // Countdown.
             if (Phase == MatchPhase.PlayersRequired && RequiredPlayerCount >= 0 && PlayerCount >= RequiredPlayerCount) {
                 SetPhase(MatchPhase.PlayersJoining);

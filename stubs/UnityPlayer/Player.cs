@@ -21,6 +21,8 @@ namespace UnityPlayer
 				Application.persistentDataPath = dataPath;
 			Engine.SceneBuilder = Scenes.Build;
 			Engine.LoadSceneNow("Main Menu");
+			if (args.Contains("-host"))
+				Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
 
 			var commands = new BlockingCollection<string>();
 			new Thread(() =>
@@ -74,6 +76,12 @@ namespace UnityPlayer
 					var field = Find<InputField>(parts[0]);
 					Report(field != null && field.TypeText(parts.Length > 1 ? parts[1] : string.Empty), "type", parts[0]);
 					return 0;
+				case "load":
+					SceneManager.LoadScene(argument.Trim('"'));
+					return 0;
+				case "move":
+					Move(argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+					return 0;
 				case "key":
 				case "mouse":
 				case "axis":
@@ -126,17 +134,48 @@ namespace UnityPlayer
 			return Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name);
 		}
 
+		/// <summary>Presses a UI control, or a ColliderButton as the mouse would: pointed at through the main camera and pressed.</summary>
 		static bool Click(string name)
 		{
 			var selectable = Find<Selectable>(name);
-			return selectable != null && selectable.Press();
+			if (selectable != null)
+				return selectable.Press();
+			var button = Find<ColliderButton>(name);
+			if (button == null || Camera.main == null)
+				return false;
+			Input.SetMousePosition(Camera.main.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center));
+			Input.PressMouse(0, 0f);
+			return true;
 		}
 
-		/// <summary>What the game shows: the loaded scenes, and every active Text, Button, Toggle and InputField.</summary>
+		/// <summary>move [GAMENAME] X Y Z: puts the local player's avatar, or the named player's, there, standing in for its movement updates.</summary>
+		static void Move(string[] values)
+		{
+			float x = 0f, y = 0f, z = 0f;
+			var named = values.Length == 4;
+			if (values.Length < 3 || values.Length > 4
+				|| !float.TryParse(values[values.Length - 3], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				|| !float.TryParse(values[values.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+				|| !float.TryParse(values[values.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+			{
+				Console.WriteLine("Usage: move [GAMENAME] X Y Z");
+				return;
+			}
+			var avatar = Object.FindObjectsOfType<Avatar>().FirstOrDefault(a => named ? a.GameName == values[0] : a.isLocalPlayer);
+			if (avatar == null)
+				Console.WriteLine("No such avatar: " + (named ? values[0] : "local player"));
+			else
+				avatar.transform.position = new Vector3(x, y, z);
+		}
+
+		/// <summary>What the game shows: the loaded scenes, the match phase, and every active Text, Button, Toggle and InputField.</summary>
 		public static string Dump()
 		{
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
 			var lines = new System.Collections.Generic.List<string> { "Scenes: " + string.Join(", ", scenes) };
+			var match = Object.FindObjectOfType<Match>();
+			if (match != null)
+				lines.Add(string.Format("Match phase: {0} ({1} players)", match.Phase, match.PlayerCount));
 			foreach (var component in Object.FindObjectsOfType<Component>())
 			{
 				if (component is Text)
