@@ -236,7 +236,12 @@ namespace UnityEngine
 		internal static void ComponentAdded(Component component)
 		{
 			if (building != null)
+			{
+				// A scene's components hold the defaults the editor gave them when added (Reset).
 				building.Add(component);
+				if (component is MonoBehaviour)
+					Invoke((MonoBehaviour)component, "Reset", null, false);
+			}
 			else
 				RefreshLifecycle(component.gameObject);
 		}
