@@ -268,8 +268,9 @@ public abstract class GameClient :
 
 		this.client.RegisterHandler(ServerDeniedPlayerMessageType, networkMessage =>
 		{
-			// Denials pass false for retrying, so they are never retried whatever the retry timer
-			// says.
+			// The client closes its end at once, so the server's disconnect that follows raises no
+			// second JoinFailed, which would be retried: a denial is reported once.
+			this.client.Disconnect();
 			this.OnJoinFailed(new JoinMatchFailedEventArgs("Denied", false, networkMessage.ReadMessage<DenialResponse>().code));
 		});
 

@@ -51,9 +51,14 @@ namespace UnityEngine
 		internal static SceneData activeScene;
 		static List<Component> building;
 		static float fixedAccumulator;
+		static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+		static GameObject assetRoot;
 
 		/// <summary>Builds the named scene's objects; answers false for a scene it doesn't know.</summary>
 		public static Func<string, bool> SceneBuilder { get; set; }
+
+		/// <summary>Makes the asset that Resources holds at a path, where no data file is (a prefab, blank art); null for none.</summary>
+		public static Func<string, Type, Object> AssetBuilder { get; set; }
 
 		/// <summary>Runs each fixed step after FixedUpdate (physics).</summary>
 		public static event Action FixedStepped;
@@ -160,6 +165,8 @@ namespace UnityEngine
 		/// <summary>Destroys everything and forgets all state, for a fresh start in the same process.</summary>
 		public static void Reset()
 		{
+			Networking.NetworkServer.Shutdown();
+			Networking.NetworkClient.ShutdownAll();
 			foreach (var go in gameObjects.ToArray())
 				if (go.transform.parent == null)
 					DestroyNow(go);
@@ -170,6 +177,8 @@ namespace UnityEngine
 			loadQueue.Clear();
 			scenes.Clear();
 			persistentScene.roots.Clear();
+			assets.Clear();
+			assetRoot = null;
 			activeScene = null;
 			QuitRequested = false;
 			fixedAccumulator = 0f;
@@ -505,7 +514,7 @@ namespace UnityEngine
 						yield return field;
 		}
 
-		/// <summary>Gives each null serialized field of a game component a blank object, as a scene holds one.</summary>
+		/// <summary>Gives each null serialized field of a game component a blank object, as a scene holds one (but for fields hidden from the Inspector).</summary>
 		static void FillSerializedFields(Component component, int depth)
 		{
 			if (component.destroyed || component.GetType().Assembly == typeof(Engine).Assembly)
@@ -513,7 +522,8 @@ namespace UnityEngine
 			foreach (var field in SerializedFields(component.GetType()))
 			{
 				var type = field.FieldType;
-				if (field.GetValue(component) != null)
+				// A field the Inspector hides can't have been given an object in a scene file.
+				if (field.GetValue(component) != null || field.IsDefined(typeof(HideInInspector), false))
 					continue;
 				if (type == typeof(string))
 					field.SetValue(component, string.Empty);
@@ -535,6 +545,45 @@ namespace UnityEngine
 				else if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
 					field.SetValue(component, Activator.CreateInstance(type));
 			}
+		}
+
+		/// <summary>The asset the AssetBuilder makes for a Resources path, made once; a prefab is kept dormant under an inactive, persistent root, its blank fields filled as a scene's.</summary>
+		internal static Object LoadAsset(string path, Type type)
+		{
+			Object asset;
+			if (!assets.TryGetValue(path, out asset) || asset == null)
+			{
+				if (AssetBuilder == null)
+					return null;
+				var wasBuilding = building;
+				building = new List<Component>();
+				try
+				{
+					asset = AssetBuilder(path, type);
+					var prefab = asset as GameObject;
+					if (prefab != null)
+					{
+						if (assetRoot == null)
+						{
+							assetRoot = new GameObject("Resources");
+							assetRoot.SetActive(false);
+							MakePersistent(assetRoot);
+						}
+						prefab.transform.SetParent(assetRoot.transform, false);
+					}
+				}
+				finally
+				{
+					var built = building;
+					building = wasBuilding;
+					foreach (var component in built)
+						FillSerializedFields(component, 1);
+				}
+				if (asset == null)
+					return null;
+				assets[path] = asset;
+			}
+			return type.IsInstanceOfType(asset) ? asset : null;
 		}
 
 		/// <summary>Fills the blank fields of a component that a scene builder made outside a scene load.</summary>

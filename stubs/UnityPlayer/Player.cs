@@ -20,9 +20,10 @@ namespace UnityPlayer
 			if (!string.IsNullOrEmpty(dataPath))
 				Application.persistentDataPath = dataPath;
 			Engine.SceneBuilder = Scenes.Build;
+			Engine.AssetBuilder = Scenes.Asset;
 			Engine.LoadSceneNow("Main Menu");
 			if (args.Contains("-host"))
-				Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
+				SceneManager.sceneLoaded += Host;
 
 			var commands = new BlockingCollection<string>();
 			new Thread(() =>
@@ -52,6 +53,16 @@ namespace UnityPlayer
 			}
 			Engine.Quit();
 			return 0;
+		}
+
+		/// <summary>-host: once the client scene is loaded, the server scene joins it (persistent, after it, so the client's providers are the ones found) and the client joins that server.</summary>
+		static void Host(Scene scene, LoadSceneMode mode)
+		{
+			if (scene.name != "Space Arena Client" || Enumerable.Range(0, SceneManager.sceneCount).Any(i => SceneManager.GetSceneAt(i).name == "Space Arena Server"))
+				return;
+			StateStore.Set("Join Host", "127.0.0.1");
+			StateStore.Set("Join Port", StateStore.Get("Match Port", 28005));
+			Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
 		}
 
 		/// <summary>Runs one input command; answers how many seconds to let the game run before the next.</summary>

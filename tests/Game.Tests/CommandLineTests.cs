@@ -8,10 +8,11 @@ using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("services")]
 	public class CommandLineTests
 	{
 		/// <summary>The player's first scene, given this command line (its own is the test host's).</summary>
-		static void StartWith(params string[] arguments)
+		internal static void StartWith(params string[] arguments)
 		{
 			Play.Fresh();
 			Engine.LoadSceneNow("Main Menu");

@@ -14,6 +14,7 @@ namespace Game.Tests
 			Engine.Reset();
 			StateStore.Clear();
 			Engine.SceneBuilder = UnityPlayer.Scenes.Build;
+			Engine.AssetBuilder = UnityPlayer.Scenes.Asset;
 			Application.persistentDataPath = Directory.CreateTempSubdirectory("player").FullName;
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources.Load from the Resources folder copied next to the program.
+// Stand-in for the Unity engine: Resources.Load from the Resources folder copied next to the program, or else from the player's asset table.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace UnityEngine
 				? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").Concat(Directory.GetFiles(folder, Path.GetFileName(path))).FirstOrDefault()
 				: null;
 			if (file == null)
-				return null;
+				return Engine.LoadAsset(path, systemTypeInstance);
 			Object asset;
 			if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture))
 			{

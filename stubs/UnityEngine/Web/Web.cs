@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	/// <summary>One HTTP exchange, run on a worker thread; the frame loop polls isDone.</summary>
+	/// <summary>One HTTP exchange, run on a worker thread; the frame loop polls isDone, which turns true at the start of a frame.</summary>
 	internal sealed class HttpExchange
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
@@ -65,8 +65,12 @@ namespace UnityEngine
 				{
 					error = e is TaskCanceledException ? "Request timeout" : e.Message;
 				}
-				done = true;
-				finished?.Invoke();
+				// As in Unity, a request is seen done on the frame loop, never in the frame that made it.
+				Engine.Post(() =>
+				{
+					done = true;
+					finished?.Invoke();
+				});
 			});
 		}
 	}
