@@ -60,6 +60,9 @@ namespace UnityEngine
 		/// <summary>Makes the asset that Resources holds at a path, where no data file is (a prefab, blank art); null for none.</summary>
 		public static Func<string, Type, Object> AssetBuilder { get; set; }
 
+		/// <summary>The host's weaver: puts a static method answering whether to run before a method (UNet's RPC redirection).</summary>
+		public static Action<MethodInfo, MethodInfo> Prefixer { get; set; }
+
 		/// <summary>Runs each fixed step after FixedUpdate (physics).</summary>
 		public static event Action FixedStepped;
 

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -14,13 +15,22 @@ namespace UnityPlayer
 {
 	public static class Player
 	{
+		static readonly Harmony weaver = new Harmony("UnityPlayer.Weaver");
+
+		/// <summary>Hands the engine what the player holds: the scene table, the assets, and the weaver's method patching.</summary>
+		public static void Install()
+		{
+			Engine.SceneBuilder = Scenes.Build;
+			Engine.AssetBuilder = Scenes.Asset;
+			Engine.Prefixer = (method, prefix) => weaver.Patch(method, prefix: new HarmonyMethod(prefix));
+		}
+
 		public static int Main(string[] args)
 		{
 			var dataPath = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
 			if (!string.IsNullOrEmpty(dataPath))
 				Application.persistentDataPath = dataPath;
-			Engine.SceneBuilder = Scenes.Build;
-			Engine.AssetBuilder = Scenes.Asset;
+			Install();
 			Engine.LoadSceneNow("Main Menu");
 			if (args.Contains("-host"))
 				SceneManager.sceneLoaded += Host;

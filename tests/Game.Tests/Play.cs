@@ -13,8 +13,7 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			StateStore.Clear();
-			Engine.SceneBuilder = UnityPlayer.Scenes.Build;
-			Engine.AssetBuilder = UnityPlayer.Scenes.Asset;
+			UnityPlayer.Player.Install();
 			Application.persistentDataPath = Directory.CreateTempSubdirectory("player").FullName;
 		}
 

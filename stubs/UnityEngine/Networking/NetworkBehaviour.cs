@@ -72,6 +72,8 @@ namespace UnityEngine.Networking
 		static readonly Dictionary<int, KeyValuePair<Type, CmdDelegate>> commands = new Dictionary<int, KeyValuePair<Type, CmdDelegate>>();
 		[NonSerialized] NetworkIdentity identity;
 
+		protected NetworkBehaviour() { Weaver.Weave(GetType()); }
+
 		NetworkIdentity View
 		{
 			get
