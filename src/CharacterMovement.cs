@@ -408,7 +408,8 @@ public class CharacterMovement : NetworkBehaviour
 	[Command]
 	private void CmdJumped()
 	{
-		OnJumped(EventArgs.Empty);
+		if (isLocalPlayer == false)
+			OnJumped(EventArgs.Empty);
 		RpcJumped();
 	}
 	
@@ -422,7 +423,8 @@ public class CharacterMovement : NetworkBehaviour
 	[Command]
 	private void CmdFell()
 	{
-		OnFell(EventArgs.Empty);
+		if (isLocalPlayer == false)
+			OnFell(EventArgs.Empty);
 		RpcFell();
 	}
 	
