@@ -258,7 +258,9 @@ public class Avatar : NetworkBehaviour
 
 	public override void OnStartClient()
 	{
-		StartCommon();
+		// A host's avatar was built in OnStartServer: one model and one goop soaker.
+		if (!isServer)
+			StartCommon();
 
 		Overlay = overlayProvider.TakeOverlay();
 		Overlay.Represent(this);

@@ -59,7 +59,9 @@ public class BoostPad : UnityEngine.Networking.NetworkBehaviour, IPowerUp
         // at once so repeat presses are ignored before the server answers.
         if (hasAuthority && !CooldownTimer.IsTicking)
         {
-            CooldownTimer.StartOver(0f);
+            // A host's client shares this timer with the command, which starts it itself.
+            if (!isServer)
+                CooldownTimer.StartOver(0f);
             CallCmdUseBoostPadAtServer();
         }
     }

@@ -71,7 +71,9 @@ public class FreezeTrap : NetworkBehaviour, IPowerUp
         // sending more commands during the cooldown.
         if (this.hasAuthority && false == this.CooldownTimer.IsTicking)
         {
-            this.CooldownTimer.StartOver(0.0f);
+            // A host's client shares this timer with the command, which starts it itself.
+            if (!this.isServer)
+                this.CooldownTimer.StartOver(0.0f);
             this.CmdUseFreezeTrapAtServer();
         }
     }

@@ -7,6 +7,20 @@ public class GoopDrencherNetworkHandler : NetworkBehaviour {
 
     public GoopSoaker drencher;
 
+    public override void OnStartClient() {
+        // The server sends every spray's start (64) and stop (65) to all clients; each is handled
+        // by the soaker of the avatar it names.
+        VelocityClient client = FindObjectOfType<VelocityClient>();
+        client.RegisterHandler((short)CustomNetworkMsgType.GoopStartSpewing, (NetworkMessage networkMessage) => {
+            GoopStartSpewing message = networkMessage.ReadMessage<GoopStartSpewing>();
+            ClientScene.FindLocalObject(message.netID).GetComponent<GoopDrencherNetworkHandler>().drencher.StartSpewingRPC();
+        });
+        client.RegisterHandler((short)CustomNetworkMsgType.GoopStopSpewing, (NetworkMessage networkMessage) => {
+            GoopStopSpewing message = networkMessage.ReadMessage<GoopStopSpewing>();
+            ClientScene.FindLocalObject(message.netID).GetComponent<GoopDrencherNetworkHandler>().drencher.StopSpewingRPC(message.remaining);
+        });
+    }
+
     /// <summary>
     /// Drench the target suit as a single event.
     /// This is performed prior to any goop aggregation.

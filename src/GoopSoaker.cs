@@ -51,8 +51,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
 	private void Awake() {
-        var provider = GameObject.FindWithTag("Provider");
-        questionController = provider.GetComponent<QuestionController>();
+        questionController = FindObjectOfType<QuestionController>();
         questionController.PlayerAnsweredQuestion += RefillOnCorrectAnswer;
 
         goopParticles = GetComponentInChildren<ParticleSystem>();

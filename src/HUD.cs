@@ -758,7 +758,8 @@ public class HUD : MonoBehaviour
         
         FindObjectOfType<MatchProvider>().ProvideMatch<VelocityMatch>((match) => 
         {
-            if (match.isClient)
+            // A host's match is provided as the server starts it, before it is also a client.
+            if (this.client != null)
             {
                 match.PlayerScored += (sender, e) => 
                 {

@@ -204,54 +204,50 @@ public class MobilitySuit : NetworkBehaviour
 		
 		questionController.PlayerAnsweredQuestion += PlayerAnsweredQuestionHandler;
 
-		// isServer is not yet set during Awake, so these server-only handlers are registered only
-		// if the flag already reads true at this point.
-		if(isServer)
+		// The suit holds disruption immunity while gooped or frozen (a server's suit raises these).
+		Gooped += (sender, e) =>
 		{
-			Gooped += (sender, e) =>
+			if(goopedRequiredDisruptionImmunity == null)
 			{
-				if(goopedRequiredDisruptionImmunity == null)
-				{
-					goopedRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
-				}
-			};
+				goopedRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
+			}
+		};
 
-			Ungooped += (sender, e) =>
+		Ungooped += (sender, e) =>
+		{
+			if(this == null)
 			{
-				if(this == null)
-				{
-					return;
-				}
+				return;
+			}
 
-				if(goopedRequiredDisruptionImmunity != null)
-				{
-					goopedRequiredDisruptionImmunity.Relinquish();
-					goopedRequiredDisruptionImmunity = null;
-				}
-			};
-
-			Froze += (sender, e) =>
+			if(goopedRequiredDisruptionImmunity != null)
 			{
-				if(frozenRequiredDisruptionImmunity == null)
-				{
-					frozenRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
-				}
-			};
+				goopedRequiredDisruptionImmunity.Relinquish();
+				goopedRequiredDisruptionImmunity = null;
+			}
+		};
 
-			Unfroze += (sender, e) =>
+		Froze += (sender, e) =>
+		{
+			if(frozenRequiredDisruptionImmunity == null)
 			{
-				if(this == null)
-				{
-					return;
-				}
+				frozenRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
+			}
+		};
 
-				if(frozenRequiredDisruptionImmunity != null)
-				{
-					frozenRequiredDisruptionImmunity.Relinquish();
-					frozenRequiredDisruptionImmunity = null;
-				}
-			};
-		}
+		Unfroze += (sender, e) =>
+		{
+			if(this == null)
+			{
+				return;
+			}
+
+			if(frozenRequiredDisruptionImmunity != null)
+			{
+				frozenRequiredDisruptionImmunity.Relinquish();
+				frozenRequiredDisruptionImmunity = null;
+			}
+		};
 
 		Camera camera = GetComponentInChildren<Camera>();
 		defaultFieldOfView = camera.fieldOfView;

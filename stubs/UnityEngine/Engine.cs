@@ -187,6 +187,7 @@ namespace UnityEngine
 			fixedAccumulator = 0f;
 			while (mainThreadQueue.TryDequeue(out _)) { }
 			Time.Restart();
+			Input.Clear();
 		}
 
 		internal static void Guard(Action action)

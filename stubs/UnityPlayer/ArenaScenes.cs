@@ -70,18 +70,19 @@ namespace UnityPlayer
 		/// <summary>The client's scene: VelocityClient joins the match at "Join Host"/"Join Port".</summary>
 		static void SpaceArenaClient()
 		{
-			Make("Provider", null, typeof(MatchProvider), typeof(TimeProvider), typeof(PlayerProfile), typeof(VelocityService), typeof(CurriculumProvider), typeof(AvatarProvider)).tag = "Provider";
+			var provider = Make("Provider", null, typeof(MatchProvider), typeof(TimeProvider), typeof(PlayerProfile), typeof(VelocityService), typeof(CurriculumProvider), typeof(AvatarProvider));
+			provider.tag = "Provider";
 			var prefabs = Prefabs();
 			var overlay = Make("Identity Overlay", prefabs, typeof(RectTransform), typeof(CanvasGroup), typeof(IdentityOverlay));
 			var overlays = Make("Identity Overlays", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(IdentityOverlayProvider));
 			overlays.GetComponent<IdentityOverlayProvider>().Set("overlayAsset", overlay).Set("overlayParent", overlays.transform);
-			Make("Controls", null, typeof(MouseAndKeyboardControlScheme));
+			Hud(provider.transform);
 			Make("Network Manager", null, typeof(NetworkManager));
 			var match = MatchPrefab(prefabs);
 			Make("Client", null, typeof(VelocityClient), typeof(AudioListener)).GetComponent<VelocityClient>()
 				.Set("maxSecondsRetryingConnection", 10f)
 				.Set("maxSecondsDisconnecting", 3f)
-				.Set("spawnablePrefabs", new[] { match, prefabs.Find("Avatar").gameObject });
+				.Set("spawnablePrefabs", new[] { match, prefabs.Find("Avatar").gameObject, prefabs.Find("Freeze Mine").gameObject, prefabs.Find("Boost Mine").gameObject });
 		}
 
 		/// <summary>The root of the scene's prefabs: inactive, so they stay dormant until Instantiate clones them.</summary>
@@ -115,11 +116,14 @@ namespace UnityPlayer
 		{
 			var avatar = Make("Avatar", prefabs, typeof(Avatar), typeof(MobilitySuit), typeof(SuperSpeed), typeof(SuperJump), typeof(JetPack));
 			avatar.tag = "Player";
-			var camera = Make("Camera", avatar.transform, typeof(Camera), typeof(AudioListener));
+			var pivot = Make("Camera Pivot", avatar.transform, typeof(CameraController));
+			pivot.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+			var camera = Make("Camera", pivot.transform, typeof(Camera), typeof(AudioListener));
 			camera.tag = "MainCamera";
-			camera.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+			CombatPowerUps(avatar, prefabs);
 			avatar.GetComponent<CharacterMovement>().correctsSimply = true;
-			avatar.GetComponent<Avatar>().Set("goopSoakerPrefab", Make("Goop Soaker", prefabs));
+			avatar.GetComponent<CharacterMovement>().horizontalLookSpeed = 2f;
+			avatar.GetComponent<CharacterMovement>().verticalLookSpeed = 1f;
 			var suit = avatar.GetComponent<MobilitySuit>();
 			suit.freezeVisualEffect = Make("Freeze Effect", prefabs, typeof(MeshRenderer));
 			suit.goopVisualEffect = Make("Goop Effect", prefabs, typeof(MeshRenderer));

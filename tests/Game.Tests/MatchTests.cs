@@ -44,7 +44,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>This process as the host: the game starts in the main menu, its client scene is loaded with the server scene beside it, and the client (signed in as gameName) joins that server; configure stores what the command line or the menus would. Answers the server's port.</summary>
-		static int Host(string gameName, Action configure = null)
+		internal static int Host(string gameName, Action configure = null)
 		{
 			Play.Fresh();
 			Engine.LoadSceneNow("Main Menu");

@@ -7,7 +7,11 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		public virtual Color color { get; set; } = Color.white;
-		public virtual Material material { get; set; }
+		static readonly Material defaultMaterial = new Material { name = "Default UI Material" };
+		Material assignedMaterial;
+
+		/// <summary>The material set, or else the shared default UI material, as in Unity.</summary>
+		public virtual Material material { get { return assignedMaterial ?? defaultMaterial; } set { assignedMaterial = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 

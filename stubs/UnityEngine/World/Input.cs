@@ -74,6 +74,14 @@ namespace UnityEngine
 				hold.until = float.NegativeInfinity;
 		}
 
+		/// <summary>Forgets every hold, as a fresh start of the game (Engine.Reset restarts the frame count they are timed by).</summary>
+		internal static void Clear()
+		{
+			keys.Clear();
+			axes.Clear();
+			refreshedFrame = -1;
+		}
+
 		// ---- Unity's API ----
 
 		public static Vector3 mousePosition { get; private set; }
