@@ -204,50 +204,54 @@ public class MobilitySuit : NetworkBehaviour
 		
 		questionController.PlayerAnsweredQuestion += PlayerAnsweredQuestionHandler;
 
-		// The suit holds disruption immunity while gooped or frozen (a server's suit raises these).
-		Gooped += (sender, e) =>
+		// isServer is not yet set during Awake, so these server-only handlers are registered where
+		// the server is running.
+		if(NetworkServer.active)
 		{
-			if(goopedRequiredDisruptionImmunity == null)
+			Gooped += (sender, e) =>
 			{
-				goopedRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
-			}
-		};
+				if(goopedRequiredDisruptionImmunity == null)
+				{
+					goopedRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
+				}
+			};
 
-		Ungooped += (sender, e) =>
-		{
-			if(this == null)
+			Ungooped += (sender, e) =>
 			{
-				return;
-			}
+				if(this == null)
+				{
+					return;
+				}
 
-			if(goopedRequiredDisruptionImmunity != null)
-			{
-				goopedRequiredDisruptionImmunity.Relinquish();
-				goopedRequiredDisruptionImmunity = null;
-			}
-		};
+				if(goopedRequiredDisruptionImmunity != null)
+				{
+					goopedRequiredDisruptionImmunity.Relinquish();
+					goopedRequiredDisruptionImmunity = null;
+				}
+			};
 
-		Froze += (sender, e) =>
-		{
-			if(frozenRequiredDisruptionImmunity == null)
+			Froze += (sender, e) =>
 			{
-				frozenRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
-			}
-		};
+				if(frozenRequiredDisruptionImmunity == null)
+				{
+					frozenRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
+				}
+			};
 
-		Unfroze += (sender, e) =>
-		{
-			if(this == null)
+			Unfroze += (sender, e) =>
 			{
-				return;
-			}
+				if(this == null)
+				{
+					return;
+				}
 
-			if(frozenRequiredDisruptionImmunity != null)
-			{
-				frozenRequiredDisruptionImmunity.Relinquish();
-				frozenRequiredDisruptionImmunity = null;
-			}
-		};
+				if(frozenRequiredDisruptionImmunity != null)
+				{
+					frozenRequiredDisruptionImmunity.Relinquish();
+					frozenRequiredDisruptionImmunity = null;
+				}
+			};
+		}
 
 		Camera camera = GetComponentInChildren<Camera>();
 		defaultFieldOfView = camera.fieldOfView;
