@@ -121,6 +121,11 @@ namespace UnityPlayer
 		/// <summary>key KEYCODE [SECONDS], mouse BUTTON [SECONDS], axis NAME VALUE [SECONDS].</summary>
 		static double Hold(string kind, string[] values)
 		{
+			// An axis name may hold spaces ("Mouse X"): it is every word before the numbers.
+			float number;
+			var numbers = values.Reverse().TakeWhile(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out number)).Count();
+			if (kind == "axis" && numbers >= 1 && values.Length - Math.Min(numbers, 2) >= 1)
+				values = new[] { string.Join(" ", values.Take(values.Length - Math.Min(numbers, 2))) }.Concat(values.Skip(values.Length - Math.Min(numbers, 2))).ToArray();
 			var count = kind == "axis" ? 2 : 1;
 			float seconds = 0f, value = 0f;
 			if (values.Length < count || values.Length > count + 1
