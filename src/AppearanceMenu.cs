@@ -406,6 +406,7 @@ using System.Xml.Linq;
                 {
                     // The equipped set is saved only after a successful purchase. On failure it is
                     // only logged, and the button stays disabled with "Buying...".
+                    playerProfile.TokenBalance -= rewardPurchaseDictionary.Sum(pair => pair.Value * pair.Key.TokenPrice);
                     SaveEquippedRewards();
 
                 },

@@ -23,6 +23,12 @@ public class ColliderButton : MonoBehaviour
 		}
 	}
 	
+	protected void OnDisable()
+	{
+		// A button hidden by its own press (the hub's personalize star) lets the press go.
+		claimedID = null;
+	}
+	
 	protected void Update()
 	{
 		int outID;

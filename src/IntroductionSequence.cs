@@ -45,7 +45,7 @@ public class IntroductionSequence : MonoBehaviour
     void Awake()
     {
         GameObject provider = GameObject.FindWithTag("Provider");
-        provider.GetComponent<AudioSource>().volume = PlayerPrefs.GetFloat("MostRecentMusicVolume", 0.5f);
+        provider.GetComponent<AudioSource>().volume = PlayerPrefs.GetFloat("VL_MostRecentMusicVolume", 0.5f);
         provider.GetComponent<AudioSource>().Play();
 
         time = provider.GetComponent<TimeProvider>();

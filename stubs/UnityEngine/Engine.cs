@@ -276,6 +276,8 @@ namespace UnityEngine
 						component.awoken = true;
 						if (component is MonoBehaviour)
 							Invoke((MonoBehaviour)component, "Awake", null, false);
+						// Awake may deactivate its object: then it is neither enabled nor started.
+						active = t.gameObject.activeInHierarchy;
 					}
 					var behaviour = component as Behaviour;
 					var shouldLive = active && (behaviour == null || behaviour.enabled) && !component.destroyed;

@@ -84,6 +84,13 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindObjects(typeof(T), false).Cast<T>().ToArray(); }
 
-		public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type, false).ToArray(); }
+		/// <summary>An array of that type, as Unity makes it (callers cast it, "as Toggle[]").</summary>
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			var found = Engine.FindObjects(type, false).ToArray();
+			var typed = (Object[])Array.CreateInstance(type, found.Length);
+			Array.Copy(found, typed, found.Length);
+			return typed;
+		}
 	}
 }

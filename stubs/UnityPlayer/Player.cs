@@ -97,6 +97,12 @@ namespace UnityPlayer
 					var field = Find<InputField>(parts[0]);
 					Report(field != null && field.TypeText(parts.Length > 1 ? parts[1] : string.Empty), "type", parts[0]);
 					return 0;
+				case "slide":
+					var values = argument.Split(' ');
+					float position;
+					var slider = Find<Slider>(string.Join(" ", values.Take(values.Length - 1)));
+					Report(slider != null && float.TryParse(values.Last(), NumberStyles.Float, CultureInfo.InvariantCulture, out position) && slider.SlideTo(position), "slide", argument);
+					return 0;
 				case "load":
 					SceneManager.LoadScene(argument.Trim('"'));
 					return 0;
@@ -194,7 +200,7 @@ namespace UnityPlayer
 				avatar.transform.position = new Vector3(x, y, z);
 		}
 
-		/// <summary>What the game shows: the loaded scenes, the match phase, and every active Text, Button, Toggle and InputField.</summary>
+		/// <summary>What the game shows: the loaded scenes, the match phase, and every active Text, Button, Toggle, InputField, Slider and 3D menu button.</summary>
 		public static string Dump()
 		{
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
@@ -210,6 +216,10 @@ namespace UnityPlayer
 					lines.Add(string.Format("Toggle {0}: {1}", component.name, ((Toggle)component).isOn ? "on" : "off"));
 				else if (component is InputField)
 					lines.Add(string.Format("InputField {0}: {1}", component.name, ((InputField)component).text));
+				else if (component is Slider)
+					lines.Add(string.Format("Slider {0}: {1}", component.name, ((Slider)component).value.ToString(CultureInfo.InvariantCulture)));
+				else if (component is ColliderButton)
+					lines.Add(string.Format("{0} {1}", component is StarButton ? "StarButton" : "ColliderButton", component.name));
 				else if (component is Button)
 					lines.Add(string.Format("Button {0}{1}", component.name, ((Button)component).interactable ? string.Empty : " (not interactable)"));
 			}

@@ -30,14 +30,22 @@ namespace Game.Tests
 			{
 				string line;
 				while ((line = process.StandardOutput.ReadLine()) != null)
+				{
 					if (line.Contains("listening"))
 						listening.Set();
+					var started = System.Text.RegularExpressions.Regex.Match(line, @"started dedicated server pid (\d+) on port (\d+)");
+					if (started.Success)
+						ServerPids[int.Parse(started.Groups[2].Value)] = int.Parse(started.Groups[1].Value);
+				}
 			}) { IsBackground = true }.Start();
 			Assert.True(listening.Wait(30000), "the services stand-in did not start");
 			Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:" + Port);
 		}
 
 		public int Port { get; }
+
+		/// <summary>The dedicated servers it started (8032): their process ids by port.</summary>
+		public System.Collections.Concurrent.ConcurrentDictionary<int, int> ServerPids { get; } = new System.Collections.Concurrent.ConcurrentDictionary<int, int>();
 
 		public void Dispose()
 		{

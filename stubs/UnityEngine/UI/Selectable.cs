@@ -163,6 +163,15 @@ namespace UnityEngine.UI
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
 		public float value { get { return m_Value; } set { Set(value, true); } }
 
+		/// <summary>The player's drag of the handle to a value; ignored (false) as Press is.</summary>
+		public bool SlideTo(float position)
+		{
+			if (!Reachable())
+				return false;
+			value = position;
+			return true;
+		}
+
 		/// <summary>Clamped to [min, max]; onValueChanged when it changes.</summary>
 		void Set(float input, bool sendCallback)
 		{
