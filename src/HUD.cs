@@ -766,6 +766,9 @@ public class HUD : MonoBehaviour
                     // The lookup throws if the scoring name is not in PlayersByName.
                     if (match.PlayersByName[e.GameName].Avatar.isLocalPlayer)
                     {
+                        // As the progress messages do: the panel is hidden once its last message faded.
+                        this.answerResponsePanel.SetActive(true);
+                        this.answerResponsePanel.GetComponent<CanvasGroup>().alpha = 1f;
                         if (e.PointsEarned == 0)
                         {
                             this.answerResponsePanel.GetComponentInChildren<Text>().text = "Sorry, wrong answer.";
@@ -988,7 +991,7 @@ public class HUD : MonoBehaviour
             else
             {
                 answerResponsePanel.SetActive(false);
-                answerResponsePanel.GetComponentInChildren<Text>().text = string.Empty;
+                answerResponsePanel.GetComponentInChildren<Text>(true).text = string.Empty;
             }
         };
         fadeTimer.Start();

@@ -190,13 +190,14 @@ public class MobilitySuit : NetworkBehaviour
 				return;
 			}
 
-			if(isLocalPlayer)
+			// On a host both the server and the client raise this for the same question.
+			if(isLocalPlayer && e.Avatar == Avatar && askingQuestionRequiredControlsLock == null)
 			{
 				// While a question is on screen the local player's controls are locked; the lock
 				// is released in PlayerAnsweredQuestionHandler.
 				askingQuestionRequiredControlsLock = client.ControlsLock.Require();
 			}
-			else if(isServer && e.Avatar == Avatar && askingQuestionRequiredDisruptionImmunity == null)
+			if(isServer && e.Avatar == Avatar && askingQuestionRequiredDisruptionImmunity == null)
 			{
 				askingQuestionRequiredDisruptionImmunity = AvailableDisruptionImmunity.Require();
 			}
@@ -298,13 +299,13 @@ public class MobilitySuit : NetworkBehaviour
 			}
 
 			// The server moves the suit and sends the new pose to clients, while the owning client
-			// gives back input and plays the zoom back to normal.
+			// (on a host, the same copy) gives back input and plays the zoom back to normal.
 			if(isServer)
 			{
 				OverridePosition(warpDestination);
 				OverrideRotation(warpRotation);
 			}
-			else if(hasAuthority)
+			if(hasAuthority)
 			{
 				Movement.AcceptsInput = true;
 				afterWarpTimer.StartOver();
@@ -474,7 +475,7 @@ public class MobilitySuit : NetworkBehaviour
 				break;
 			}
 		}
-		else if(isLocalPlayer && askingQuestionRequiredControlsLock != null)
+		if(isLocalPlayer && Avatar == e.Answerer && askingQuestionRequiredControlsLock != null)
 		{
 			askingQuestionRequiredControlsLock.Relinquish();
 			askingQuestionRequiredControlsLock = null;

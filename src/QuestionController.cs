@@ -68,12 +68,16 @@ public class QuestionController : NetworkBehaviour
 
             match.AddAnswer(avatar.GameName, message.source, message.isCorrect, avatar.GetComponent<MobilitySuit>());
 
-            OnPlayerAnsweredQuestion(new PlayerAnsweredQuestionEventArgs(avatar,
-                                                                         message.sectionIndex,
-                                                                         message.color,
-                                                                         message.isCorrect,
-                                                                         message.source,
-                                                                         null));
+            // A host's own answer was raised already by its client (AnswerQuestion), on this same object.
+            if (!avatar.isLocalPlayer)
+            {
+                OnPlayerAnsweredQuestion(new PlayerAnsweredQuestionEventArgs(avatar,
+                                                                             message.sectionIndex,
+                                                                             message.color,
+                                                                             message.isCorrect,
+                                                                             message.source,
+                                                                             null));
+            }
         });
     }
 

@@ -84,7 +84,7 @@ class GameServiceStandIn
                         var samePort = rooms.FirstOrDefault(r => r.Value.GetValueOrDefault("Port") == fields.GetValueOrDefault("Port") && fields.ContainsKey("Port")).Key;
                         id = samePort != 0 ? samePort : id > 0 ? id : nextRoomId;
                         nextRoomId = Math.Max(nextRoomId, id + 1);
-                        if (!rooms.ContainsKey(id)) rooms[id] = new Dictionary<string, string>();
+                        rooms[id] = new Dictionary<string, string>();  // a new server on a room's port replaces that room
                     }
                     foreach (var p in fields) rooms[id][p.Key] = p.Value;
                     return Ok(id);

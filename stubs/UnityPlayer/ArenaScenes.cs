@@ -38,35 +38,6 @@ namespace UnityPlayer
 				.Set("maxSecondsIdleAfterMatch", 30f);
 		}
 
-		/// <summary>The course the race runs on; answers the starting section. For now one section, whose next section is itself.</summary>
-		static CourseSection Course()
-		{
-			var course = Make("Course", null);
-			var ground = Make("Ground", course.transform, typeof(BoxCollider));
-			ground.transform.localPosition = new Vector3(0f, -0.5f, 0f);
-			ground.transform.localScale = new Vector3(40f, 1f, 40f);
-			var section = Make("Speed Section", course.transform, typeof(SuperSpeedSection)).GetComponent<SuperSpeedSection>();
-			var terminal = Make("Question Terminal", section.transform, typeof(BoxCollider), typeof(QuestionTerminal));
-			terminal.GetComponent<BoxCollider>().isTrigger = true;
-			terminal.transform.localPosition = new Vector3(0f, 1f, 15f);
-			var entry = Make("Entry Checkpoint", section.transform);
-			entry.transform.localPosition = new Vector3(0f, 1f, 5f);
-			var exit = Make("Exit Checkpoint", section.transform);
-			exit.transform.localPosition = new Vector3(0f, 1f, 17f);
-			section.Set("sectionIndex", 0)
-				.Set("terminal", terminal.GetComponent<QuestionTerminal>())
-				.Set("entryCheckpoint", entry.transform)
-				.Set("exitCheckpoint", exit.transform)
-				.Set("nextSection", section)
-				.Set("mercyCompletionAfterRegressionCount", 3)
-				.Set("mercyAdvancementAfterIncorrectAnswerCount", 3)
-				.Set("secondsPreventingRewarp", 1f);
-			// No landing pads yet (its editor defaults, four empty slots a row, would fail its Awake).
-			foreach (var row in new[] { "firstRowLandings", "secondRowLandings", "thirdRowLandings", "fourthRowLandings", "completionLandings" })
-				section.Set(row, new JetPackSectionLanding[0]);
-			return section;
-		}
-
 		/// <summary>The client's scene: VelocityClient joins the match at "Join Host"/"Join Port".</summary>
 		static void SpaceArenaClient()
 		{
@@ -78,6 +49,7 @@ namespace UnityPlayer
 			overlays.GetComponent<IdentityOverlayProvider>().Set("overlayAsset", overlay).Set("overlayParent", overlays.transform);
 			Hud(provider.transform);
 			Make("Network Manager", null, typeof(NetworkManager));
+			QuestionPresenter();
 			var match = MatchPrefab(prefabs);
 			Make("Client", null, typeof(VelocityClient), typeof(AudioListener)).GetComponent<VelocityClient>()
 				.Set("maxSecondsRetryingConnection", 10f)
@@ -133,6 +105,9 @@ namespace UnityPlayer
 			suit.prewarpViewEffectDuration = 0.5f;
 			suit.postwarpViewEffectDuration = 0.5f;
 			suit.maxWarpEffectFieldOfView = 120f;
+			// Travel powers (SuperSpeed and SuperJump keep their editor defaults): the jetpack takes off at 10 m/s and climbs no higher than 14.
+			avatar.GetComponent<JetPack>().Set("verticalTakeoffSpeed", 10f).Set("horizontalTakeoffSpeed", 10f).Set("horizontalTakeoffAngle", 45f)
+				.Set("decelerationThresholdHeight", 10f).Set("maxHeight", 14f).Set("enhancedGroundAccelerationThrottle", 75f);
 			return avatar;
 		}
 
@@ -151,6 +126,7 @@ namespace UnityPlayer
 			foreach (var clip in new[] { "root", "viewidle", "forward", "backward", "sidestep", "jump", "standjump", "fall", "land" })
 				animation.AddClip(new AnimationClip { name = clip }, clip);
 			Make("Suit", model.transform, typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>().sharedMaterial = new Material { name = "Player Avatar" };
+			Make("Thruster", Make("JetPack", model.transform, typeof(SkinnedMeshRenderer)).transform, typeof(ParticleSystem));
 			model.GetComponent<AvatarModel>()
 				.Set("characterAnimation", animation)
 				// the free reward of each appearance category in the rewards manifest

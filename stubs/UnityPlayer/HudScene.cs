@@ -75,6 +75,8 @@ namespace UnityPlayer
 		static void CombatPowerUps(GameObject avatar, Transform prefabs)
 		{
 			var soaker = Make("Goop Soaker", prefabs, typeof(GoopSoaker));
+			// Its model, which the suit fades out and in as its player warps.
+			Make("Goop Soaker Model", soaker.transform, typeof(SkinnedMeshRenderer));
 			// The soaker the avatar holds tells its handler that it is the drencher, as it starts.
 			avatar.AddComponent<GoopDrencherNetworkHandler>().drencher = soaker.GetComponent<GoopSoaker>();
 			soaker.GetComponent<GoopSoaker>().maxCapacity = 10f;

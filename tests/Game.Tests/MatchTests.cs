@@ -25,7 +25,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>A free port among those kept for game servers.</summary>
-		static int FreePort()
+		internal static int FreePort()
 		{
 			for (var port = 28100; port < 28200; port++)
 			{
@@ -61,11 +61,11 @@ namespace Game.Tests
 			return port;
 		}
 
-		static VelocityMatch Match { get { return UnityEngine.Object.FindObjectOfType<VelocityMatch>(); } }
+		internal static VelocityMatch Match { get { return UnityEngine.Object.FindObjectOfType<VelocityMatch>(); } }
 
-		static VelocityServer Server { get { return UnityEngine.Object.FindObjectOfType<VelocityServer>(); } }
+		internal static VelocityServer Server { get { return UnityEngine.Object.FindObjectOfType<VelocityServer>(); } }
 
-		static bool Joined(string gameName) { return Match != null && Server.ActiveConnectionsByGameName.ContainsKey(gameName); }
+		internal static bool Joined(string gameName) { return Match != null && Server.ActiveConnectionsByGameName.ContainsKey(gameName); }
 
 		/// <summary>The room the game service lists on that port, or null.</summary>
 		static GameRoom Listed(int port)
@@ -93,7 +93,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>A plain UNet client connected at the server's port (another player's program, or a tool), handling the server's answers of one type.</summary>
-		static NetworkClient Connect(int port, short answerType = 0, NetworkMessageDelegate onAnswer = null)
+		internal static NetworkClient Connect(int port, short answerType = 0, NetworkMessageDelegate onAnswer = null)
 		{
 			var client = new NetworkClient();
 			var connected = false;
@@ -109,13 +109,18 @@ namespace Game.Tests
 		static DenialResponse.ErrorCode Deny(int port, string gameName, string version = "1.1.0")
 		{
 			DenialResponse denial = null;
-			var client = Connect(port, 49, message => denial = message.ReadMessage<DenialResponse>());
-			var writer = new NetworkWriter();
-			new PlayerRequestMessage { password = string.Empty, version = version, gameName = gameName, teamName = string.Empty, appearanceRewardIds = new int[0] }.Serialize(writer);
-			var request = writer.ToArray();
-			client.Send(MsgType.AddPlayer, new AddPlayerMessage { playerControllerId = 0, msgData = request, msgSize = request.Length });
+			AskToJoin(Connect(port, 49, message => denial = message.ReadMessage<DenialResponse>()), gameName, version);
 			Play.Until(() => denial != null);
 			return denial.code;
+		}
+
+		/// <summary>Asks to join as the game's client does: AddPlayer carrying the request.</summary>
+		internal static void AskToJoin(NetworkClient client, string gameName, string version = "1.1.0")
+		{
+			var writer = new NetworkWriter();
+			new PlayerRequestMessage { password = string.Empty, version = version, gameName = gameName, teamName = string.Empty, model = "Female", suit = "Blue", appearanceRewardIds = new int[0] }.Serialize(writer);
+			var request = writer.ToArray();
+			client.Send(MsgType.AddPlayer, new AddPlayerMessage { playerControllerId = 0, msgData = request, msgSize = request.Length });
 		}
 
 		/// <summary>The summary the server answers a 410 with (411).</summary>
@@ -135,7 +140,8 @@ namespace Game.Tests
 
 			Play.Until(() => NetworkServer.active && NetworkServer.listenPort == port);
 			GameRoom room = null;
-			Play.Until(() => (room = Listed(port)) != null);
+			// This server's room (an earlier test's host may have left its own on the port).
+			Play.Until(() => (room = Listed(port))?.maxPlayers == 8);
 			Assert.Equal(0, room.playerCount);
 			Assert.Equal(8, room.maxPlayers);
 
