@@ -592,9 +592,6 @@ namespace UnityEngine
 			return type.IsInstanceOfType(asset) ? asset : null;
 		}
 
-		/// <summary>Fills the blank fields of a component that a scene builder made outside a scene load.</summary>
-		public static void Fill(Component component) { FillSerializedFields(component, 1); }
-
 		internal static Object Clone(Object original, Action<Transform> place)
 		{
 			var source = original as GameObject ?? ((Component)original).gameObject;

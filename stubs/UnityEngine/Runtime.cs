@@ -77,11 +77,8 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static string persistentDataPath { get; set; } = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unityplayer");
 
-		/// <summary>The URLs opened, for the host to read.</summary>
-		public static event Action<string> URLOpened;
-
 		public static void Quit() { Engine.QuitRequested = true; }
-		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); URLOpened?.Invoke(url); }
+		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 
 	public static class SystemInfo
