@@ -17,7 +17,7 @@ public class GlobalBounds : MonoBehaviour
             // Join and leave events keep this list to the suits in the match, and Update checks
             // only these.
             match.PlayerJoined += (sender, e) => suits.Add(e.Player.Avatar.GetComponent<MobilitySuit>());
-            match.PlayerLeaving += (sender, e) => suits.Remove(e.Player.Avatar.GetComponent<MobilitySuit>());
+            match.PlayerLeaving += (sender, e) => suits.RemoveAll(suit => suit == e.Player.Avatar.GetComponent<MobilitySuit>());
         });
     }
 
