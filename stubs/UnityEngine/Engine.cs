@@ -76,16 +76,8 @@ namespace UnityEngine
 		public static void LoadSceneNow(string name, LoadSceneMode mode = LoadSceneMode.Single, bool persistent = false)
 		{
 			if (mode == LoadSceneMode.Single)
-			{
 				foreach (var scene in scenes.Where(s => !s.persistent).ToArray())
-				{
-					foreach (var root in scene.roots.ToArray())
-						DestroyNow(root);
-					scene.loaded = false;
-					scenes.Remove(scene);
-					SceneManager.RaiseUnloaded(new Scene(scene));
-				}
-			}
+					Unload(scene);
 			var data = new SceneData { name = name, persistent = persistent };
 			scenes.Add(data);
 			var previous = activeScene;
@@ -111,6 +103,22 @@ namespace UnityEngine
 			if (mode == LoadSceneMode.Additive && previous != null && previous.loaded)
 				activeScene = previous;
 			SceneManager.RaiseLoaded(new Scene(data), mode);
+		}
+
+		/// <summary>Unloads the loaded scenes of that name now, persistent ones too, destroying what they hold.</summary>
+		public static void UnloadSceneNow(string name)
+		{
+			foreach (var scene in scenes.Where(s => s.name == name).ToArray())
+				Unload(scene);
+		}
+
+		static void Unload(SceneData scene)
+		{
+			foreach (var root in scene.roots.ToArray())
+				DestroyNow(root);
+			scene.loaded = false;
+			scenes.Remove(scene);
+			SceneManager.RaiseUnloaded(new Scene(scene));
 		}
 
 		internal static void QueueLoad(string name, LoadSceneMode mode, AsyncOperation operation)

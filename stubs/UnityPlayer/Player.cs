@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using HarmonyLib;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -33,7 +34,10 @@ namespace UnityPlayer
 			Install();
 			Engine.LoadSceneNow("Main Menu");
 			if (args.Contains("-host"))
+			{
 				SceneManager.sceneLoaded += Host;
+				SceneManager.sceneUnloaded += EndHosting;
+			}
 
 			var commands = new BlockingCollection<string>();
 			new Thread(() =>
@@ -73,6 +77,15 @@ namespace UnityPlayer
 			StateStore.Set("Join Host", "127.0.0.1");
 			StateStore.Set("Join Port", StateStore.Get("Match Port", 28005));
 			Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
+		}
+
+		/// <summary>The host's server ends when its client leaves the match scene, before the next scene wakes.</summary>
+		static void EndHosting(Scene scene)
+		{
+			if (scene.name != "Space Arena Client")
+				return;
+			NetworkServer.Shutdown();
+			Engine.UnloadSceneNow("Space Arena Server");
 		}
 
 		/// <summary>Runs one input command; answers how many seconds to let the game run before the next.</summary>
