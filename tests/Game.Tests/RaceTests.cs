@@ -58,6 +58,8 @@ namespace Game.Tests
 			others.Add(client);
 			AskToJoin(client, gameName);
 			Play.Until(() => Joined(gameName));
+			// A fixed step sees the new avatar where it spawned (inside the play boundary) before a test moves it.
+			Play.Frames(3);
 			return client;
 		}
 
