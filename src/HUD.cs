@@ -758,8 +758,7 @@ public class HUD : MonoBehaviour
         
         FindObjectOfType<MatchProvider>().ProvideMatch<VelocityMatch>((match) => 
         {
-            // A host's match is provided as the server starts it, before it is also a client.
-            if (this.client != null)
+            if (match.isClient)
             {
                 match.PlayerScored += (sender, e) => 
                 {

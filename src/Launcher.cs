@@ -12,10 +12,11 @@ public class Launcher : NetworkBehaviour {
     public event EventHandler<LaunchedPlayerEventArgs> LaunchedPlayer;
 
     /// <summary>
-    /// Trigger detection is turned off on clients; they learn of launches only through RpcLaunch.
+    /// Trigger detection is turned off on clients that are not also the server; they learn of
+    /// launches only through RpcLaunch.
     /// </summary>
     public override void OnStartClient() {
-        GetComponent<Collider>().enabled = false;
+        GetComponent<Collider>().enabled = isServer;
 
         // Start idle sound effect
         AudioSource idleAudioSource = GetComponentInChildren<AudioSource>();

@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Fills fixed player and team slots from match scores. It is in the client's scene only, where it
-/// registers for match events (a host's match is provided before it is also a client).
+/// Fills fixed player and team slots from match scores. Only clients register for match events, so
+/// elsewhere the board is never refreshed.
 /// </summary>
 public class Leaderboard : MonoBehaviour
 {
@@ -41,6 +41,8 @@ public class Leaderboard : MonoBehaviour
 		FindObjectOfType<MatchProvider>().ProvideMatch<VelocityMatch>((providedMatch) =>
 		{
 			match = providedMatch;
+			if (!match.isClient)
+				return;
 
 			// Register for match events.
 			match.PlayerJoined += (sender, e) =>

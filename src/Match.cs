@@ -297,6 +297,7 @@ public abstract class Match : NetworkBehaviour {
 	[Server]
 	public void SetPlayerTeam(string playerName, string teamName) {
 		Player player = PlayersByName[playerName];
+		string previousTeamName = player.TeamName;
 
 		// If the player previously had a team, remove the player name from its roster.
 		if (!string.IsNullOrEmpty(player.TeamName)) {
@@ -319,6 +320,9 @@ public abstract class Match : NetworkBehaviour {
 
 		// Update the player to all clients.
 		SendUpdatedPlayer(player);
+		// A host's client shares this player record, so its RpcUpdatePlayer sees no change.
+		if (isClient && previousTeamName != null && previousTeamName != player.TeamName)
+			OnPlayerTeamChanged(new PlayerTeamChangedEventArgs(player, TeamsByName[previousTeamName], TeamsByName[player.TeamName]));
 	}
 
 	// Operations on match teams.

@@ -705,6 +705,12 @@ public class MobilitySuit : NetworkBehaviour
 			goopedRequiredControlsLock = client.ControlsLock.Require();
 		}
 
+		// A host's server gooped this same copy already (GoopCommon): it is announced once.
+		if(isServer)
+		{
+			return;
+		}
+
 		// The gooper is resolved on each client from its network id, so it must already be spawned
 		// there.
 		Avatar gooper = ClientScene.FindLocalObject(gooperId).GetComponent<Avatar>();

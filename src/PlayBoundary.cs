@@ -48,8 +48,8 @@ public class PlayBoundary : NetworkBehaviour
 
   public override void OnStartClient()
   {
-    // Clients turn the collider off so only the server detects boundary crossings.
-    GetComponent<Collider>().enabled = false;
+    // Clients turn the collider off so only the server (a host too) detects boundary crossings.
+    GetComponent<Collider>().enabled = isServer;
   }
 
   private void Start()

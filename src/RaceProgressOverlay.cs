@@ -96,6 +96,11 @@ public class RaceProgressOverlay : MonoBehaviour
 
 				if (e.IsLocalPlayer)
 				{
+					// On a host the server raised these players' joins already: their tokens are set anew.
+					foreach (var heldToken in tokensByPlayer.Values)
+						playerTokenPool.Release(heldToken);
+					tokensByPlayer.Clear();
+
 					// Process existing players first.
 					foreach (Player existingPlayer in match.PlayersByName.Values)
 					{

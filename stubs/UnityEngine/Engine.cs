@@ -69,6 +69,12 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
+		/// <summary>The player's -host (UNet's StartHost): this process's server has its local client from its start.</summary>
+		public static bool Hosting { get; set; }
+
+		/// <summary>Asked by Application.Quit: true when the player took the quit on itself (a host's server ends, not the program).</summary>
+		public static Func<bool> QuitHandler { get; set; }
+
 		/// <summary>Runs an action on the frame loop, from any thread.</summary>
 		public static void Post(Action action) { mainThreadQueue.Enqueue(action); }
 
@@ -191,7 +197,8 @@ namespace UnityEngine
 			assets.Clear();
 			assetRoot = null;
 			activeScene = null;
-			QuitRequested = false;
+			QuitRequested = Hosting = false;
+			SceneManagement.SceneManager.ClearEvents();
 			fixedAccumulator = 0f;
 			while (mainThreadQueue.TryDequeue(out _)) { }
 			Time.Restart();

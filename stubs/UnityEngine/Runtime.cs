@@ -76,7 +76,7 @@ namespace UnityEngine
 		public static string version { get; set; } = "1.0";
 		public static string persistentDataPath { get; set; } = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unityplayer");
 
-		public static void Quit() { Engine.QuitRequested = true; }
+		public static void Quit() { Engine.QuitRequested = Engine.QuitHandler == null || !Engine.QuitHandler(); }
 		public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 	}
 

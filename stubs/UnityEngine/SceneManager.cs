@@ -37,5 +37,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static void RaiseLoaded(Scene scene, LoadSceneMode mode) { sceneLoaded?.Invoke(scene, mode); }
 		internal static void RaiseUnloaded(Scene scene) { sceneUnloaded?.Invoke(scene); }
+		internal static void ClearEvents() { sceneLoaded = null; sceneUnloaded = null; }
 	}
 }

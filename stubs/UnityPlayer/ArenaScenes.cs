@@ -11,7 +11,7 @@ namespace UnityPlayer
 	{
 		static readonly string[] avatarModels = { "Female", "Male" };
 
-		/// <summary>The dedicated server's scene: VelocityServer admits players and runs the match on the course.</summary>
+		/// <summary>The dedicated server's scene: VelocityServer admits players and runs the match on the course; a spectator watches through CameraCycle.</summary>
 		static void SpaceArenaServer()
 		{
 			// The match provider wakes first: the others ask it for the match in their Awake.
@@ -25,6 +25,9 @@ namespace UnityPlayer
 				point.transform.localPosition = new Vector3(2f * (i % 4) - 3f, 1f, 2f * (i / 4));
 				point.GetComponent<BoxCollider>().isTrigger = true;
 			}
+			// The spectator's view: Space cycles it and the joined players' cameras.
+			var spectator = Make("Spectator Camera", null, typeof(Camera), typeof(CameraCycle));
+			spectator.GetComponent<CameraCycle>().Set("sceneCameras", new[] { spectator.GetComponent<Camera>() });
 			Make("Server", null, typeof(VelocityServer)).GetComponent<VelocityServer>()
 				.Set("matchPrefab", MatchPrefab(prefabs))
 				.Set("secondsBeforeRetryingFailedInitialization", 2f)

@@ -33,11 +33,11 @@ namespace UnityPlayer
 			Label("Answer", answer.transform);
 			var lane = Make("Lane Label", hud, typeof(RectTransform));
 			var view = canvas.GetComponent<HUD>();
-			var cancel = Press("Cancel Connecting", connecting.transform, view.ReturnToMainMenuButtonPressed);
-			Label("Cancel Connecting Caption", cancel.transform, "Cancel");
+			var cancel = Press("Cancel Connecting", connecting.transform, view.ReturnToMainMenuButtonPressed, "Cancel");
 			var time = Label("Time", timeBox.transform);
 			time.gameObject.SetActive(false);
-			var backToMainMenu = Press("Back To Main Menu", hud, view.ReturnToMainMenuButtonPressed).gameObject;
+			// The HUD shows the board's own button when the match ends.
+			var backToMainMenu = leaderboard.transform.Find("Back To Main Menu").gameObject;
 			backToMainMenu.SetActive(false);
 			var teleporting = Label("Teleporting", hud, "Teleporting...").gameObject;
 			teleporting.SetActive(false);
@@ -139,9 +139,9 @@ namespace UnityPlayer
 				.Set("secondaryInputField", Make("Dialog Second Entry", panel.transform, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>())
 				.Set("secondaryInputFieldPlaceholderText", Label("Dialog Second Entry Hint", panel.transform))
 				.Set("cancelButton", Press("Cancel", panel.transform, null))
-				.Set("cancelButtonCaptionText", Label("Cancel Caption", panel.transform.Find("Cancel")))
+				.Set("cancelButtonCaptionText", panel.transform.Find("Cancel").GetComponentInChildren<Text>(true))
 				.Set("defaultButton", Press("OK", panel.transform, null))
-				.Set("defaultButtonCaptionText", Label("OK Caption", panel.transform.Find("OK")));
+				.Set("defaultButtonCaptionText", panel.transform.Find("OK").GetComponentInChildren<Text>(true));
 		}
 
 		/// <summary>The end-of-race overlay: the leaderboard's player and team rows, main menu and next match.</summary>
@@ -179,7 +179,7 @@ namespace UnityPlayer
 				.Set("noTeamColor", new Color(0.5f, 0.5f, 0.5f));
 			return overlay
 				.Set("leaderboardPanelGameObject", panel)
-				.Set("backToMainMenuButtonGameObject", Press("Main Menu", overlay.transform, overlay.LoadMainMenu).gameObject)
+				.Set("backToMainMenuButtonGameObject", Press("Back To Main Menu", overlay.transform, overlay.LoadMainMenu).gameObject)
 				.Set("continueToNextMatchButton", Press("Next Match", overlay.transform, overlay.LoadNextMatch));
 		}
 
@@ -214,11 +214,11 @@ namespace UnityPlayer
 			jump.spreadAnimation = Clips(Make("Super Jump Spread", jump.hudAnimation.transform, typeof(Animation)), "Chevron Spread");
 		}
 
-		/// <summary>The team choice: a toggle a team.</summary>
+		/// <summary>The team choice: a toggle a team, one of them on.</summary>
 		static void TeamPicker(Transform hud)
 		{
 			var picker = Make("Team Picker", hud, typeof(RectTransform), typeof(TeamPicker));
-			var panel = Make("Team Picker Panel", picker.transform, typeof(RectTransform));
+			var panel = Make("Team Picker Panel", picker.transform, typeof(RectTransform), typeof(ToggleGroup));
 			picker.GetComponent<TeamPicker>()
 				.Set("rectTransform", picker.GetComponent<RectTransform>())
 				.Set("teamPickerPanelGameObject", panel)
@@ -227,6 +227,7 @@ namespace UnityPlayer
 				{
 					var toggle = Make(team + " Team Toggle", panel.transform, typeof(RectTransform), typeof(Toggle));
 					Label(team + " Team Label", toggle.transform, team);
+					toggle.GetComponent<Toggle>().group = panel.GetComponent<ToggleGroup>();
 					return toggle.GetComponent<Toggle>();
 				}).ToArray())
 				.Set("teamNames", teamNames);
@@ -285,10 +286,11 @@ namespace UnityPlayer
 			return label;
 		}
 
-		/// <summary>A Button named name, under parent, that runs onClick (null: its listeners are added by the game).</summary>
-		static Button Press(string name, Transform parent, UnityAction onClick)
+		/// <summary>A Button named name, with its caption ("NAME Caption", the name unless given), under parent, that runs onClick (null: its listeners are added by the game).</summary>
+		static Button Press(string name, Transform parent, UnityAction onClick, string caption = null)
 		{
 			var button = Make(name, parent, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+			Label(name + " Caption", button.transform, caption ?? name);
 			if (onClick != null)
 				button.onClick.AddListener(onClick);
 			return button;

@@ -24,6 +24,24 @@ namespace UnityPlayer
 			Engine.SceneBuilder = Scenes.Build;
 			Engine.AssetBuilder = Scenes.Asset;
 			Engine.Prefixer = (method, prefix) => weaver.Patch(method, prefix: new HarmonyMethod(prefix));
+			// A host's server that quits ends the hosted server at the next frame, not the program; the quit command ends it.
+			Engine.FixedStepped -= StartHostedServer;
+			Engine.QuitHandler = () =>
+			{
+				if (!Engine.Hosting || quitCommanded)
+					return false;
+				Engine.Post(EndHosting);
+				return true;
+			};
+		}
+
+		static bool quitCommanded;
+
+		/// <summary>-host: the first match scene that loads runs the server scene beside it.</summary>
+		public static void Host()
+		{
+			SceneManager.sceneLoaded += Host;
+			SceneManager.sceneUnloaded += EndHosting;
 		}
 
 		public static int Main(string[] args)
@@ -34,10 +52,7 @@ namespace UnityPlayer
 			Install();
 			Engine.LoadSceneNow("Main Menu");
 			if (args.Contains("-host"))
-			{
-				SceneManager.sceneLoaded += Host;
-				SceneManager.sceneUnloaded += EndHosting;
-			}
+				Host();
 
 			var commands = new BlockingCollection<string>();
 			new Thread(() =>
@@ -69,21 +84,46 @@ namespace UnityPlayer
 			return 0;
 		}
 
-		/// <summary>-host: once the client scene is loaded, the server scene joins it (persistent, after it, so the client's providers are the ones found) and the client joins that server.</summary>
+		/// <summary>-host: the first client scene that loads joins a server of this process; a later one (the rematch) joins where the game says.</summary>
 		static void Host(Scene scene, LoadSceneMode mode)
 		{
-			if (scene.name != "Space Arena Client" || Enumerable.Range(0, SceneManager.sceneCount).Any(i => SceneManager.GetSceneAt(i).name == "Space Arena Server"))
+			if (scene.name != "Space Arena Client")
 				return;
+			SceneManager.sceneLoaded -= Host;
 			StateStore.Set("Join Host", "127.0.0.1");
 			StateStore.Set("Join Port", StateStore.Get("Match Port", 28005));
-			Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
+			Engine.Hosting = true;
+			Engine.FixedStepped += StartHostedServer;
+		}
+
+		/// <summary>Once the client is connecting (its local client is then active before the server's objects start, as on UNet's host), the server scene joins the client's
+		/// (persistent, after it, so the client's providers are the ones found). The server's spectator camera stays off: Space is the local player's jump.</summary>
+		static void StartHostedServer()
+		{
+			if (!NetworkClient.allClients.Any(c => c.serverPort == StateStore.Get("Join Port", 0)))
+				return;
+			Engine.FixedStepped -= StartHostedServer;
+			Engine.Post(() =>
+			{
+				Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
+				Object.FindObjectOfType<CameraCycle>().gameObject.SetActive(false);
+			});
 		}
 
 		/// <summary>The host's server ends when its client leaves the match scene, before the next scene wakes.</summary>
 		static void EndHosting(Scene scene)
 		{
-			if (scene.name != "Space Arena Client")
+			if (scene.name == "Space Arena Client")
+				EndHosting();
+		}
+
+		static void EndHosting()
+		{
+			Engine.FixedStepped -= StartHostedServer;
+			if (!Engine.Hosting)
 				return;
+			Engine.Hosting = false;
+			UnityEngine.Debug.Log("The hosted server ends.");
 			NetworkServer.Shutdown();
 			Engine.UnloadSceneNow("Space Arena Server");
 		}
@@ -126,10 +166,25 @@ namespace UnityPlayer
 				case "mouse":
 				case "axis":
 					return Hold(words[0], argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+				case "tilt":
+					var angles = Numbers(argument, 3);
+					if (angles == null)
+						Console.WriteLine("Usage: tilt X Y Z");
+					else
+						Input.SetGyroAttitude(Quaternion.Euler(angles[0], angles[1], angles[2]));
+					return 0;
+				case "pointer":
+					var at = Numbers(argument, 2);
+					if (at == null)
+						Console.WriteLine("Usage: pointer X Y");
+					else
+						Input.SetMousePosition(new Vector3(at[0] * Screen.width, at[1] * Screen.height, 0f));
+					return 0;
 				case "dump":
 					Console.WriteLine(Dump());
 					return 0;
 				case "quit":
+					quitCommanded = true;
 					Application.Quit();
 					return 0;
 			}
@@ -165,6 +220,17 @@ namespace UnityPlayer
 			else
 				Console.WriteLine("Unknown " + kind + ": " + values[0]);
 			return 0;
+		}
+
+		/// <summary>count numbers, or null.</summary>
+		static float[] Numbers(string argument, int count)
+		{
+			var values = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			var numbers = new float[values.Length];
+			for (var i = 0; i < values.Length; i++)
+				if (!float.TryParse(values[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i]))
+					return null;
+			return numbers.Length == count ? numbers : null;
 		}
 
 		static void Report(bool done, string command, string name)
@@ -221,6 +287,8 @@ namespace UnityPlayer
 			var match = Object.FindObjectOfType<Match>();
 			if (match != null)
 				lines.Add(string.Format("Match phase: {0} ({1} players)", match.Phase, match.PlayerCount));
+			foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.enabled))
+				lines.Add("Camera: " + (camera.GetComponentInParent<Avatar>() == null ? camera.name : camera.GetComponentInParent<Avatar>().GameName + "'s camera"));
 			foreach (var component in Object.FindObjectsOfType<Component>())
 			{
 				if (component is Text)

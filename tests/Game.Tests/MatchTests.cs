@@ -50,14 +50,12 @@ namespace Game.Tests
 			Engine.LoadSceneNow("Main Menu");
 			var port = FreePort();
 			StateStore.Set("Match Port", port);
-			StateStore.Set("Join Host", "127.0.0.1");
-			StateStore.Set("Join Port", port);
 			configure?.Invoke();
 			// A topic the services hold, as "-packid 5 -topicid 12 -skillids 101,102,103" stores it.
 			StateStore.Set("Match Curriculum", new Curriculum(5, "-1", "-1", 12, 101, 102, 103));
 			PlayerPrefs.SetString("VL_GameName 0", gameName);
+			UnityPlayer.Player.Host();
 			Engine.LoadSceneNow("Space Arena Client");
-			Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
 			return port;
 		}
 
@@ -68,7 +66,7 @@ namespace Game.Tests
 		internal static bool Joined(string gameName) { return Match != null && Server.ActiveConnectionsByGameName.ContainsKey(gameName); }
 
 		/// <summary>The room the game service lists on that port, or null.</summary>
-		static GameRoom Listed(int port)
+		internal static GameRoom Listed(int port)
 		{
 			List<GameRoom> rooms = null;
 			UnityEngine.Object.FindObjectOfType<GameService>().RequestGameServers("AdaRacer", VelocityServer.RequiredClientVersion, (count, listed) => rooms = listed.ToList(), message => throw new Exception(message));

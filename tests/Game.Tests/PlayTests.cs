@@ -122,18 +122,17 @@ namespace Game.Tests
 		public void TheTiltSchemeMovesByTheGyroAndJumpsByATapOnItsJumpField()
 		{
 			// The device held level (at the neutral tilt), then tilted forward by 20 degrees more.
-			var level = Quaternion.AngleAxis(-90f, Vector3.right) * Quaternion.Euler(10f, 0f, 180f);
-			Input.SetGyroAttitude(level);
+			Run("tilt 280 0 180");
 			Race("TiltAndTurn");
 			var start = Local.transform.position;
-			Input.SetGyroAttitude(Quaternion.AngleAxis(-90f, Vector3.right) * Quaternion.Euler(30f, 0f, 180f));
+			Run("tilt 300 0 180");
 			Play.Frames(30);
-			Input.SetGyroAttitude(level);
+			Run("tilt 280 0 180");
 			Play.Frames(60);
 			var moved = Local.transform.position - start;
 			Assert.True(moved.z > 2f, "moved " + moved);
 
-			Input.SetMousePosition(new Vector3(Screen.width * 0.25f, Screen.height * 0.5f, 0f));
+			Run("pointer 0.25 0.5");
 			JumpsAndFlies(() => Run("mouse 0"));
 		}
 
@@ -142,15 +141,14 @@ namespace Game.Tests
 		{
 			Race("SlideAndTap");
 			var start = Local.transform.position;
-			Input.SetMousePosition(new Vector3(Screen.width * 0.25f, Screen.height * 0.3f, 0f));
-			Run("mouse 0 0.3");
+			Run("pointer 0.25 0.3", "mouse 0 0.3");
 			Play.Frames(3);
-			Input.SetMousePosition(new Vector3(Screen.width * 0.25f, Screen.height * 0.6f, 0f));
+			Run("pointer 0.25 0.6");
 			Play.Frames(30);
 			var moved = Local.transform.position - start;
 			Assert.True(moved.z > 2f, "moved " + moved);
 
-			Input.SetMousePosition(new Vector3(Screen.width * 0.75f, Screen.height * 0.5f, 0f));
+			Run("pointer 0.75 0.5");
 			JumpsAndFlies(() => Run("mouse 0"));
 		}
 
@@ -170,6 +168,37 @@ namespace Game.Tests
 			Run("key Tab");
 			Play.Frames(3);
 			Assert.Equal(pivot.position, camera.position);
+		}
+
+		[Fact]
+		public void TheHostsTeamPickerShowsHerTeamAndMovesHerToAnotherThatTheServerKeeps()
+		{
+			MatchTests.Host("AdaRacer", () => StateStore.Set("Match Teams", (int)MatchTeams.TeamBased));
+			Play.Until(() => Shown("Current Team") == "You're on team: Blue");
+
+			Run("click Red Team Toggle");
+			Play.Frames(2);
+			Assert.Equal("You're on team: Red", Shown("Current Team"));
+			Assert.Contains("Toggle Blue Team Toggle: off", UnityPlayer.Player.Dump());
+			Assert.Equal("Red", Match.PlayersByName["AdaRacer"].TeamName);
+			Assert.Equal(new[] { "AdaRacer" }, Match.TeamsByName["Red"].PlayerNames);
+			Assert.Empty(Match.TeamsByName["Blue"].PlayerNames);
+		}
+
+		[Fact]
+		public void EscapeDuringPlayOpensTheLeaveDialogWhoseLeaveReturnsToTheHub()
+		{
+			Race();
+			// Her race-progress token, once.
+			Assert.Equal("Player Token (AdaRacer)", Object.FindObjectsOfType<PlayerToken>().Single().name);
+
+			Run("key Escape");
+			Play.Frames(2);
+			Assert.Equal("Leave game early?", Shown("Dialog Heading"));
+			Assert.Equal("Leave", Shown("OK Caption"));
+			Run("click OK");
+			Play.Until(() => UnityPlayer.Player.Dump().Contains("ColliderButton Play Button"));
+			Assert.StartsWith("Scenes: Main Menu" + Environment.NewLine, UnityPlayer.Player.Dump());
 		}
 
 		[Fact]
@@ -198,7 +227,13 @@ namespace Game.Tests
 				Run(string.Format("move GraceSpeed {0} {1} {2}", at.x, at.y, at.z));
 				Run("mouse 0");
 				Play.Frames(2);
+				var announced = 0;
+				Action<LogType, string> logged = (level, text) => announced += text == "[Scoring] AdaRacer gooped GraceSpeed!" ? 1 : 0;
+				Debug.Logged += logged;
 				Play.Until(() => rival.IsGooped);
+				Play.Frames(2);
+				Debug.Logged -= logged;
+				Assert.Equal(1, announced);
 				Assert.Equal("AdaRacer gooped GraceSpeed!", Shown("Message"));
 				Run("mouse 0");
 				Play.Frames(2);

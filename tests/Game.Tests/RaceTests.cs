@@ -10,15 +10,16 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
 	/// <summary>The race on the course as the scene table builds it: this process as the host (the player's -host), input
-	/// commands through the player; the launcher and the play boundary on a dedicated server, whose triggers a host's own
-	/// client turns off.</summary>
+	/// commands through the player; a dedicated server's boundary messages and spectator camera.</summary>
 	[Collection("services")]
 	public class RaceTests : IDisposable
 	{
 		readonly List<NetworkClient> others = new List<NetworkClient>();
+		readonly ServicesStandIn services;
 
 		public RaceTests(ServicesStandIn services)
 		{
+			this.services = services;
 		}
 
 		public void Dispose()
@@ -35,10 +36,10 @@ namespace Game.Tests
 
 		static QuestionController Questions { get { return Object.FindObjectOfType<QuestionController>(); } }
 
-		/// <summary>AdaRacer hosts a match of two laps, alone or with another player of another program, in the starting section behind the line; she races once the countdown is over (the time the game gives its questions to load).</summary>
-		int Race(string other = null)
+		/// <summary>AdaRacer hosts a match of two laps (or as configure stores), alone or with another player of another program, in the starting section behind the line; she races once the countdown is over (the time the game gives its questions to load).</summary>
+		int Race(string other = null, Action configure = null)
 		{
-			var port = Host("AdaRacer", () => StateStore.Set("Match Maximum Players", other == null ? 1 : 2));
+			var port = Host("AdaRacer", () => { StateStore.Set("Match Maximum Players", other == null ? 1 : 2); configure?.Invoke(); });
 			if (other != null)
 				Admit(port, other);
 			Play.Until(() => MatchTests.Match != null && MatchTests.Match.Phase == MatchPhase.Countdown);
@@ -254,21 +255,46 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheLauncherLaunchesAPlayerOnADedicatedServer()
+		public void TheLauncherLaunchesTheHostsPlayerOntoTheFarLanding()
+		{
+			Race();
+			var launched = new List<Avatar>();
+			Object.FindObjectOfType<Launcher>().LaunchedPlayer += (sender, e) => launched.Add(e.LaunchedAvatar);
+			var landed = false;
+			Object.FindObjectsOfType<JetPackSectionLanding>().Single(l => l.name == "Completion Landing").PlayerLanded += (sender, e) => landed |= e.Suit == Suit;
+
+			MoveTo(0f, 1f, 118f);
+			Assert.Equal(Racer, launched.First());
+			// Toward the trajectory guide, back over the course.
+			Assert.True(Racer.GetComponent<CharacterMovement>().Velocity.z < -20f);
+			Play.Until(() => landed);
+		}
+
+		[Fact]
+		public void LeavingThePlayBoundaryRegressesTheHostsPlayerAfterItsCountdown()
+		{
+			Race();
+			MoveTo(30f, 1f, 50f);
+			Play.Frames(10, 0.1f);
+			Assert.StartsWith("Turn back or be teleported back to base in: 00:0", UnityPlayer.Player.Dump().Split('\n').Single(line => line.StartsWith("Text Play Boundary Text: ")).Substring(25));
+			Assert.Equal(30f, Racer.transform.position.x);
+			Play.Frames(25, 0.1f);
+			// Back at the exit checkpoint of her section, the starting one.
+			Assert.Equal(Ahead + 110f, Racer.transform.position.z, 0);
+		}
+
+		[Fact]
+		public void SpaceCyclesADedicatedServersSpectatorCameraToAJoinedPlayersCamera()
 		{
 			var port = FreePort();
 			CommandLineTests.StartWith("-batchmode", "-dedserver", "-port", port.ToString());
 			Admit(port, "AdaRacer");
-			var launched = new List<Avatar>();
-			Object.FindObjectOfType<Launcher>().LaunchedPlayer += (sender, e) => launched.Add(e.LaunchedAvatar);
+			Assert.Contains("Camera: Spectator Camera", UnityPlayer.Player.Dump());
 
-			UnityPlayer.Player.Run("move AdaRacer 0 1 218");
-			Play.Frames(5);
-			Assert.Equal(Racer, launched.First());
-			// Toward the trajectory guide, back over the course at 45 degrees.
-			var velocity = Racer.GetComponent<CharacterMovement>().Velocity;
-			Assert.Equal(35f, velocity.magnitude, 3);
-			Assert.Equal(velocity.y, -velocity.z, 3);
+			UnityPlayer.Player.Run("key Space");
+			Play.Frames(2);
+			Assert.Contains("Camera: AdaRacer's camera", UnityPlayer.Player.Dump());
+			Assert.DoesNotContain("Camera: Spectator Camera", UnityPlayer.Player.Dump());
 		}
 
 		[Fact]
@@ -306,7 +332,7 @@ namespace Game.Tests
 			Assert.Contains(Suit, Section<LauncherSection>().CurrentPlayers);
 			Assert.Equal(1, MatchTests.Match.GetLapCount("AdaRacer"));
 
-			// The launch (off on a host) lands her on the finish line: two laps, and GraceSpeed beaten over both.
+			// The launch lands her on the finish line: two laps, and GraceSpeed beaten over both.
 			MoveTo(0f, 1f, -8f);
 			Assert.Equal(2, MatchTests.Match.GetLapCount("AdaRacer"));
 			Assert.Equal(4 * 10 + 2 * 1 * 10, MatchTests.Match.GetPlayerScore("AdaRacer"));
@@ -325,6 +351,44 @@ namespace Game.Tests
 			Assert.Equal(60, saved.GameScore);
 			Assert.Equal(4, saved.QuestionReports.Count);
 			Assert.Single(PlayerPrefsX.GetStringArray("VL_UnsentGameReports", "|", new string[0]));
+		}
+
+		[Fact]
+		public void ASoloHostsFinishShowsTheLeaderboardEndsTheHostedServerAndBackToMainMenuReturnsToTheHub()
+		{
+			Race(configure: () => StateStore.Set("Match Laps", 1));
+			AskedAt(4f);
+			Answer(true);
+
+			// Her one lap is the whole race: the board and its button show by themselves.
+			Assert.Equal(MatchPhase.Over, MatchTests.Match.Phase);
+			Assert.Contains("Text Player 1 Name: AdaRacer", UnityPlayer.Player.Dump());
+			Assert.Contains("Button Back To Main Menu", UnityPlayer.Player.Dump());
+			// Her client left; the server's no-players rule ends the hosted server, not the program.
+			Play.Until(() => !Engine.Hosting);
+			Assert.False(Engine.QuitRequested);
+			Assert.DoesNotContain("Space Arena Server", UnityPlayer.Player.Dump());
+
+			UnityPlayer.Player.Run("click Back To Main Menu");
+			Play.Until(() => UnityPlayer.Player.Dump().Contains("ColliderButton Play Button"));
+			Assert.StartsWith("Scenes: Main Menu" + Environment.NewLine, UnityPlayer.Player.Dump());
+		}
+
+		[Fact]
+		public void NextMatchJoinsTheRematchServerThatTheGameAskedFor()
+		{
+			Race(configure: () => { StateStore.Set("Match Laps", 1); StateStore.Set("Rematch Automatically", true); });
+			AskedAt(4f);
+			Answer(true);
+			Play.Until(() => UnityPlayer.Player.Dump().Contains("Button Next Match"), 60f);
+			var rematch = MatchTests.Match.RematchPort;
+
+			UnityPlayer.Player.Run("click Next Match");
+			Play.Frames(2);
+			Play.Until(() => Listed(rematch)?.clientNames == "AdaRacer", 60f);
+			Assert.Equal(rematch, StateStore.Get("Join Port", 0));
+			Assert.StartsWith("Scenes: Space Arena Client" + Environment.NewLine, UnityPlayer.Player.Dump());
+			System.Diagnostics.Process.GetProcessById(services.ServerPids[rematch]).Kill(true);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
 	public sealed class NetworkIdentity : MonoBehaviour
 	{
 		[NonSerialized] internal NetworkInstanceId netIdValue;
-		[NonSerialized] internal bool server, client, localPlayer, destroyNotified;
+		[NonSerialized] internal bool server, client, clientStarted, localPlayer, destroyNotified;
 		[NonSerialized] internal NetworkConnection owner, toServer;
 		[NonSerialized] internal short controllerId = -1;
 
@@ -41,10 +41,10 @@ namespace UnityEngine.Networking
 		/// <summary>This process's client shares the object: OnStartClient, once.</summary>
 		internal void StartClient(NetworkConnection connectionToServer)
 		{
-			if (client)
+			toServer = connectionToServer ?? toServer;
+			if (clientStarted)
 				return;
-			client = true;
-			toServer = connectionToServer;
+			client = clientStarted = true;
 			ForEach(b => b.OnStartClient(), "OnStartClient");
 		}
 

@@ -71,13 +71,14 @@ namespace UnityEngine.Networking
 				{
 					error = NetworkError.DNSFailure;
 				}
-				for (var i = 0; address != null && i < Math.Max(1, (int)config.MaxConnectionAttempt) && current == attempt; i++)
+				// A refused attempt is tried again a tenth of a second later, until the time is up.
+				var deadline = Environment.TickCount + (int)config.ConnectTimeout * Math.Max(1, (int)config.MaxConnectionAttempt);
+				while (address != null && current == attempt)
 				{
-					var started = Environment.TickCount;
 					var candidate = new TcpClient(address.AddressFamily);
 					try
 					{
-						if (candidate.ConnectAsync(address, serverPort).Wait((int)config.ConnectTimeout))
+						if (candidate.ConnectAsync(address, serverPort).Wait((int)Math.Min(config.ConnectTimeout, Math.Max(1, deadline - Environment.TickCount))))
 						{
 							tcp = candidate;
 							break;
@@ -87,9 +88,9 @@ namespace UnityEngine.Networking
 					{
 					}
 					candidate.Close();
-					var left = (int)config.ConnectTimeout - (Environment.TickCount - started);
-					if (left > 0)
-						Thread.Sleep(left);
+					if (deadline - Environment.TickCount <= 0)
+						break;
+					Thread.Sleep(100);
 				}
 				if (tcp == null && error == NetworkError.Ok)
 					error = NetworkError.Timeout;

@@ -166,10 +166,12 @@ namespace UnityEngine.Networking
 			identity.netIdValue = new NetworkInstanceId(++lastNetId);
 			identity.server = true;
 			spawned[identity.netIdValue.Value] = identity;
-			identity.ForEach(b => b.OnStartServer(), "OnStartServer");
+			// With its local client active (ready, or a host's from its start), the object is a client already as its OnStartServer runs.
 			var client = LocalReadyClient();
-			if (client != null)
-				identity.StartClient(client.connection);
+			identity.client = client != null || Engine.Hosting;
+			identity.ForEach(b => b.OnStartServer(), "OnStartServer");
+			if (identity.client)
+				identity.StartClient(client == null ? null : client.connection);
 			if (identity.owner == null)
 				identity.ForEach(b => b.OnStartAuthority(), "OnStartAuthority");
 		}
