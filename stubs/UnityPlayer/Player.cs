@@ -279,7 +279,7 @@ namespace UnityPlayer
 				avatar.transform.position = new Vector3(x, y, z);
 		}
 
-		/// <summary>What the game shows: the loaded scenes, the match phase, and every active Text, Button, Toggle, InputField, Slider and 3D menu button.</summary>
+		/// <summary>What the game shows: the loaded scenes, the match phase, the avatars' places, the enabled cameras, and every active Text, Button, Toggle, InputField, Slider and 3D menu button.</summary>
 		public static string Dump()
 		{
 			var scenes = Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name);
@@ -287,6 +287,8 @@ namespace UnityPlayer
 			var match = Object.FindObjectOfType<Match>();
 			if (match != null)
 				lines.Add(string.Format("Match phase: {0} ({1} players)", match.Phase, match.PlayerCount));
+			foreach (var avatar in Object.FindObjectsOfType<Avatar>())
+				lines.Add(string.Format(CultureInfo.InvariantCulture, "Avatar {0} at {1:F1} {2:F1} {3:F1}", avatar.GameName, avatar.transform.position.x, avatar.transform.position.y, avatar.transform.position.z));
 			foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.enabled))
 				lines.Add("Camera: " + (camera.GetComponentInParent<Avatar>() == null ? camera.name : camera.GetComponentInParent<Avatar>().GameName + "'s camera"));
 			foreach (var component in Object.FindObjectsOfType<Component>())
