@@ -436,8 +436,8 @@ using System.Xml.Linq;
             equippedRewards.Add(previewSpaceSuit);
 
             // The suit name becomes an identifier by prefixing it and turning spaces into
-            // underscores. Example: "Blue Star" gives "Spacesuit_Blue_Star". previewSpaceSuit must
-            // be set.
+            // underscores. Example: "Female Sporty" gives "Spacesuit_Female_Sporty".
+            // previewSpaceSuit must be set.
             playerProfile.Suit = "Spacesuit_" + previewSpaceSuit.Name.Replace(" ", "_");
             saveBuyButtonText.text = "Saving...";
 

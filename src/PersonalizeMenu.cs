@@ -316,7 +316,7 @@ public class PersonalizeMenu : MonoBehaviour, IMenu
                 missingOptions.Add(baseKit.Shirt);
 
             // The first equipped spacesuit's name, spaces turned to underscores, forms the suit
-            // key: "Blue Star" becomes "Spacesuit_Blue_Star".
+            // key: "Female Sporty" becomes "Spacesuit_Female_Sporty" (model, then skin).
             string suitCode = equippedRewards.Where((r) => r.Category == RewardCategory.Spacesuit).Select((r) => r.Name).FirstOrDefault();
             if (!string.IsNullOrEmpty(suitCode))
             {

@@ -48,6 +48,13 @@ namespace Game.Tests
 		{
 			Play.Fresh();
 			Engine.LoadSceneNow("Main Menu");
+			PlayerPrefs.SetString("VL_GameName 0", gameName);
+			return HostFromTheMenus(configure);
+		}
+
+		/// <summary>The client scene loaded from the menus, with the server scene beside it, and the client (its profile's player) joins that server. Answers the server's port.</summary>
+		internal static int HostFromTheMenus(Action configure = null)
+		{
 			var port = FreePort();
 			StateStore.Set("Match Port", port);
 			StateStore.Set("Join Host", "127.0.0.1");
@@ -55,7 +62,6 @@ namespace Game.Tests
 			configure?.Invoke();
 			// A topic the services hold, as "-packid 5 -topicid 12 -skillids 101,102,103" stores it.
 			StateStore.Set("Match Curriculum", new Curriculum(5, "-1", "-1", 12, 101, 102, 103));
-			PlayerPrefs.SetString("VL_GameName 0", gameName);
 			Engine.LoadSceneNow("Space Arena Client");
 			Engine.LoadSceneNow("Space Arena Server", LoadSceneMode.Additive, true);
 			return port;

@@ -101,6 +101,17 @@ namespace Game.Tests
 			Assert.StartsWith("o=@|", answer);
 		}
 
+		/// <summary>The player wears the first preset and that suit, as saved before.</summary>
+		static void Wear(string gameName, int suit)
+		{
+			var rewards = RewardsService.rewardsService;
+			var preset = (PresetReward)rewards.GetReward(3434);
+			string worn = null;
+			rewards.SaveEquippedRewards(gameName, new Reward[] { preset.Background, preset.Ear, preset.Extra, preset.Eye, preset.Hair, preset.Head, preset.Mouth,
+				preset.Nose, preset.Shirt, rewards.GetReward(suit) }, text => worn = text, message => throw new Exception(message));
+			Play.Until(() => worn != null);
+		}
+
 		static bool InScene(string scene) { return SceneManager.GetActiveScene().name == scene; }
 
 		[Fact]
@@ -317,13 +328,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnAppearanceItemBoughtIsSavedAndLowersTheBalance()
 		{
-			// Ada wears the first preset and the dark suit, as saved before.
-			var rewards = RewardsService.rewardsService;
-			var preset = (PresetReward)rewards.GetReward(3434);
-			string worn = null;
-			rewards.SaveEquippedRewards("AdaRacer", new Reward[] { preset.Background, preset.Ear, preset.Extra, preset.Eye, preset.Hair, preset.Head, preset.Mouth,
-				preset.Nose, preset.Shirt, rewards.GetReward(3760) }, text => worn = text, message => throw new Exception(message));
-			Play.Until(() => worn != null);
+			Wear("AdaRacer", 3760);
 			SignIn("ada", "ada12345");
 			Point("Personalize Button");
 			Point("Appearance Button");
@@ -338,9 +343,22 @@ namespace Game.Tests
 			Assert.Equal(balance - 30, Profile.TokenBalance);
 
 			List<Reward> saved = null;
-			rewards.RequestEquippedRewards("AdaRacer", rewards => saved = rewards, e => throw e);
+			RewardsService.rewardsService.RequestEquippedRewards("AdaRacer", rewards => saved = rewards, e => throw e);
 			Play.Until(() => saved != null);
 			Assert.Contains(3761, saved.Select(reward => reward.RewardId));
+		}
+
+		[Fact]
+		public void TheSuitWornBuildsTheSignedInPlayersAvatarInHerMatch()
+		{
+			// As the main menu first asks for her rewards, her suit is named after the manifest's name of the suit she wears.
+			Wear("GraceSpeed", 3756);
+			SignIn("grace", "grace123");
+			MatchTests.HostFromTheMenus();
+			Play.Until(() => MatchTests.Joined("GraceSpeed"));
+			var avatar = MatchTests.Match.LocalPlayer.Avatar;
+			Assert.Equal(new[] { "Female", "Classic" }, new[] { avatar.ModelName, avatar.SkinName });
+			Assert.NotNull(avatar.AvatarModel);
 		}
 
 		[Fact]
