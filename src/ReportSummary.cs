@@ -65,11 +65,11 @@ public class ReportSummary : MonoBehaviour {
 			PlayerPrefs.DeleteKey("VL_UnfinishedGameReport");
 		} else {
 			// complete reports are stored in a string array in playerprefs
-			List<string> existingGameReports = PlayerPrefsX.GetStringArray("VL_GameReports").ToList();
+			List<string> existingGameReports = PlayerPrefsX.GetStringArray("VL_GameReports", "|").ToList();
 			// Reports are matched by their ToString text, so only an entry whose serialized text
 			// is identical is removed.
 			existingGameReports.Remove(gameReport.ToString());
-			PlayerPrefsX.SetStringArray("VL_GameReports", existingGameReports.ToArray());
+			PlayerPrefsX.SetStringArray("VL_GameReports", existingGameReports.ToArray(), "|");
 		}
 		// Writes the change to disk at once so the report does not come back after a crash.
 		PlayerPrefs.Save();

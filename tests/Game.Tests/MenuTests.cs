@@ -112,6 +112,13 @@ namespace Game.Tests
 			Play.Until(() => worn != null);
 		}
 
+		/// <summary>The review list's report buttons, in their order.</summary>
+		static string[] ReportButtons()
+		{
+			return Object.FindObjectsOfType<Button>().Where(button => button.name.StartsWith("Report Button for Match"))
+				.OrderBy(button => button.transform.GetSiblingIndex()).Select(button => button.name).ToArray();
+		}
+
 		static bool InScene(string scene) { return SceneManager.GetActiveScene().name == scene; }
 
 		[Fact]
@@ -259,9 +266,7 @@ namespace Game.Tests
 
 			SignIn("ada", "ada12345");
 			Point("Review Button");
-			var buttons = Object.FindObjectsOfType<Button>().Where(button => button.name.StartsWith("Report Button for Match"))
-				.OrderBy(button => button.transform.GetSiblingIndex()).Select(button => button.name).ToArray();
-			Assert.Equal(new[] { "Report Button for Match 78 on " + start.AddDays(1), "Report Button for Match 77 on " + start }, buttons);
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start.AddDays(1), "Report Button for Match 77 on " + start }, ReportButtons());
 
 			Click("Report Button for Match 77 on " + start);
 			Play.Until(() => Shown<Text>("Questions Answered"));
@@ -270,6 +275,24 @@ namespace Game.Tests
 			Assert.Equal(new[] { "01", "02" }, wrong.Select(presenter => presenter.name));
 			Assert.Equal(new[] { 5001, 5003 }, wrong.Select(presenter => presenter.questionReport.QuestionID));
 			Assert.All(wrong, presenter => Assert.Equal(300, presenter.questionImage.texture.height));
+		}
+
+		[Fact]
+		public void ADeletedReportLeavesTheListAndStaysGoneAfterARestart()
+		{
+			var start = new DateTime(2026, 12, 1, 9, 30, 0);
+			var reports = new[] { 77, 78 }.Select(match => new GameReport("AdaRacer", 1001, 60, match, start, TimeSpan.FromSeconds(40), true, new QuestionReport[0], new ScoreReport[0]));
+			PlayerPrefsX.SetStringArray("VL_GameReports", reports.Select(report => report.ToString()).ToArray(), "|");
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Click("Report Button for Match 77 on " + start);
+			Click("Delete Report Button");
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start }, ReportButtons());
+
+			Restart();
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start }, ReportButtons());
 		}
 
 		[Fact]
