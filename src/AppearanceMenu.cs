@@ -407,6 +407,7 @@ using System.Xml.Linq;
                     // The equipped set is saved only after a successful purchase. On failure it is
                     // only logged, and the button stays disabled with "Buying...".
                     playerProfile.TokenBalance -= rewardPurchaseDictionary.Sum(pair => pair.Value * pair.Key.TokenPrice);
+                    playerProfile.OwnedRewardIds = playerProfile.OwnedRewardIds.Concat(rewardPurchaseDictionary.Select(pair => new KeyValuePair<int, int>(pair.Key.RewardId, pair.Value))).ToList();
                     SaveEquippedRewards();
 
                 },

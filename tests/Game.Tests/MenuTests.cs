@@ -365,6 +365,16 @@ namespace Game.Tests
 			Play.Until(() => Profile.EquippedRewardIds.Contains(3761));
 			Assert.Equal(balance - 30, Profile.TokenBalance);
 
+			// Bought once, it is owned: worn again after another suit, it is only saved.
+			Click("3760");
+			Click("Save Buy Button");
+			Play.Until(() => Profile.EquippedRewardIds.Contains(3760));
+			Click("3761");
+			Assert.Equal("Save", TextOf("Save Buy Button Label"));
+			Click("Save Buy Button");
+			Play.Until(() => Profile.EquippedRewardIds.Contains(3761));
+			Assert.Equal(balance - 30, Profile.TokenBalance);
+
 			List<Reward> saved = null;
 			RewardsService.rewardsService.RequestEquippedRewards("AdaRacer", rewards => saved = rewards, e => throw e);
 			Play.Until(() => saved != null);
