@@ -331,8 +331,8 @@ public abstract class GameService :
 			responseText => {
 				// The service returns errors inside a normal response, prefixed "o=$", with the
 				// code in field 1 and a message in field 2. Only transport failures reach errback
-				// directly.
-				if(responseText.StartsWith("o=$")) {
+				// directly. A refused profile update goes to its callback, which shows the refusal.
+				if(responseText.StartsWith("o=$") && command != GameServiceCommand.UpdatePlayer) {
 
 					var components = responseText.Split(new [] { "|" }, StringSplitOptions.None);
 					errback("Command {0} ({1}) failed at {2} game service with {3} ({4}).\n[URL] {5}\n[Request] {6}\n[Response] {7}"

@@ -418,13 +418,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheProfileEditIsSentToTheGameService()
+		public void TheProfileEditIsSentToTheGameServiceWhichRefusesAShortGameName()
 		{
 			SignIn("alan", "alan1234");
 			Point("Personalize Button");
 			Point("Appearance Button");
 			Click("Edit Profile Button");
 			Assert.Equal("AlanAdmin", Widget<InputField>("GameName").text);
+			Type("GameName", "Al1");
+			Type("OldPassword", "alan1234");
+			Click("Save Profile Button");
+			Play.Until(() => Shown<Text>("Modal Heading"));
+			Assert.Equal("GameName too short!", TextOf("Modal Heading"));
+			Click("Modal Default Button");
 			Type("GameName", "AlanTuring");
 			Type("Email", "alan@turing.example");
 			Assert.False(Widget<Button>("Save Profile Button").IsInteractable());
