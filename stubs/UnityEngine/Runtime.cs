@@ -90,10 +90,10 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		static int level = 3;
-		public static string[] names { get { return Enum.GetNames(typeof(QualityLevel)); } }
+		// The game's levels: the balancer steps between 1 and 6.
+		public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic", "Ultra" }; } }
 		public static int GetQualityLevel() { return level; }
 		public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

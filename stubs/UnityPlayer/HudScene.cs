@@ -69,6 +69,7 @@ namespace UnityPlayer
 			TravelOverlays(hud);
 			TeamPicker(hud);
 			Tutorial(hud, leaderboard);
+			Performance(hud);
 		}
 
 		/// <summary>The avatar's combat power-ups (the HUD's buttons use them): the goop soaker it holds, the freeze and boost mines it lays, its cloak.</summary>

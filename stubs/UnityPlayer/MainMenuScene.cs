@@ -58,6 +58,7 @@ namespace UnityPlayer
 			PowerUpsScene(powerUps, personalize);
 			ControlsScene(controls, personalize);
 			ModalScene(modal);
+			Performance(canvas);
 		}
 
 		static void IntroductionScene(GameObject rings, MainMenu main, AuthenticationMenu authentication)

@@ -348,5 +348,29 @@ namespace Game.Tests
 			Run("key Space");
 			Play.Until(() => lesson.IsPlaying("Keyboard Controls Finished"));
 		}
+
+		[Fact]
+		public void TheFrameRateShowsInTheMenusAndInTheMatchAndTheBalancerLogsIt()
+		{
+			var rates = new List<string>();
+			Action<LogType, string> logged = (level, text) => { if (text.StartsWith("Framerate is ")) rates.Add(text); };
+			Debug.Logged += logged;
+			try
+			{
+				// Frames of a thirtieth, neither fast nor slow enough to change the quality, past the balancer's first sample (15 s).
+				Play.Fresh();
+				Engine.LoadSceneNow("Main Menu");
+				Play.Frames(16 * 30, 1f / 30f);
+				Assert.EndsWith("; 30.00 FPS; L: Unavailable", Shown("FPS Text"));
+				MatchTests.Host("AdaRacer");
+				Play.Frames(16 * 30, 1f / 30f);
+				Assert.EndsWith("; 30.00 FPS; L: Unavailable", Shown("FPS Text"));
+			}
+			finally
+			{
+				Debug.Logged -= logged;
+			}
+			Assert.Equal(2, rates.Count);
+		}
 	}
 }
