@@ -407,6 +407,7 @@ using System.Xml.Linq;
                     // The equipped set is saved only after a successful purchase. On failure it is
                     // only logged, and the button stays disabled with "Buying...".
                     playerProfile.TokenBalance -= rewardPurchaseDictionary.Sum(pair => pair.Value * pair.Key.TokenPrice);
+                    playerProfile.OwnedRewardIds = playerProfile.OwnedRewardIds.Concat(rewardPurchaseDictionary.Select(pair => new KeyValuePair<int, int>(pair.Key.RewardId, pair.Value))).ToList();
                     SaveEquippedRewards();
 
                 },
@@ -436,8 +437,8 @@ using System.Xml.Linq;
             equippedRewards.Add(previewSpaceSuit);
 
             // The suit name becomes an identifier by prefixing it and turning spaces into
-            // underscores. Example: "Blue Star" gives "Spacesuit_Blue_Star". previewSpaceSuit must
-            // be set.
+            // underscores. Example: "Female Sporty" gives "Spacesuit_Female_Sporty".
+            // previewSpaceSuit must be set.
             playerProfile.Suit = "Spacesuit_" + previewSpaceSuit.Name.Replace(" ", "_");
             saveBuyButtonText.text = "Saving...";
 

@@ -101,6 +101,24 @@ namespace Game.Tests
 			Assert.StartsWith("o=@|", answer);
 		}
 
+		/// <summary>The player wears the first preset and that suit, as saved before.</summary>
+		static void Wear(string gameName, int suit)
+		{
+			var rewards = RewardsService.rewardsService;
+			var preset = (PresetReward)rewards.GetReward(3434);
+			string worn = null;
+			rewards.SaveEquippedRewards(gameName, new Reward[] { preset.Background, preset.Ear, preset.Extra, preset.Eye, preset.Hair, preset.Head, preset.Mouth,
+				preset.Nose, preset.Shirt, rewards.GetReward(suit) }, text => worn = text, message => throw new Exception(message));
+			Play.Until(() => worn != null);
+		}
+
+		/// <summary>The review list's report buttons, in their order.</summary>
+		static string[] ReportButtons()
+		{
+			return Object.FindObjectsOfType<Button>().Where(button => button.name.StartsWith("Report Button for Match"))
+				.OrderBy(button => button.transform.GetSiblingIndex()).Select(button => button.name).ToArray();
+		}
+
 		static bool InScene(string scene) { return SceneManager.GetActiveScene().name == scene; }
 
 		[Fact]
@@ -248,9 +266,7 @@ namespace Game.Tests
 
 			SignIn("ada", "ada12345");
 			Point("Review Button");
-			var buttons = Object.FindObjectsOfType<Button>().Where(button => button.name.StartsWith("Report Button for Match"))
-				.OrderBy(button => button.transform.GetSiblingIndex()).Select(button => button.name).ToArray();
-			Assert.Equal(new[] { "Report Button for Match 78 on " + start.AddDays(1), "Report Button for Match 77 on " + start }, buttons);
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start.AddDays(1), "Report Button for Match 77 on " + start }, ReportButtons());
 
 			Click("Report Button for Match 77 on " + start);
 			Play.Until(() => Shown<Text>("Questions Answered"));
@@ -259,6 +275,24 @@ namespace Game.Tests
 			Assert.Equal(new[] { "01", "02" }, wrong.Select(presenter => presenter.name));
 			Assert.Equal(new[] { 5001, 5003 }, wrong.Select(presenter => presenter.questionReport.QuestionID));
 			Assert.All(wrong, presenter => Assert.Equal(300, presenter.questionImage.texture.height));
+		}
+
+		[Fact]
+		public void ADeletedReportLeavesTheListAndStaysGoneAfterARestart()
+		{
+			var start = new DateTime(2026, 12, 1, 9, 30, 0);
+			var reports = new[] { 77, 78 }.Select(match => new GameReport("AdaRacer", 1001, 60, match, start, TimeSpan.FromSeconds(40), true, new QuestionReport[0], new ScoreReport[0]));
+			PlayerPrefsX.SetStringArray("VL_GameReports", reports.Select(report => report.ToString()).ToArray(), "|");
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Click("Report Button for Match 77 on " + start);
+			Click("Delete Report Button");
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start }, ReportButtons());
+
+			Restart();
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Assert.Equal(new[] { "Report Button for Match 78 on " + start }, ReportButtons());
 		}
 
 		[Fact]
@@ -317,13 +351,7 @@ namespace Game.Tests
 		[Fact]
 		public void AnAppearanceItemBoughtIsSavedAndLowersTheBalance()
 		{
-			// Ada wears the first preset and the dark suit, as saved before.
-			var rewards = RewardsService.rewardsService;
-			var preset = (PresetReward)rewards.GetReward(3434);
-			string worn = null;
-			rewards.SaveEquippedRewards("AdaRacer", new Reward[] { preset.Background, preset.Ear, preset.Extra, preset.Eye, preset.Hair, preset.Head, preset.Mouth,
-				preset.Nose, preset.Shirt, rewards.GetReward(3760) }, text => worn = text, message => throw new Exception(message));
-			Play.Until(() => worn != null);
+			Wear("AdaRacer", 3760);
 			SignIn("ada", "ada12345");
 			Point("Personalize Button");
 			Point("Appearance Button");
@@ -337,10 +365,33 @@ namespace Game.Tests
 			Play.Until(() => Profile.EquippedRewardIds.Contains(3761));
 			Assert.Equal(balance - 30, Profile.TokenBalance);
 
+			// Bought once, it is owned: worn again after another suit, it is only saved.
+			Click("3760");
+			Click("Save Buy Button");
+			Play.Until(() => Profile.EquippedRewardIds.Contains(3760));
+			Click("3761");
+			Assert.Equal("Save", TextOf("Save Buy Button Label"));
+			Click("Save Buy Button");
+			Play.Until(() => Profile.EquippedRewardIds.Contains(3761));
+			Assert.Equal(balance - 30, Profile.TokenBalance);
+
 			List<Reward> saved = null;
-			rewards.RequestEquippedRewards("AdaRacer", rewards => saved = rewards, e => throw e);
+			RewardsService.rewardsService.RequestEquippedRewards("AdaRacer", rewards => saved = rewards, e => throw e);
 			Play.Until(() => saved != null);
 			Assert.Contains(3761, saved.Select(reward => reward.RewardId));
+		}
+
+		[Fact]
+		public void TheSuitWornBuildsTheSignedInPlayersAvatarInHerMatch()
+		{
+			// As the main menu first asks for her rewards, her suit is named after the manifest's name of the suit she wears.
+			Wear("GraceSpeed", 3756);
+			SignIn("grace", "grace123");
+			MatchTests.HostFromTheMenus();
+			Play.Until(() => MatchTests.Joined("GraceSpeed"));
+			var avatar = MatchTests.Match.LocalPlayer.Avatar;
+			Assert.Equal(new[] { "Female", "Classic" }, new[] { avatar.ModelName, avatar.SkinName });
+			Assert.NotNull(avatar.AvatarModel);
 		}
 
 		[Fact]
@@ -367,13 +418,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheProfileEditIsSentToTheGameService()
+		public void TheProfileEditIsSentToTheGameServiceWhichRefusesAShortGameName()
 		{
 			SignIn("alan", "alan1234");
 			Point("Personalize Button");
 			Point("Appearance Button");
 			Click("Edit Profile Button");
 			Assert.Equal("AlanAdmin", Widget<InputField>("GameName").text);
+			Type("GameName", "Al1");
+			Type("OldPassword", "alan1234");
+			Click("Save Profile Button");
+			Play.Until(() => Shown<Text>("Modal Heading"));
+			Assert.Equal("GameName too short!", TextOf("Modal Heading"));
+			Click("Modal Default Button");
 			Type("GameName", "AlanTuring");
 			Type("Email", "alan@turing.example");
 			Assert.False(Widget<Button>("Save Profile Button").IsInteractable());
