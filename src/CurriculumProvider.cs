@@ -47,6 +47,11 @@ public class CurriculumProvider : MonoBehaviour {
             yield return null;
         }
 
+        if (!string.IsNullOrEmpty(request.error)) {
+            Debug.LogError(string.Format("Error loading topic XML at {0}:\n{1}", request.url, request.error));
+            yield break;
+        }
+
         var questions = CurriculumProvider.ParseTopic(XDocument.Parse(request.text), packID);
         // A skill ID of -1 means every skill in the topic is included.
         bool includeAllSkills = skillIds.Contains(-1);
@@ -55,10 +60,10 @@ public class CurriculumProvider : MonoBehaviour {
             .Select(item => item.Value)
             .Where(question => includeAllSkills || skillIds.Contains(question.skillID))
             .ToList();
+        this.usedQuestions.Clear();
 
-        // Next(-1, 1) returns only -1 or 0, so this comparer only roughly shuffles the order
-        // rather than giving a uniform shuffle.
-        this.unusedQuestions.Sort((x, y) => this.random.Next(-1, 1));
+        // Each question is given one random key to be ordered by, which shuffles the order.
+        this.unusedQuestions = this.unusedQuestions.OrderBy(question => this.random.Next()).ToList();
         // onLoad runs only after unusedQuestions has been replaced with the newly loaded
         // questions.
         onLoad();
@@ -293,12 +298,12 @@ public class CurriculumProvider : MonoBehaviour {
         {
             var journalElement = pagesElements.First();
             var pageElements = journalElement.Descendants("p").Select(element =>
-            new KeyValuePair<string, string>(
-            element.Attribute("PageNumber").Value,
+            new KeyValuePair<int, string>(
+            int.Parse(element.Attribute("PageNumber").Value),
             string.Format(CurriculumProvider.JournalTextureUrlFormat, packID, element.Attribute("JournalImage").Value)));
-            // Pages are sorted by PageNumber as strings, so "10" sorts before "2". A duplicate
+            // Pages are sorted by PageNumber as numbers, so page 2 comes before page 10. A duplicate
             // page number throws.
-            var sorted = new SortedDictionary<string, string>();
+            var sorted = new SortedDictionary<int, string>();
             foreach (var pair in pageElements)
             {
                 sorted.Add(pair.Key, pair.Value);

@@ -187,6 +187,7 @@ public class QuestionReport {
 			yield return null;
 		}
 		request.LoadImageIntoTexture(targetTexture);
+		request.Dispose();
 		onLoad();
 	}
 

@@ -197,7 +197,11 @@ public struct RemoteMultipleChoiceQuestion {
 		loadingBehavior.RequestTexture(
 			new WWW(questionURL), question.question,
 			texture => awaitedTextureCount --,
-			errorMessage => Debug.LogError(string.Format("Error loading question image at {0}:\n{1}", questionURL, errorMessage))
+			errorMessage => {
+				// A failed question image also counts as finished, so onLoad still runs.
+				awaitedTextureCount --;
+				Debug.LogError(string.Format("Error loading question image at {0}:\n{1}", questionURL, errorMessage));
+			}
 		);
 		for (int i = 0; i < choicePaths.Length; i ++) {
 			string answerURL = choicePaths[i].Append(answerPathSuffix);

@@ -126,5 +126,53 @@ namespace Game.Tests
 			Assert.Equal(provider.GetQuestionHeight(false), question.Value.question.height);
 			Assert.All(question.Value.answers, answer => Assert.Equal(provider.GetAnswerHeight(false), answer.height));
 		}
+
+		[Fact]
+		public void ANewTopicsOwnQuestionsAreAskedAQuestionWithoutItsImageLoadsAndAMissingTopicIsReported()
+		{
+			var provider = UnityEngine.Object.FindObjectOfType<CurriculumProvider>();
+			var loaded = false;
+			provider.RequestQuestions(5, 12, new[] { 101 }, () => loaded = true);
+			Play.Until(() => loaded);
+			provider.RandomQuestion();
+			loaded = false;
+			provider.RequestQuestions(5, 12, new[] { 102 }, () => loaded = true);
+			Play.Until(() => loaded);
+			var asked = Enumerable.Range(0, 4).Select(i => provider.RandomQuestion()).ToList();
+			Assert.All(asked, question => Assert.Equal(102, question.skillID));
+
+			// The question's own image is missing: the question still loads, with its answers.
+			var remote = asked[0];
+			remote.questionPath = string.Format(remote.textureUrlFormat, 9999);
+			MultipleChoiceQuestion? question = null;
+			remote.Load(provider.GetQuestionHeight(false), provider.GetAnswerHeight(false), provider, q => question = q);
+			Play.Until(() => question != null);
+			Assert.Equal(provider.GetAnswerHeight(false), question.Value.answers[0].height);
+
+			// A topic the content service does not have: its download error is reported.
+			var logs = new List<string>();
+			Action<LogType, string> logged = (type, text) => logs.Add(type + " " + text);
+			Debug.Logged += logged;
+			try
+			{
+				provider.RequestQuestions(5, 99, new[] { -1 }, () => loaded = true);
+				Play.Until(() => logs.Any(log => log.StartsWith("Error Error loading topic XML at https://content.learning.example/curriculum/pack_5/topics/topic_99.xml")));
+				Assert.DoesNotContain(logs, log => log.StartsWith("Exception"));
+			}
+			finally
+			{
+				Debug.Logged -= logged;
+			}
+		}
+
+		[Fact]
+		public void AJournalsPagesAreInTheirNumbersOrder()
+		{
+			var provider = UnityEngine.Object.FindObjectOfType<CurriculumProvider>();
+			RemoteJournal journal = null;
+			provider.RequestRemoteJournal(5, 103, loaded => journal = loaded);
+			Play.Until(() => journal != null);
+			Assert.Equal(Enumerable.Range(1, 10).Select(page => "compare_fractions_" + page), journal.PageURLs.Select(url => url.Split('/').Last()));
+		}
 	}
 }
