@@ -381,16 +381,17 @@ public class PlayerProfile : MonoBehaviour
         }
         set
         {
-            // value is enumerated twice, once by Count() and once when copied, so a lazy sequence
-            // runs twice. A null value throws from Count().
+            // value is copied once before the backing list is cleared, so a lazy sequence over the
+            // current ids (or the current list itself) still yields them. A null value throws.
             List<int> equippedRewardIds;
+            List<int> newEquippedRewardIds = value.ToList();
 
             // Get the backing field, or create a new one if it has not been made yet.
-            equippedRewardIds = StateStore.Get<List<int>>("Equipped Rewards", new List<int>(value.Count()));
+            equippedRewardIds = StateStore.Get<List<int>>("Equipped Rewards", new List<int>(newEquippedRewardIds.Count));
 
             // Replace the entire backing field with the passed in collection of equipped reward ids, via copying the ids into the existing list object.
             equippedRewardIds.Clear();
-            equippedRewardIds.AddRange(value);
+            equippedRewardIds.AddRange(newEquippedRewardIds);
 
             // Raise the event, but only if any handlers exist.
             // Pass our reference to the above copy to any event handlers, so they can get current the values.
@@ -415,15 +416,18 @@ public class PlayerProfile : MonoBehaviour
         set
         {
             Dictionary<int, int> ownedRewardsCount;
+            // value is copied once before the backing dictionary is cleared, so a lazy sequence over
+            // the current counts (or the current dictionary itself) still yields them.
+            List<KeyValuePair<int, int>> newOwnedRewardsCount = value.ToList();
 
             // Gets the OwnedRewards backing field as a Dictionary<int, int>, or creates a new instance of the type if it has not been made yet.
-            ownedRewardsCount = StateStore.Get<Dictionary<int, int>>("Owned Rewards", new Dictionary<int, int>(value.Count()));
+            ownedRewardsCount = StateStore.Get<Dictionary<int, int>>("Owned Rewards", new Dictionary<int, int>(newOwnedRewardsCount.Count));
 
             // Replace the backing field's contents, with the passed in collection, by copying the key-value pairs into the already in use, already assigned dictionary object.
             ownedRewardsCount.Clear();
             // Pairs are written by indexer, so a repeated key keeps its last count. For example,
             // (5,1) then (5,3) leaves 5 mapped to 3.
-            foreach (KeyValuePair<int, int> countByRewardId in value)
+            foreach (KeyValuePair<int, int> countByRewardId in newOwnedRewardsCount)
                 ownedRewardsCount[countByRewardId.Key] = countByRewardId.Value;
 
             // Save out to backing field again, then raise the event.

@@ -83,10 +83,10 @@ public class RewardsService : MonoBehaviour
   /// <returns>The parsed token balance.</returns>
   private static int ParseTokenBalance(XDocument xml)
   {
-    // The balance is parsed as a float and then truncated, so "12.7" becomes 12. A missing
-    // tokenbalance element throws NullReferenceException, which every caller here catches and
-    // passes to its errback.
-    return (int)float.Parse(xml.Descendants("tokenbalance").FirstOrDefault().Value);
+    // The balance is parsed as a float, with "." as its decimal point whatever the device's
+    // culture, and then truncated, so "12.7" becomes 12. A missing tokenbalance element throws
+    // NullReferenceException, which every caller here catches and passes to its errback.
+    return (int)float.Parse(xml.Descendants("tokenbalance").FirstOrDefault().Value, System.Globalization.CultureInfo.InvariantCulture);
   }
 
   /// <summary>
@@ -254,8 +254,8 @@ public class RewardsService : MonoBehaviour
               case RewardCategory.Head:
                 var headReward = new HeadReward(
                   id, name, description, isPurchasable, price, spriteName, rewardColor, isVisible);
-                // FirstOrDefault yields 0 when the head has no child element.
-                if (!isRoot)
+                // Head without children is left without a Neck link.
+                if (!isRoot && childrenIds.Count() > 0)
                   headRewardsToNecks.Add(headReward, childrenIds.FirstOrDefault());
                 reward = headReward;
                 break;
@@ -325,21 +325,20 @@ public class RewardsService : MonoBehaviour
       }
     }
 
-    // Fill in references to related rewards.
+    // Fill in references to related rewards. A child ID that was never stored, for example
+    // because it was inactive or skipped, is left out: that link stays empty (null).
     foreach (var pair in hairRewardsToHairBacks)
     {
-      // These lookups run outside any try block. A child ID that was never stored, for example
-      // because it was inactive or skipped, throws KeyNotFoundException out of the whole parse.
-      pair.Key.HairBack = rewardsById[pair.Value] as HairBackReward;
+      pair.Key.HairBack = rewardsById.ContainsKey(pair.Value) ? rewardsById[pair.Value] as HairBackReward : null;
     }
     foreach (var pair in headRewardsToNecks)
     {
-      pair.Key.Neck = rewardsById[pair.Value] as NeckReward;
+      pair.Key.Neck = rewardsById.ContainsKey(pair.Value) ? rewardsById[pair.Value] as NeckReward : null;
     }
     foreach (var pair in eyeRewardsToEyebrowsAndIrises)
     {
       // The query is lazy and runs once for each FirstOrDefault below.
-      var rewards = pair.Value.Select(id => rewardsById[id]);
+      var rewards = pair.Value.Where(rewardsById.ContainsKey).Select(id => rewardsById[id]);
       // A null result means no child of that category was listed.
       pair.Key.Eyebrow = rewards.FirstOrDefault(child => child.Category == RewardCategory.Eyebrow) as EyebrowReward;
       pair.Key.Iris = rewards.FirstOrDefault(child => child.Category == RewardCategory.Iris) as IrisReward;
@@ -347,7 +346,7 @@ public class RewardsService : MonoBehaviour
     foreach (var pair in appearanceRewardsToVariants)
     {
       // A child that is not an AppearanceReward is added as null.
-      pair.Key.Variants.AddRange(from id in pair.Value select rewardsById[id] as AppearanceReward);
+      pair.Key.Variants.AddRange(from id in pair.Value where rewardsById.ContainsKey(id) select rewardsById[id] as AppearanceReward);
       // Each variant points back to its root reward, so the UI can display the root for any
       // variant.
       foreach (AppearanceReward child in pair.Key.Variants)
@@ -355,18 +354,30 @@ public class RewardsService : MonoBehaviour
     }
     foreach (var pair in presetRewardsToRewards)
     {
-      var rewards = pair.Value.Select(id => rewardsById[id]);
-      // First throws when a preset lists no child of a category. Every preset needs one of each of
-      // these nine categories.
-      pair.Key.Background = (BackgroundReward)rewards.First(r => r.Category == RewardCategory.Background);
-      pair.Key.Ear = (EarReward)rewards.First(r => r.Category == RewardCategory.Ear);
-      pair.Key.Extra = (ExtraReward)rewards.First(r => r.Category == RewardCategory.Extras);
-      pair.Key.Eye = (EyeReward)rewards.First(r => r.Category == RewardCategory.Eye);
-      pair.Key.Hair = (HairReward)rewards.First(r => r.Category == RewardCategory.Hair);
-      pair.Key.Head = (HeadReward)rewards.First(r => r.Category == RewardCategory.Head);
-      pair.Key.Mouth = (MouthReward)rewards.First(r => r.Category == RewardCategory.Mouth);
-      pair.Key.Nose = (NoseReward)rewards.First(r => r.Category == RewardCategory.Nose);
-      pair.Key.Shirt = (ShirtReward)rewards.First(r => r.Category == RewardCategory.Shirt);
+      try
+      {
+        var rewards = pair.Value.Select(id => rewardsById[id]);
+        // First throws when a preset lists no child of a category, or a child that was not stored.
+        // Every preset needs one of each of these nine categories, so such a preset is logged and
+        // skipped.
+        pair.Key.Background = (BackgroundReward)rewards.First(r => r.Category == RewardCategory.Background);
+        pair.Key.Ear = (EarReward)rewards.First(r => r.Category == RewardCategory.Ear);
+        pair.Key.Extra = (ExtraReward)rewards.First(r => r.Category == RewardCategory.Extras);
+        pair.Key.Eye = (EyeReward)rewards.First(r => r.Category == RewardCategory.Eye);
+        pair.Key.Hair = (HairReward)rewards.First(r => r.Category == RewardCategory.Hair);
+        pair.Key.Head = (HeadReward)rewards.First(r => r.Category == RewardCategory.Head);
+        pair.Key.Mouth = (MouthReward)rewards.First(r => r.Category == RewardCategory.Mouth);
+        pair.Key.Nose = (NoseReward)rewards.First(r => r.Category == RewardCategory.Nose);
+        pair.Key.Shirt = (ShirtReward)rewards.First(r => r.Category == RewardCategory.Shirt);
+      }
+      catch (Exception exception)
+      {
+        rewardsById.Remove(pair.Key.RewardId);
+        Debug.LogError(
+          string.Format(
+            "Parsing failed while reading a preset; skipping the preset: {0}\n{1}",
+            pair.Key.RewardId, exception));
+      }
     }
 
     return rewardsById;

@@ -248,11 +248,11 @@ class Rewards
             switch (s[0], method, path)
             {
                 case ("players", "GET", "tokens.xml"):
-                    return Reply.Xml($"<tokens><tokenbalance>{a.Tokens}</tokenbalance></tokens>");
+                    return Reply.Xml($"<tokens><tokenbalance>{a.Tokens}.00</tokenbalance></tokens>");   // a decimal balance, as the game reads it (a float)
                 case ("players", "GET", "rewards.xml"):
                     return Reply.Xml($"<rewards>{OwnedXml(a)}</rewards>");
                 case ("players", "GET", "locker.xml"):
-                    return Reply.Xml($"<locker><tokenbalance>{a.Tokens}</tokenbalance><rewards>{OwnedXml(a)}</rewards></locker>");
+                    return Reply.Xml($"<locker><tokenbalance>{a.Tokens}.00</tokenbalance><rewards>{OwnedXml(a)}</rewards></locker>");
                 case ("players", "GET", "avatar.xml"):
                     return Reply.Xml($"<avatar><rewards>{string.Concat(a.Equipped.Select(id => $"<reward id=\"{id}\" />"))}</rewards></avatar>");
                 case ("players", "PUT", "avatar.xml"):

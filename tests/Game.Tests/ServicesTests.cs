@@ -128,6 +128,75 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTokenBalanceIsReadAlikeInACultureWithADecimalComma()
+		{
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				int? balance = null;
+				RewardsService.rewardsService.RequestTokenBalance("CommaRacer", tokens => balance = tokens, e => throw e);
+				Play.Until(() => balance != null);
+				Assert.Equal(100, balance);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void AManifestWithAMissingLinkOrABadPresetKeepsItsOtherRewards()
+		{
+			var rewards = RewardsService.rewardsService;
+			var bundled = ResourceProvider.Load<TextAsset>("RewardsManifest").text;
+			XElement Reward(XDocument xml, int id) => xml.Descendants("reward").Single(r => (string)r.Attribute("id") == id.ToString());
+			try
+			{
+				// A head that lists no neck.
+				var xml = XDocument.Parse(bundled);
+				Reward(xml, 3551).Elements("childreward").Remove();
+				rewards.UpdateManifest(xml);
+				Assert.Null(rewards.GetReward<HeadReward>(3551).Neck);
+				Assert.NotNull(rewards.GetReward<HeadReward>(3550).Neck);
+
+				// A hair's back and a head's neck that are inactive.
+				xml = XDocument.Parse(bundled);
+				Reward(xml, 3545).SetAttributeValue("active", "False");
+				Reward(xml, 3555).SetAttributeValue("active", "False");
+				rewards.UpdateManifest(xml);
+				Assert.Null(rewards.GetReward<HairReward>(3540).HairBack);
+				Assert.Null(rewards.GetReward<HeadReward>(3550).Neck);
+				Assert.NotNull(rewards.GetReward(3500));
+
+				// A preset without a shirt: only that preset is left out.
+				xml = XDocument.Parse(bundled);
+				Reward(xml, 3434).Elements("childreward").Single(c => (string)c.Attribute("id") == "3600").Remove();
+				rewards.UpdateManifest(xml);
+				Assert.Null(rewards.GetReward(3434));
+				Assert.NotNull(rewards.GetReward(3600));
+			}
+			finally
+			{
+				rewards.UpdateManifest(XDocument.Parse(bundled));
+			}
+		}
+
+		[Fact]
+		public void ChangesMadeFromTheCurrentEquippedAndOwnedRewardsKeepTheRest()
+		{
+			var profile = GameObject.FindWithTag("Provider").GetComponent<PlayerProfile>();
+			// The base kit's parts and the classic suit; then the shirt is changed.
+			profile.EquippedRewardIds = new[] { 3500, 3510, 3520, 3530, 3540, 3550, 3580, 3590, 3600, 3760 };
+			profile.EquippedRewardIds = profile.EquippedRewardIds.Where(id => id != 3600).Concat(new[] { 3601 });
+			Assert.Equal(new[] { 3500, 3510, 3520, 3530, 3540, 3550, 3580, 3590, 3760, 3601 }, profile.EquippedRewardIds);
+
+			profile.OwnedRewardIds = new Dictionary<int, int> { [3806] = 2, [3807] = 1 };
+			profile.OwnedRewardIds = profile.OwnedRewardIds.Select(pair => new KeyValuePair<int, int>(pair.Key, pair.Key == 3806 ? pair.Value - 1 : pair.Value));
+			Assert.Equal(new Dictionary<int, int> { [3806] = 1, [3807] = 1 }, profile.OwnedRewardIds);
+		}
+
+		[Fact]
 		public void ANewTopicsOwnQuestionsAreAskedAQuestionWithoutItsImageLoadsAndAMissingTopicIsReported()
 		{
 			var provider = UnityEngine.Object.FindObjectOfType<CurriculumProvider>();
