@@ -54,8 +54,8 @@ public static class ObjectExtensions
 	{
 		string bullet = StringExtensions.Join(string.Empty, "\n", ("\t").Repeat(depth), "• {0}");
 		
-		// Without a header, anything must not be null.
-		string result = header ?? anything.ToString();
+		// Without a header, a null value is shown as "null", as in ToEnumeratedString.
+		string result = header ?? (anything == null ? "null" : anything.ToString());
 		
 		IDictionary anythingIDictionary = anything as IDictionary;
 		if (anythingIDictionary != null)

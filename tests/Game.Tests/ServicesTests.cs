@@ -197,6 +197,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADictionaryWithANullValueIsListed()
+		{
+			var text = new Dictionary<string, object> { ["reward"] = null }.ToDictionaryString("Rewards");
+			Assert.Equal("Rewards:\n\t• [reward] null", text);
+		}
+
+		[Fact]
 		public void ANewTopicsOwnQuestionsAreAskedAQuestionWithoutItsImageLoadsAndAMissingTopicIsReported()
 		{
 			var provider = UnityEngine.Object.FindObjectOfType<CurriculumProvider>();
