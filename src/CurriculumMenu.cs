@@ -88,6 +88,10 @@ public class CurriculumMenu : MonoBehaviour, IMenu {
 			} catch (Exception e) {
 				Debug.Log("Exception when calling ParseCurricula " + e);
 			}
+
+			// A menu opened before the download finished is filled now.
+			if (curricula != null && curriculumPanelGameObject.activeSelf)
+				ReadSubjects();
 		}, 
 		delegate(string failure) {
 			time.StartCoroutine(LoadCurriculum());
@@ -141,8 +145,8 @@ public class CurriculumMenu : MonoBehaviour, IMenu {
 
 	public void ReadSubjects() {
 		List<Subject> subjects = new List<Subject>();
-		// Throws if the curriculum has not loaded yet. TransitionFromMenu checks curricula for
-		// null before calling this.
+		// Throws if the curriculum has not loaded yet. TransitionFromMenu and the download check
+		// curricula for null before calling this.
 		subjects = curricula.Keys.ToList();
 		RemoveExistingSkills();
 		RemoveExistingTopics();
@@ -599,8 +603,8 @@ public class CurriculumMenu : MonoBehaviour, IMenu {
 			// Always a good idea to make sure what we have loaded is valid.
 			ValidateCurriculumSelection();
 
-			// If the download has not finished yet, the menu opens with no subjects, and nothing
-			// refills it when the download completes.
+			// If the download has not finished yet, the menu opens with no subjects, and the
+			// download fills it when it completes.
 			if (curricula != null)
 				ReadSubjects();
  

@@ -10,6 +10,9 @@ public class CurriculumNotificationPanel : MonoBehaviour {
         time = FindObjectOfType<TimeProvider>();
         canvasGroup = GetComponent<CanvasGroup>();
 
+        // The panel starts hidden, so a match callback that runs right away can still show it.
+        gameObject.SetActive(false);
+
         // The panel shows only on clients whose match has a curriculum. It stays visible for 3
         // seconds, then fades.
         FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match =>
@@ -25,10 +28,6 @@ public class CurriculumNotificationPanel : MonoBehaviour {
                 activeTimer.Start();
             }
         });
-
-        // This runs before the match callback may reactivate the panel, so the panel starts hidden
-        // unless the callback runs right away.
-        gameObject.SetActive(false);
     }
 
     /// <summary>

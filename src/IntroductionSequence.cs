@@ -200,7 +200,19 @@ public class IntroductionSequence : MonoBehaviour
             else
             {
                 startupSequenceComplete = true;
-                authenticationMenu.TransitionFromMenu();
+                // Authentication that finished during the sequence opens the main menu here.
+                if (isAuthenticated)
+                {
+                    profileInitLabel.SetActive(false);
+                    mainMenu.TransitionFromMenu(null, 0.1f, authenticationMenu);
+                    GameObject.FindWithTag("RingAnimation").GetComponent<MenuRingStack>()
+                              .StackRing(mainMenu.ringColor, mainMenu.glowColor);
+                    alreadyOnMainMenu = true;
+                }
+                else
+                {
+                    authenticationMenu.TransitionFromMenu();
+                }
             }
         };
 

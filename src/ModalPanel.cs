@@ -538,7 +538,7 @@ public class ModalPanel : MonoBehaviour
 		iconImage.gameObject.SetActive(false);
 		primaryInputField.gameObject.SetActive(true);
 		secondaryInputField.gameObject.SetActive(false);
-		cancelButton.gameObject.SetActive(true);
+		cancelButton.gameObject.SetActive(false);
 		defaultButton.gameObject.SetActive(true);
 
 		// Remove any previous onClick listeners (all) then assign the new ones

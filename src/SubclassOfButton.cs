@@ -8,7 +8,9 @@ using UnityEngine.EventSystems;
 /// </summary>
 public class SubclassOfButton : Button {
 	public override void OnPointerDown (PointerEventData eventData) {
-		onClick.Invoke();
+		// As the base click: an inactive or non-interactable button does nothing.
+		if (IsActive() && IsInteractable())
+			onClick.Invoke();
 	}
 
 	/// <summary>

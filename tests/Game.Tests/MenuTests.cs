@@ -467,5 +467,67 @@ namespace Game.Tests
 				Debug.Logged -= logged;
 			}
 		}
+
+		/// <summary>Runs the action with the game's outside requests failing, as offline.</summary>
+		void Offline(Action action)
+		{
+			Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:1");
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:" + services.Port);
+			}
+		}
+
+		[Fact]
+		public void TheCurriculumMenuOpenedBeforeTheCatalogueArrivesListsTheSubjectsWhenItDoes()
+		{
+			Offline(() =>
+			{
+				Engine.Quit();
+				Play.Fresh();
+				// Back from a match: the hub opens without signing in.
+				StateStore.Set("Bypass Authentication Menu", true);
+				Engine.LoadSceneNow("Main Menu");
+				Play.Frames(10, 0.1f);
+				Point("Curriculum Button");
+				Assert.False(Shown<Toggle>("MH"));
+			});
+			Play.Until(() => Shown<Toggle>("MH"));
+		}
+
+		[Fact]
+		public void ABrowserSignInDuringTheIntroductionOpensTheMainMenuWhenItEnds()
+		{
+			Play.Frames(2);
+			GameObject.FindWithTag("PersistentProvider").SendMessage("OnBrowserAuthenticated", new BrowserAuthenticatedEventArgs("AdaRacer"));
+			Play.Frames(10, 0.5f);
+			Play.Until(() => TextOf("Welcome Text") == "Welcome AdaRacer!");
+			Assert.False(Shown<InputField>("Username"));
+		}
+
+		[Fact]
+		public void ADialogWithOnlyADefaultButtonShowsNoCancelButton()
+		{
+			ModalPanel.Instance().Display(Color.black, "Rename", "Your new game name?", "Game name", "OK", () => { });
+			Assert.True(Shown<InputField>("ModalInput"));
+			Assert.True(Shown<Button>("Modal Default Button"));
+			Assert.False(Shown<Button>("Modal Cancel Button"));
+		}
+
+		[Fact]
+		public void AButtonThatClicksOnPressIgnoresThePressWhenNotInteractable()
+		{
+			var button = new GameObject("Press Button").AddComponent<SubclassOfButton>();
+			var clicks = 0;
+			button.onClick.AddListener(() => clicks++);
+			button.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			button.interactable = false;
+			button.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			Assert.Equal(1, clicks);
+		}
 	}
 }
