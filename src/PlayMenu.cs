@@ -227,8 +227,8 @@ public class PlayMenu : MonoBehaviour, IMenu {
                     if (response.Contains("InstanceNotAvailableException"))
                     {
                         // If the flag was cleared while the request was in flight, the response is
-                        // dropped and no retry is scheduled. This is the only way the retry loop
-                        // stops.
+                        // dropped and no retry is scheduled; cleared during the retry's wait, the
+                        // retry is dropped. This is the only way the retry loop stops.
                         if (joinRoomWhenInstanceReady == true)
                         {
                             Debug.Log("CreateGameRoom failed with response: " + response);
@@ -264,6 +264,9 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 (string error) =>
                 {
                     Debug.Log("RequestNewGameRoom Error: " + error);
+                    // No room was created: Play now can be pressed again.
+                    playNowButtonText.text = "Play now";
+                    playNowButton.interactable = true;
                 });
             }
             else
@@ -393,6 +396,15 @@ public class PlayMenu : MonoBehaviour, IMenu {
         (string error) =>
         {
             Debug.Log("RequestNewGameRoom Error: " + error);
+            // No room was created: the buttons and the room list's requests come back.
+            playNowButtonText.text = "Play now";
+            playNowButton.interactable = true;
+            roomResultsMenuCreateNewGameRoomButtonText.text = "Create a gameroom";
+            if (button != null)
+            {
+                button.interactable = true;
+            }
+            RoomResultsMenu.requestRooms = true;
         });
     }
 
@@ -400,12 +412,20 @@ public class PlayMenu : MonoBehaviour, IMenu {
     {
         yield return new WaitForSeconds(secondsToWait);
 
+        // Leaving this menu during the wait cleared the flag and cancels the retry.
+        if (joinRoomWhenInstanceReady == false)
+            yield break;
+
         CreateNewGameRoom();
     }
 
     private IEnumerator RequestGameServerListAgain(float secondsToWait)
     {
         yield return new WaitForSeconds(secondsToWait);
+
+        // Leaving this menu during the wait cleared the flag and cancels the retry.
+        if (joinRoomWhenInstanceReady == false)
+            yield break;
 
         // Try to find available game room to join.
         gameService.RequestGameServers(playerProfile.GameName, VelocityClient.Version,

@@ -551,7 +551,14 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 StateStore.Set("Join Host", ipAddressField.text);
             }
 
-            var port = int.Parse(portField.text);
+            int port;
+            if (!int.TryParse(portField.text, out port))
+            {
+                // No port to join: the dialog stays open for the player to correct it.
+                joinServerCancelButton.interactable = true;
+                joinServerConnectButton.interactable = true;
+                return;
+            }
             if (port != StateStore.Get("Join Port", 28005))
             {
                 StateStore.Set("Join Port", port);

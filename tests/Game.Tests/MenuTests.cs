@@ -529,5 +529,37 @@ namespace Game.Tests
 			button.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
 			Assert.Equal(1, clicks);
 		}
+
+		[Fact]
+		public void DirectConnectWithoutAPortKeepsTheDialogOpen()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Click("Direct Connect Button");
+			Type("RoomPort", "");
+			Click("Join Room Button");
+			Assert.True(Widget<Button>("Join Cancel Button").IsInteractable());
+			Assert.True(Widget<Button>("Join Room Button").IsInteractable());
+			Assert.True(InScene("Main Menu"));
+		}
+
+		[Fact]
+		public void ARoomThatCouldNotBeCreatedCanBeCreatedAgain()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Offline(() =>
+			{
+				Click("Create Room Button");
+				Play.Until(() => TextOf("Create Room Button Label") != "Creating new room...");
+			});
+			Assert.Equal("Create a gameroom", TextOf("Create Room Button Label"));
+			Assert.True(Widget<Button>("Create Room Button").IsInteractable());
+			Assert.True(RoomResultsMenu.requestRooms);
+		}
 	}
 }
