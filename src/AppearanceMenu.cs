@@ -405,7 +405,7 @@ using System.Xml.Linq;
                 rewardsService.PurchaseRewards(playerProfile.GameName, rewardPurchaseDictionary, success =>
                 {
                     // The equipped set is saved only after a successful purchase. On failure it is
-                    // only logged, and the button stays disabled with "Buying...".
+                    // logged, and the button shows the cart's state again for another try.
                     playerProfile.TokenBalance -= rewardPurchaseDictionary.Sum(pair => pair.Value * pair.Key.TokenPrice);
                     playerProfile.OwnedRewardIds = playerProfile.OwnedRewardIds.Concat(rewardPurchaseDictionary.Select(pair => new KeyValuePair<int, int>(pair.Key.RewardId, pair.Value))).ToList();
                     SaveEquippedRewards();
@@ -414,6 +414,7 @@ using System.Xml.Linq;
                 failure =>
                 {
                     Debug.Log("PurchaseRewards error: " + failure);
+                    UpdateSavedStateUI();
                 });
             }
             else
@@ -439,19 +440,22 @@ using System.Xml.Linq;
             // The suit name becomes an identifier by prefixing it and turning spaces into
             // underscores. Example: "Female Sporty" gives "Spacesuit_Female_Sporty".
             // previewSpaceSuit must be set.
-            playerProfile.Suit = "Spacesuit_" + previewSpaceSuit.Name.Replace(" ", "_");
+            string suit = "Spacesuit_" + previewSpaceSuit.Name.Replace(" ", "_");
             saveBuyButtonText.text = "Saving...";
 
             rewardsService.SaveEquippedRewards(playerProfile.GameName, equippedRewards,
                 success =>
                 {
-                    // The profile's equipped ids change only after the server accepts the save.
-                    // That raises EquippedRewardsChanged, which re-syncs the preview and redraws.
+                    // The profile's suit and equipped ids change only after the server accepts the
+                    // save. That raises EquippedRewardsChanged, which re-syncs the preview and
+                    // redraws.
+                    playerProfile.Suit = suit;
                     playerProfile.EquippedRewardIds = equippedRewards.Select(reward => reward.RewardId);
                 },
                 failure =>
                 {
                     Debug.Log("SaveEquippedRewards error: " + failure);
+                    UpdateSavedStateUI();
                 });
         }
 
@@ -470,9 +474,9 @@ using System.Xml.Linq;
                     // matching space suit are picked, previewed and saved straight away, so later
                     // code can rely on one reward per category.
                     int[] defaultPressets = {3434, 3435, 3842, 3843};
-                    // The integer overload of Random.Range excludes its upper bound. The index is
-                    // therefore 0, 1 or 2.
-                    int defaultPresetId = defaultPressets[UnityEngine.Random.Range(0, 3)];
+                    // The integer overload of Random.Range excludes its upper bound, so any of the
+                    // four presets can be picked.
+                    int defaultPresetId = defaultPressets[UnityEngine.Random.Range(0, defaultPressets.Length)];
                     int defaultSpaceSuitId = 0;
 
                     // The suit follows the preset: ids 3434 and 3842 get 3760, and every other
@@ -485,8 +489,14 @@ using System.Xml.Linq;
                     PresetToggleSelected(rewardsService.GetReward(defaultPresetId), true);
                     SpacesuitToggleSelected(rewardsService.GetReward(defaultSpaceSuitId), true);
                     // The preset and suit selection handlers redraw and may open panels. Hiding
-                    // the panels here returns the menu to its resting layout before the save.
+                    // the panels here returns the menu to its resting layout before the save: an
+                    // open menu shows the portrait and the profile again.
                     HidePanels();
+                    if (avatarPanel.activeSelf)
+                    {
+                        portraitPanel.SetActive(true);
+                        simpleProfilePanel.SetActive(true);
+                    }
                     SaveEquippedRewards();
                 }
                 else

@@ -325,8 +325,8 @@ public class PersonalizeMenu : MonoBehaviour, IMenu
             {
                 // There is no space suit - grant it/them, too.
                 SpacesuitReward baseSpaceSuit = (SpacesuitReward)rewardsService.GetReward(3760);
-                // With no suit equipped, a default is saved, but the profile's Suit field is left
-                // unchanged in this pass.
+                // With no suit equipped, a default is saved and becomes the profile's suit.
+                playerProfile.Suit = "Spacesuit_" + baseSpaceSuit.Name.Replace(" ", "_");
                 missingOptions.Add(baseSpaceSuit);
             }
 

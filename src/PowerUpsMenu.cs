@@ -643,9 +643,13 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 	/// retry.
 	/// </summary>
 	private void PurchaseRewards() {
+		// The batch sent leaves the pending one, so clicks made while it is on its way go out in
+		// the next request and are charged by that request's answer.
+		Dictionary<Reward, int> purchasingRewards = new Dictionary<Reward, int>(this.rewardsToPurchase);
+		this.rewardsToPurchase.Clear();
 		this.rewardsService.PurchaseRewards(
 			this.playerProfile.GameName,
-			this.rewardsToPurchase,
+			purchasingRewards,
 			(string response) => {
 				// Start from a copy of the current owned counts so that power-ups not in this
 				// batch keep their quantities when the whole map is replaced below.
@@ -657,7 +661,7 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 				// Each batched entry is charged quantity times the reward's TokenPrice and added
 				// to any existing count. For example, three Repel clicks at 25 tokens each take 75
 				// tokens off the balance and raise an owned count of 2 to 5.
-				foreach(KeyValuePair<Reward, int> purchasedReward in this.rewardsToPurchase) {
+				foreach(KeyValuePair<Reward, int> purchasedReward in purchasingRewards) {
 					this.playerProfile.TokenBalance -= purchasedReward.Value * purchasedReward.Key.TokenPrice;
 
 					int purchasedRewardId = purchasedReward.Key.RewardId;
@@ -669,11 +673,14 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 				// profile's OwnedRewardsChanged handler in Awake reacts to for refreshing counts,
 				// slots and buttons.
 				this.playerProfile.OwnedRewardIds = newlyOwnedRewards;
-				// The batch is cleared only on success. After a failure it stays intact, so "Try
-				// again" resends exactly the same quantities.
-				this.rewardsToPurchase.Clear();
 			},
 			(string error) => {
+				// A failed batch goes back into the pending one, so "Try again" resends the same
+				// quantities.
+				foreach(KeyValuePair<Reward, int> failedReward in purchasingRewards) {
+					int pendingQuantity;
+					this.rewardsToPurchase[failedReward.Key] = failedReward.Value + (this.rewardsToPurchase.TryGetValue(failedReward.Key, out pendingQuantity) ? pendingQuantity : 0);
+				}
 				Debug.LogError("Purchase Rewards Error: " + error);
 				this.modalPanel.Display(this.glowColor, this.cautionIcon, "Purchase Rewards Error!", "The following error occurred when trying to purchase your PowerUps from the Rewards Store." + error + "  Would you like to try again?", "Cancel", "Try again", this.ErrorDialogCancelButtonPressed, this.ErrorDialogDefaultButtonPressed);
 			}
@@ -686,6 +693,12 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 	public void ErrorDialogCancelButtonPressed() {
 		this.rewardsToPurchase.Clear();
 		this.modalPanel.Dismiss();
+		// Nothing is being bought any more: the price labels come back.
+		this.boostPadButtonText.text = "Buy for 10 tokens";
+		this.cloakButtonText.text = "Buy for 10 tokens";
+		this.freezeTrapButtonText.text = "Buy for 10 tokens";
+		this.repelButtonText.text = "Buy for 25 tokens";
+		this.shieldButtonText.text = "Buy for 10 tokens";
 	}
 
 	/// <summary>

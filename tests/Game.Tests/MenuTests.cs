@@ -561,5 +561,42 @@ namespace Game.Tests
 			Assert.True(Widget<Button>("Create Room Button").IsInteractable());
 			Assert.True(RoomResultsMenu.requestRooms);
 		}
+
+		[Fact]
+		public void APowerUpBoughtWhileAnotherPurchaseIsOnItsWayIsBoughtOnce()
+		{
+			SignIn("ada", "ada12345");
+			Point("Personalize Button");
+			Point("Power-ups Button");
+			var shields = int.Parse(TextOf("Shields Owned"));
+			Assert.True(Widget<Button>("Buy Shield Button").Press());
+			Play.Frames(3, 0.5f);
+			// The first purchase has gone out; the second click goes in a request of its own.
+			Assert.True(Widget<Button>("Buy Shield Button").Press());
+			Play.Frames(3, 0.5f);
+			Play.Until(() => TextOf("Shields Owned") == (shields + 2).ToString());
+			Dictionary<Reward, int> owned = null;
+			RewardsService.rewardsService.RequestOwnedRewards("AdaRacer", rewards => owned = rewards, e => throw e);
+			Play.Until(() => owned != null);
+			Assert.Equal(shields + 2, owned.Single(pair => pair.Key.RewardId == 3804).Value);
+		}
+
+		[Fact]
+		public void TheAppearanceMenuKeepsThePortraitAndProfileWhenDefaultsAreWornWhileItIsOpen()
+		{
+			SignIn("ada", "ada12345");
+			Point("Personalize Button");
+			Point("Appearance Button");
+			Assert.True(Shown<Text>("Profile Game Name"));
+			// Nothing worn any more at the service: the rewards asked again give an empty list, and the defaults are worn.
+			string worn = null;
+			RewardsService.rewardsService.SaveEquippedRewards("AdaRacer", new Reward[0], text => worn = text, message => throw new Exception(message));
+			Play.Until(() => worn != null);
+			Object.FindObjectOfType<PersonalizeMenu>().RefreshProfileRewards();
+			Play.Until(() => Profile.EquippedRewardIds.Count() == 10);
+			Play.Frames(12);
+			Assert.True(Shown<Text>("Profile Game Name"));
+			Assert.NotNull(GameObject.Find("Portrait Panel"));
+		}
 	}
 }
