@@ -151,7 +151,7 @@ public class MenuRingStack : MonoBehaviour
                 SetTransition(glowPlane.GetComponent<Renderer>().material, slideTimer.Progress.Value.Smooth());
 
                 transform.position = transform.position
-                    .ReplaceX(slideTimer.Progress.Value.Lerp(this.offscreenHorizontalPosition, 0));
+                    .ReplaceX(slideTimer.Progress.Value.Smooth().Lerp(this.offscreenHorizontalPosition, 0));
         };
         slideTimer.Start();
         

@@ -170,10 +170,8 @@ public class ReviewMenu : MonoBehaviour, IMenu
                 catch (ArgumentException e)
                 {
                     Debug.LogWarning(string.Format("ReviewMenu - Skipping invalid game report.\n{0}\n{1}", gameReport, e));
-                    // This removes the string from "VL_UnsentGameReports", not from
-                    // "VL_GameReports", so the unparsable entry stays in the stored list read
-                    // here.
-                    RemoveCorruptReport(gameReport);
+                    // The unparsable entry leaves the stored list read here.
+                    RemoveCorruptReport(gameReport, "VL_GameReports");
                     continue;
                 }
 
@@ -219,7 +217,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
             catch (ArgumentException e)
             {
                 Debug.LogWarningFormat("Failed to parse unfinished game report. Removing it.\n[Report] {0}\n[Exception] {1}", incompleteGameReport, e);
-                RemoveCorruptReport(incompleteGameReport);
+                PlayerPrefs.DeleteKey("VL_UnfinishedGameReport");
             }
         }
 
@@ -235,7 +233,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
             catch (ArgumentException e)
             {
                 Debug.LogWarningFormat("Failed to parse saved game report. Removing it.\n[Report] {0}\n[Exception] {1}", savedGameReport, e);
-                RemoveCorruptReport(savedGameReport);
+                RemoveCorruptReport(savedGameReport, "VL_GameReports");
             }
         }
 
@@ -246,6 +244,8 @@ public class ReviewMenu : MonoBehaviour, IMenu
         }
         else
         {
+            // Shown by an earlier visit with no reports, the text leaves with this list.
+            noReportsTextGameObject.SetActive(false);
             // Newest first: y is compared against x to reverse the ordering.
             gameReports.Sort((x, y) => y.GameStartTime.CompareTo(x.GameStartTime));
 
@@ -265,9 +265,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
                 {
                     // Whole games under one minute show seconds. Otherwise total minutes are
                     // rounded, e.g. 1 min 40 s is 1.67, which rounds to 2 ("for about 2 minutes").
-                    // When the Minutes component is zero, as in exactly one hour, it also falls to
-                    // the seconds branch.
-                    int roundedMinuteCount = report.GameDuration.Minutes == 0 ? 0 : Mathf.RoundToInt(Convert.ToSingle(report.GameDuration.TotalMinutes));
+                    int roundedMinuteCount = report.GameDuration.TotalMinutes < 1 ? 0 : Mathf.RoundToInt(Convert.ToSingle(report.GameDuration.TotalMinutes));
                     switch (roundedMinuteCount)
                     {
                         case 0:
@@ -289,11 +287,11 @@ public class ReviewMenu : MonoBehaviour, IMenu
         }
     }
 
-    public void RemoveCorruptReport(string theReport)
+    public void RemoveCorruptReport(string theReport, string reportsKey = "VL_UnsentGameReports")
     {
-        List<string> gameReports = new List<string>(PlayerPrefsX.GetStringArray("VL_UnsentGameReports", "|", new string[0]));
+        List<string> gameReports = new List<string>(PlayerPrefsX.GetStringArray(reportsKey, "|", new string[0]));
         gameReports.Remove(theReport);
-        PlayerPrefsX.SetStringArray("VL_UnsentGameReports", gameReports.ToArray(), "|");
+        PlayerPrefsX.SetStringArray(reportsKey, gameReports.ToArray(), "|");
         PlayerPrefs.Save();
     }
 
@@ -394,7 +392,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
         if (gameReport.isIncomplete)
             reportSummary.reportInformation.text = string.Format("{0:d} at {0:h:mm tt} (incomplete game).", gameReport.GameStartTime);
         else
-            reportSummary.reportInformation.text = string.Format("{0:d} at {0:h:mm tt} for {1} minutes and {2} seconds.", gameReport.GameStartTime, gameReport.GameDuration.Minutes, gameReport.GameDuration.Seconds);
+            reportSummary.reportInformation.text = string.Format("{0:d} at {0:h:mm tt} for {1} minutes and {2} seconds.", gameReport.GameStartTime, (int)gameReport.GameDuration.TotalMinutes, gameReport.GameDuration.Seconds);
 
         // Add the incorrectly answered questions.
         for (int i = 0; i < incorrectlyAnsweredQuestions.Length; ++i)

@@ -598,5 +598,19 @@ namespace Game.Tests
 			Assert.True(Shown<Text>("Profile Game Name"));
 			Assert.NotNull(GameObject.Find("Portrait Panel"));
 		}
+
+		[Fact]
+		public void TheNoReportsTextLeavesOnceThereAreReports()
+		{
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Assert.True(Shown<Text>("No Reports Text"));
+			Point("Review Button");
+			var start = new DateTime(2026, 12, 1, 9, 30, 0);
+			PlayerPrefsX.SetStringArray("VL_GameReports", new[] { new GameReport("AdaRacer", 1001, 60, 77, start, TimeSpan.FromSeconds(40), true, new QuestionReport[0], new ScoreReport[0]).ToString() }, "|");
+			Point("Review Button");
+			Assert.Equal(new[] { "Report Button for Match 77 on " + start }, ReportButtons());
+			Assert.False(Shown<Text>("No Reports Text"));
+		}
 	}
 }
