@@ -386,6 +386,8 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
 
     public void DismissJoinServerDialogPanel()
     {
+        // A cancelled direct connect leaves no direct connect for the next room joined.
+        directConnectingToSelectedRoom = false;
         watchKeyStrokes = false;
         joinServerDialogPanelGameObject.SetActive(false);
         directConnectHeadingText.gameObject.SetActive(false);

@@ -546,6 +546,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARoomJoinedAfterACancelledDirectConnectIsJoinedAtItsOwnPort()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Register("Nebula sprint", 28221);
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Play.Until(() => Object.FindObjectsOfType<Text>().Any(text => text.text == "Nebula sprint"));
+			Type("RoomFilter", "Nebula");
+			Click("Direct Connect Button");
+			Click("Join Cancel Button");
+			Click("Gameroom Button(Clone)");
+			Play.Until(() => InScene("Space Arena Client"));
+			Assert.Equal(28221, StateStore.Get<int>("Join Port"));
+		}
+
+		[Fact]
 		public void ARoomThatCouldNotBeCreatedCanBeCreatedAgain()
 		{
 			SignIn("ada", "ada12345");
