@@ -386,6 +386,8 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
 
     public void DismissJoinServerDialogPanel()
     {
+        // A cancelled direct connect leaves no direct connect for the next room joined.
+        directConnectingToSelectedRoom = false;
         watchKeyStrokes = false;
         joinServerDialogPanelGameObject.SetActive(false);
         directConnectHeadingText.gameObject.SetActive(false);
@@ -551,7 +553,14 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 StateStore.Set("Join Host", ipAddressField.text);
             }
 
-            var port = int.Parse(portField.text);
+            int port;
+            if (!int.TryParse(portField.text, out port))
+            {
+                // No port to join: the dialog stays open for the player to correct it.
+                joinServerCancelButton.interactable = true;
+                joinServerConnectButton.interactable = true;
+                return;
+            }
             if (port != StateStore.Get("Join Port", 28005))
             {
                 StateStore.Set("Join Port", port);

@@ -467,5 +467,167 @@ namespace Game.Tests
 				Debug.Logged -= logged;
 			}
 		}
+
+		/// <summary>Runs the action with the game's outside requests failing, as offline.</summary>
+		void Offline(Action action)
+		{
+			Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:1");
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("UNITY_URL_REDIRECT", "http://127.0.0.1:" + services.Port);
+			}
+		}
+
+		[Fact]
+		public void TheCurriculumMenuOpenedBeforeTheCatalogueArrivesListsTheSubjectsWhenItDoes()
+		{
+			Offline(() =>
+			{
+				Engine.Quit();
+				Play.Fresh();
+				// Back from a match: the hub opens without signing in.
+				StateStore.Set("Bypass Authentication Menu", true);
+				Engine.LoadSceneNow("Main Menu");
+				Play.Frames(10, 0.1f);
+				Point("Curriculum Button");
+				Assert.False(Shown<Toggle>("MH"));
+			});
+			Play.Until(() => Shown<Toggle>("MH"));
+		}
+
+		[Fact]
+		public void ABrowserSignInDuringTheIntroductionOpensTheMainMenuWhenItEnds()
+		{
+			Play.Frames(2);
+			GameObject.FindWithTag("PersistentProvider").SendMessage("OnBrowserAuthenticated", new BrowserAuthenticatedEventArgs("AdaRacer"));
+			Play.Frames(10, 0.5f);
+			Play.Until(() => TextOf("Welcome Text") == "Welcome AdaRacer!");
+			Assert.False(Shown<InputField>("Username"));
+		}
+
+		[Fact]
+		public void ADialogWithOnlyADefaultButtonShowsNoCancelButton()
+		{
+			ModalPanel.Instance().Display(Color.black, "Rename", "Your new game name?", "Game name", "OK", () => { });
+			Assert.True(Shown<InputField>("ModalInput"));
+			Assert.True(Shown<Button>("Modal Default Button"));
+			Assert.False(Shown<Button>("Modal Cancel Button"));
+		}
+
+		[Fact]
+		public void AButtonThatClicksOnPressIgnoresThePressWhenNotInteractable()
+		{
+			var button = new GameObject("Press Button").AddComponent<SubclassOfButton>();
+			var clicks = 0;
+			button.onClick.AddListener(() => clicks++);
+			button.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			button.interactable = false;
+			button.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+			Assert.Equal(1, clicks);
+		}
+
+		[Fact]
+		public void DirectConnectWithoutAPortKeepsTheDialogOpen()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Click("Direct Connect Button");
+			Type("RoomPort", "");
+			Click("Join Room Button");
+			Assert.True(Widget<Button>("Join Cancel Button").IsInteractable());
+			Assert.True(Widget<Button>("Join Room Button").IsInteractable());
+			Assert.True(InScene("Main Menu"));
+		}
+
+		[Fact]
+		public void ARoomJoinedAfterACancelledDirectConnectIsJoinedAtItsOwnPort()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Register("Nebula sprint", 28221);
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Play.Until(() => Object.FindObjectsOfType<Text>().Any(text => text.text == "Nebula sprint"));
+			Type("RoomFilter", "Nebula");
+			Click("Direct Connect Button");
+			Click("Join Cancel Button");
+			Click("Gameroom Button(Clone)");
+			Play.Until(() => InScene("Space Arena Client"));
+			Assert.Equal(28221, StateStore.Get<int>("Join Port"));
+		}
+
+		[Fact]
+		public void ARoomThatCouldNotBeCreatedCanBeCreatedAgain()
+		{
+			SignIn("ada", "ada12345");
+			ChooseFractions();
+			Point("Play Button");
+			Point("Search Rooms Button");
+			Offline(() =>
+			{
+				Click("Create Room Button");
+				Play.Until(() => TextOf("Create Room Button Label") != "Creating new room...");
+			});
+			Assert.Equal("Create a gameroom", TextOf("Create Room Button Label"));
+			Assert.True(Widget<Button>("Create Room Button").IsInteractable());
+			Assert.True(RoomResultsMenu.requestRooms);
+		}
+
+		[Fact]
+		public void APowerUpBoughtWhileAnotherPurchaseIsOnItsWayIsBoughtOnce()
+		{
+			SignIn("ada", "ada12345");
+			Point("Personalize Button");
+			Point("Power-ups Button");
+			var shields = int.Parse(TextOf("Shields Owned"));
+			Assert.True(Widget<Button>("Buy Shield Button").Press());
+			Play.Frames(3, 0.5f);
+			// The first purchase has gone out; the second click goes in a request of its own.
+			Assert.True(Widget<Button>("Buy Shield Button").Press());
+			Play.Frames(3, 0.5f);
+			Play.Until(() => TextOf("Shields Owned") == (shields + 2).ToString());
+			Dictionary<Reward, int> owned = null;
+			RewardsService.rewardsService.RequestOwnedRewards("AdaRacer", rewards => owned = rewards, e => throw e);
+			Play.Until(() => owned != null);
+			Assert.Equal(shields + 2, owned.Single(pair => pair.Key.RewardId == 3804).Value);
+		}
+
+		[Fact]
+		public void TheAppearanceMenuKeepsThePortraitAndProfileWhenDefaultsAreWornWhileItIsOpen()
+		{
+			SignIn("ada", "ada12345");
+			Point("Personalize Button");
+			Point("Appearance Button");
+			Assert.True(Shown<Text>("Profile Game Name"));
+			// Nothing worn any more at the service: the rewards asked again give an empty list, and the defaults are worn.
+			string worn = null;
+			RewardsService.rewardsService.SaveEquippedRewards("AdaRacer", new Reward[0], text => worn = text, message => throw new Exception(message));
+			Play.Until(() => worn != null);
+			Object.FindObjectOfType<PersonalizeMenu>().RefreshProfileRewards();
+			Play.Until(() => Profile.EquippedRewardIds.Count() == 10);
+			Play.Frames(12);
+			Assert.True(Shown<Text>("Profile Game Name"));
+			Assert.NotNull(GameObject.Find("Portrait Panel"));
+		}
+
+		[Fact]
+		public void TheNoReportsTextLeavesOnceThereAreReports()
+		{
+			SignIn("ada", "ada12345");
+			Point("Review Button");
+			Assert.True(Shown<Text>("No Reports Text"));
+			Point("Review Button");
+			var start = new DateTime(2026, 12, 1, 9, 30, 0);
+			PlayerPrefsX.SetStringArray("VL_GameReports", new[] { new GameReport("AdaRacer", 1001, 60, 77, start, TimeSpan.FromSeconds(40), true, new QuestionReport[0], new ScoreReport[0]).ToString() }, "|");
+			Point("Review Button");
+			Assert.Equal(new[] { "Report Button for Match 77 on " + start }, ReportButtons());
+			Assert.False(Shown<Text>("No Reports Text"));
+		}
 	}
 }
