@@ -133,10 +133,12 @@ public class BoostMine : NetworkBehaviour
         // Do the FX and decay.
         RpcDetonateAtClients();
         // The RPC is sent before destruction so clients still have the object to play effects on.
-        // Both timers are cleared first so neither keeps running for a destroyed mine.
+        // The mine goes inert at once, and the expiration timer destroys it once the detonation
+        // sound has played, so its effects are not cut off with it.
+        GetComponent<Collider>().enabled = false;
         immunityTimer.Clear();
-        expirationTimer.Clear();
-        NetworkServer.Destroy(gameObject);
+        expirationTimer.Reset(detonationSoundEffect != null ? detonationSoundEffect.length : 0f);
+        expirationTimer.Start();
     }
 
     /// <summary>

@@ -70,12 +70,12 @@ public class FreezeMine : NetworkBehaviour
         // The RPC is sent before Destroy so clients play the effects before the object is removed.
         this.RpcDetonateAtClients();
 
-        // Clear both timers so the expiration handler does not try to destroy this object a second
-        // time.
+        // The mine goes inert at once, and the expiration timer destroys it once the detonation
+        // sound has played, so its effects are not cut off with it.
+        GetComponent<Collider>().enabled = false;
         this.immunityTimer.Clear();
-        this.expirationTimer.Clear();
-
-        NetworkServer.Destroy(this.gameObject);
+        this.expirationTimer.Reset(null != this.detonationSoundEffect ? this.detonationSoundEffect.length : 0.0f);
+        this.expirationTimer.Start();
     }
 
     [ClientRpc]

@@ -31,6 +31,7 @@ public class InputProvider : MonoBehaviour
     void Start()
     {
         scrollingIgnorance = Timer.StartNew(FindObjectOfType<TimeProvider>(), 0.1f, 0.1f);
+        scrollingIgnorance.Stopped += (sender, e) => scrollingAmount = null;
         interactions.Clear();
         unclaimedIDs.Clear();
         deleteIDs.Clear();
@@ -116,13 +117,11 @@ public class InputProvider : MonoBehaviour
         {
             var scrollAmount = Input.GetAxis("Mouse ScrollWheel");
 
-            // When the wheel stops after a claimed scroll, scrolling stays claimed (null blocks
-            // new claims) until the 0.1 s timer fires and frees it. Note that each stop adds
-            // another Stopped handler.
+            // When the wheel stops after a claimed scroll, scrolling stays claimed but idle (0
+            // blocks new claims) until the 0.1 s timer fires and frees it.
             if (scrollAmount == 0 && scrollingAmount != 0)
             {
-                scrollingAmount = null;
-                scrollingIgnorance.Stopped += (sender, e) => scrollingAmount = 0;
+                scrollingAmount = 0;
                 scrollingIgnorance.StartOver(0);
             }
             else
@@ -239,12 +238,11 @@ public class InputProvider : MonoBehaviour
     }
 
     /// <summary>
-    /// Only an interaction that still exists can be unclaimed. The ID is added again even if it is
-    /// already unclaimed.
+    /// Only an interaction that still exists can be unclaimed; one already unclaimed is left as is.
     /// </summary>
     public void UnclaimInteraction(int id)
     {
-        if (interactions.ContainsKey(id))
+        if (interactions.ContainsKey(id) && !unclaimedIDs.Contains(id))
         {
             unclaimedIDs.Add(id);
         }
@@ -327,9 +325,9 @@ public class InputProvider : MonoBehaviour
             }
             else
             {
-                // A cached RaycastAll result supplies the single hit, using its first element.
-                raycasts[id] = allHits[0];
-                hit = allHits[0];
+                // A cached RaycastAll result, in no particular order, supplies its nearest hit.
+                hit = allHits.OrderBy(candidate => candidate.distance).First();
+                raycasts[id] = hit;
                 return true;
             }
         }

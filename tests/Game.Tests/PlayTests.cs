@@ -285,6 +285,53 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ADetonatedMineGoesInertAndStaysUntilItsSoundHasPlayed()
+		{
+			using (Race(rival: true))
+			{
+				var rival = Named("GraceSpeed");
+				Run("click Boost Mine");
+				Play.Frames(2);
+				var mine = Object.FindObjectOfType<BoostMine>();
+				typeof(AudioClip).GetProperty("length").SetValue(mine.detonationSoundEffect, 1f);
+				Run(string.Format("move GraceSpeed {0} {1} {2}", mine.transform.position.x, mine.transform.position.y + 1f, mine.transform.position.z));
+				Play.Frames(5);
+				Assert.Equal(mine.boostSpeed, rival.GetComponent<CharacterMovement>().Velocity.y, 3);
+				Assert.True(mine != null);
+
+				Engine.Step(1f);
+				Play.Frames(2);
+				Assert.True(mine == null);
+			}
+		}
+
+		[Fact]
+		public void ARivalsRightAnswerRefillsNoOtherPlayersGoopSoaker()
+		{
+			using (var rival = Race(rival: true))
+			{
+				var soaker = Local.GoopSoaker;
+				Run("mouse 0");
+				Play.Frames(2);
+				Engine.Step(3f);
+				Run("mouse 0");
+				Play.Frames(2);
+				var left = soaker.AvailableGoop;
+				Assert.InRange(left, 1f, soaker.Capacity - 2f);
+
+				// GraceSpeed's program sends her right answer at a terminal (message 55).
+				var answer = new NetworkWriter();
+				new AnswerMessage { player = "GraceSpeed", isCorrect = true, color = PowerColor.Red, source = PointsSource.Terminal, sectionIndex = 0 }.Serialize(answer);
+				var payload = answer.ToArray();
+				var frame = BitConverter.GetBytes(payload.Length).Concat(BitConverter.GetBytes((short)55)).Concat(payload).ToArray();
+				rival.GetStream().Write(frame, 0, frame.Length);
+				Play.Until(() => Match.GetPlayerScore("GraceSpeed") > 0);
+				Play.Frames(2);
+				Assert.Equal(left, soaker.AvailableGoop);
+			}
+		}
+
 		/// <summary>Lays the local player's mine of type T under it and puts the rival on it.</summary>
 		static void Lure<T>(string button) where T : Component
 		{
@@ -359,6 +406,30 @@ namespace Game.Tests
 			Engine.Step(cloak.cloakDuration);
 			Play.Frames(2);
 			Assert.All(Local.GetComponentsInChildren<Renderer>(), renderer => Assert.Equal(1f, renderer.material.color.a));
+		}
+
+		[Fact]
+		public void AClaimedScrollIsFreedOnceTheWheelStopsAndAnInteractionUnclaimedTwiceIsClaimedOnce()
+		{
+			Play.Fresh();
+			var input = new GameObject("Input", typeof(TimeProvider)).AddComponent<InputProvider>();
+			Play.Frames(2);
+			Input.SetAxis("Mouse ScrollWheel", 1f, 0.1f);
+			Play.Frames(1);
+			Assert.True(input.ClaimScrolling());
+			Play.Frames(30);
+			Input.SetAxis("Mouse ScrollWheel", 1f, 0.1f);
+			Play.Frames(1);
+			Assert.True(input.ClaimScrolling());
+
+			Input.PressMouse(0, 1f);
+			Play.Frames(1);
+			var id = input.GetUnclaimedInteractions()[0].id;
+			Assert.True(input.ClaimInteraction(id));
+			input.UnclaimInteraction(id);
+			input.UnclaimInteraction(id);
+			Assert.True(input.ClaimInteraction(id));
+			Assert.False(input.HasUnclaimedInteractions);
 		}
 
 		[Fact]
