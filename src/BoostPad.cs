@@ -41,9 +41,13 @@ public class BoostPad : UnityEngine.Networking.NetworkBehaviour, IPowerUp
 
     public override void OnStartServer()
     {
-        backgroundSprite = String.Empty;
-        fillSprite = String.Empty;
-        outlineSprite = String.Empty;
+        // A host's own copy is also its client's, whose interface shows these.
+        if (!isClient)
+        {
+            backgroundSprite = String.Empty;
+            fillSprite = String.Empty;
+            outlineSprite = String.Empty;
+        }
     }
 
     [Client]

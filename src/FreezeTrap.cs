@@ -57,11 +57,14 @@ public class FreezeTrap : NetworkBehaviour, IPowerUp
 
     public override void OnStartServer()
     {
-        // Sprite names are cleared on the server instance only; client copies keep theirs for the
-        // HUD.
-        this.backgroundSprite = string.Empty;
-        this.fillSprite = string.Empty;
-        this.outlineSprite = string.Empty;
+        // Sprite names are cleared on the server instance only; client copies, a host's own
+        // included, keep theirs for the HUD.
+        if (!this.isClient)
+        {
+            this.backgroundSprite = string.Empty;
+            this.fillSprite = string.Empty;
+            this.outlineSprite = string.Empty;
+        }
     }
 
     [Client]

@@ -129,19 +129,27 @@ public class IdentityOverlay : MonoBehaviour
         {
             backgroundImageLayer.sprite = avatar.Appearance.BackgroundTexture;
             
-            // Copies only as many layers as both arrays hold; extra overlay layers keep whatever
-            // sprite they had before.
-            for (int i = 0; i < Mathf.Min(
-                    portraitImageLayers.Length, avatar.Appearance.LayeredPortraitTextures.Length);
-                 i++)
+            // Copies as many layers as the avatar has; extra overlay layers are emptied, so a
+            // reused overlay keeps no sprite of the avatar it showed before.
+            for (int i = 0; i < portraitImageLayers.Length; i++)
             {
-                portraitImageLayers[i].sprite = avatar.Appearance.LayeredPortraitTextures[i];
+                portraitImageLayers[i].sprite = i < avatar.Appearance.LayeredPortraitTextures.Length
+                    ? avatar.Appearance.LayeredPortraitTextures[i] : null;
             }
 
             foreach (Image portraitLayer in portraitImageLayers)
             {
                 // Layers left without a sprite are disabled.
                 portraitLayer.enabled = portraitLayer.sprite == null ? false : true;
+            }
+        }
+        else
+        {
+            // Without an appearance no portrait is shown, rather than the previous avatar's.
+            backgroundImageLayer.sprite = null;
+            foreach (Image portraitLayer in portraitImageLayers)
+            {
+                portraitLayer.enabled = false;
             }
         }
     }

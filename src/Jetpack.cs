@@ -140,7 +140,7 @@ public class JetPack : NetworkBehaviour {
         useGUILayout = false;
         enabled = false;
         // Returns to a normal state when the match ends.
-        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => enabled = false);
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => { if (this != null) enabled = false; });
         // Sets up the looping thruster sound effect.
         if (thrusterAudioSource != null && thrusterSoundEffect != null) {
             thrusterAudioSource.clip = thrusterSoundEffect;

@@ -42,7 +42,7 @@ public class SuperJump : NetworkBehaviour
         // removes it in OnDisable.
         enabled = false;
         // The match ending turns the power off through OnDisable.
-        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => enabled = false);
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => { if (this != null) enabled = false; });
     }
 
     private void OnEnable()

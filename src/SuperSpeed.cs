@@ -44,7 +44,7 @@ public class SuperSpeed : NetworkBehaviour
         // removes it in OnDisable.
         enabled = false;
         // The match ending turns the power off through OnDisable.
-        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => enabled = false);
+        FindObjectOfType<MatchProvider>().ProvideMatch<Match>(match => match.MatchEnded += (sender, e) => { if (this != null) enabled = false; });
     }
 
     private void LateUpdate()
@@ -61,6 +61,8 @@ public class SuperSpeed : NetworkBehaviour
 
     private void OnEnable()
     {
+        // A view still easing back from an earlier grant stops easing.
+        StopAllCoroutines();
         movement.groundSpeed = enhancedSpeed;
         if (hasAuthority)
         {
