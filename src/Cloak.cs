@@ -88,9 +88,10 @@ public class Cloak : NetworkBehaviour, IPowerUp
 
     private void OnDestroy()
     {
-        // Clear the cloak timer when this object is destroyed so its Stopped handlers do not run
-        // on a destroyed object.
+        // Clear the cloak and cooldown timers when this object is destroyed so their Stopped
+        // handlers do not run on a destroyed object.
         this.cloakTimer.Clear();
+        this.CooldownTimer.Clear();
     }
 
     public void Use()

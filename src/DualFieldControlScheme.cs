@@ -106,6 +106,7 @@ public class DualFieldControlScheme : MonoBehaviour, IControlScheme {
     private IEnumerator DelayControlUnlock()
 	{
 		yield return null;
+		if (this.isLocked) yield break;
 		var lifted = this.input.GetUnclaimedInteractions(false);
 		for (var i = 0; i < lifted.Length; i++) this.input.ClaimInteraction(lifted[i].id);
 		this.moveControl.enabled = true;

@@ -63,6 +63,8 @@ public class HUD : MonoBehaviour
     public Availability AvailableCursor { get; protected set; }
 
     private int currentCount = 0;
+    private Timer countdownFadeTimer;
+    private int answerResponseFadeCount;
     private CanvasGroup countdownTimerCanvasGroup;
     private MobilitySuit suit;
     private AudioSource beepAudio;
@@ -945,8 +947,13 @@ public class HUD : MonoBehaviour
     public void FadeOutCountdown()
     {
         // The 2.5 argument is the timer's length, but restarting at zero on every tick means the
-        // fade runs per tick rather than over those 2.5 seconds.
-        var fadeTimer = new Timer(this.time, 2.5f);
+        // fade runs per tick rather than over those 2.5 seconds. A fade already running is
+        // cleared, so fades started together do not stack.
+        if (this.countdownFadeTimer != null)
+        {
+            this.countdownFadeTimer.Clear();
+        }
+        var fadeTimer = this.countdownFadeTimer = new Timer(this.time, 2.5f);
         fadeTimer.Ticked += (sender, e) => 
         {
             if (this.countdownTimerCanvasGroup.alpha > 0)
@@ -971,13 +978,22 @@ public class HUD : MonoBehaviour
     private IEnumerator FadeOutAnswerResponseText(float waitSecs)
     {
         // The message stays fully visible for waitSecs before the fade begins. Every caller sets
-        // alpha to 1 (or relies on it) before starting this.
+        // alpha to 1 (or relies on it) before starting this. A later message ends this fade.
+        var fadeCount = ++this.answerResponseFadeCount;
         yield return new WaitForSeconds(waitSecs);
+        if (fadeCount != this.answerResponseFadeCount)
+        {
+            yield break;
+        }
 
         var fadeTimer = new Timer(this.time, 2.5f);
         var answerResponseCanvasGroup = answerResponsePanel.GetComponent<CanvasGroup>();
         fadeTimer.Ticked += (sender, e) => 
         {
+            if (fadeCount != this.answerResponseFadeCount)
+            {
+                return;
+            }
             if (answerResponseCanvasGroup.alpha > 0)
             {
                 // Same stepwise fade as the countdown: 0.05 per tick, restarting the timer each

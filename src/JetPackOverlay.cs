@@ -44,8 +44,8 @@ public class JetPackOverlay : MonoBehaviour {
         if (isShowing) {
             float level = movement.transform.position.y + altitudeOffset;
             // Altitude is whole metres padded to three digits; for example, 7.4 shows as "007".
-            // Values of 1000 or more show in full.
-            readoutLabel.text = level.ToString("F0").PadLeft(3, '0');
+            // Values of 1000 or more show in full, and a minus sign leads the digits ("-005").
+            readoutLabel.text = level.ToString("000");
             // The slide position is the altitude mapped into the min..max visual range; 0 is at
             // the minimum and 1 at the maximum.
             slideState.normalizedTime = level.InverseLerp(minVisualWorldHeight, maxVisualWorldHeight);

@@ -133,6 +133,10 @@ public class SuperSpeedOverlay : MonoBehaviour
             {
                 image.color = image.color.ReplaceAlpha(unfadedAlpha);
             }
+            foreach (Text text in fadeableTexts)
+            {
+                text.color = text.color.ReplaceAlpha(unfadedAlpha);
+            }
         };
         Hide();
     }

@@ -191,6 +191,10 @@ public class TiltControlScheme : MonoBehaviour, IControlScheme
 	IEnumerator DelayControlUnlock()
 	{
 		yield return null;
+		if (this.isLocked)
+		{
+			yield break;
+		}
 
 		// Claims every touch already down at unlock, so a held press does not turn into fire or
 		// jump.
