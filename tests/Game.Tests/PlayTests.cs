@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -406,6 +408,37 @@ namespace Game.Tests
 			Engine.Step(cloak.cloakDuration);
 			Play.Frames(2);
 			Assert.All(Local.GetComponentsInChildren<Renderer>(), renderer => Assert.Equal(1f, renderer.material.color.a));
+		}
+
+		/// <summary>An appearance whose portrait has that many layers.</summary>
+		static Appearance Portrait(int layers)
+		{
+			var appearance = new Appearance(null, null, null, null, null, null, null, null, null, null, reward => null);
+			typeof(Appearance).GetProperty("LayeredPortraitTextures").SetValue(appearance, Enumerable.Range(0, layers).Select(i => Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero)).ToArray());
+			return appearance;
+		}
+
+		[Fact]
+		public void AReusedIdentityOverlayShowsNoPortraitLayerOfItsPreviousAvatar()
+		{
+			using (Race(rival: true))
+			{
+				var overlay = Named("GraceSpeed").Overlay;
+				var layers = new[] { new GameObject("Back Layer").AddComponent<Image>(), new GameObject("Front Layer").AddComponent<Image>() };
+				typeof(IdentityOverlay).GetField("portraitImageLayers", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(overlay, layers);
+				var appearance = typeof(Avatar).GetProperty("Appearance");
+				appearance.SetValue(Local, Portrait(2));
+				overlay.Represent(Local);
+				Assert.All(layers, layer => Assert.True(layer.enabled));
+
+				var rival = Named("GraceSpeed");
+				appearance.SetValue(rival, Portrait(1));
+				overlay.Represent(rival);
+				Assert.Equal(new[] { true, false }, layers.Select(layer => layer.enabled));
+				appearance.SetValue(rival, null);
+				overlay.Represent(rival);
+				Assert.All(layers, layer => Assert.False(layer.enabled));
+			}
 		}
 
 		[Fact]
