@@ -71,6 +71,7 @@ public class TutorialController : MonoBehaviour {
 	InputProvider input;
 	QuestionController questionController;
 	CharacterMovement movement;
+	EventHandler<LookedEventArgs> lessonLookedHandler;
 	CanvasGroup interruptingCanvasGroup;
 	AudioSource tutorialAudio;
 	Toggle helpToggle;
@@ -455,9 +456,9 @@ public class TutorialController : MonoBehaviour {
 					degreesTurned = 0;
 				}
 			};
-			// The handler is removed only when the loop ends; if the coroutine is stopped mid-step
-			// it stays subscribed to Looked.
-			movement.Looked += lookedHandler;
+			// The handler is removed when the loop ends, or by CancelMovementTutorial if the
+			// coroutine is stopped mid-step.
+			movement.Looked += lessonLookedHandler = lookedHandler;
 
 			while (degreesTurned < 45) {
 				yield return null;
@@ -482,7 +483,7 @@ public class TutorialController : MonoBehaviour {
 					degreesTurned = 0;
 				}
 			};
-			movement.Looked += lookedHandler;
+			movement.Looked += lessonLookedHandler = lookedHandler;
 
 			while (degreesTurned < 45) {
 				yield return null;
@@ -609,6 +610,9 @@ public class TutorialController : MonoBehaviour {
 	/// </summary>
 	public void CancelMovementTutorial () {
 		StopAllCoroutines();
+		if (movement != null) {
+			movement.Looked -= lessonLookedHandler;
+		}
 		tutorialAnimation.Rewind ();
 		movementTutorialIsPlaying = false;
 	}
