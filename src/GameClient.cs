@@ -358,9 +358,10 @@ public abstract class GameClient :
 	{
 		if(pauseStatus)
 		{
-			// Closes the connection at once, without the timed removal that Disconnect() uses.
-			// client is null if Connect was never called.
-			this.client.Disconnect();
+			// Closes the connection at once, without the timed removal that Disconnect() uses;
+			// there is none to close if Connect was never called.
+			if(this.client != null)
+				this.client.Disconnect();
 
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Main Menu");
 		}

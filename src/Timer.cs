@@ -50,8 +50,9 @@ public class Timer
             this.time.Elapsed += this.Tick;
         }
 
-        // IsStopped is left as is, so after Stop only StartOver or Reset makes the timer tick
-        // again.
+        // A stopped timer ticks again as well, from its elapsed time (one that ran out stops again
+        // on its next tick), so IsTicking tells that Pause, Stop and Reset must unsubscribe it.
+        this.IsStopped = false;
         this.IsPaused = false;
 
         this.OnStarted(EventArgs.Empty);

@@ -227,6 +227,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AClientPausedBeforeItConnectsGoesBackToTheMainMenu()
+		{
+			Play.Fresh();
+			Engine.LoadSceneNow("Space Arena Client");
+
+			UnityEngine.Object.FindObjectOfType<VelocityClient>().gameObject.SendMessage("OnApplicationPause", true);
+			Play.Frames(2);
+			Assert.StartsWith("Scenes: Main Menu" + Environment.NewLine, UnityPlayer.Player.Dump());
+		}
+
+		[Fact]
+		public void ATimerStartedAgainAfterItsStopPausesAndCountsEachFrameOnce()
+		{
+			Play.Fresh();
+			var timer = new Timer(new GameObject("Time", typeof(TimeProvider)).GetComponent<TimeProvider>(), 10f);
+			timer.Start();
+			Play.Frames(2, 0.5f);
+			timer.Stop();
+			timer.Start();
+			timer.Start();
+			Play.Frames(2, 0.5f);
+			Assert.Equal(2f, timer.ElapsedTime, 3);
+
+			timer.Pause();
+			Play.Frames(2, 0.5f);
+			Assert.Equal(2f, timer.ElapsedTime, 3);
+		}
+
+		[Fact]
 		public void AFullRoomIsDenied()
 		{
 			var port = Host("AdaRacer", () => StateStore.Set("Match Maximum Players", 1));
