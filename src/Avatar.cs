@@ -332,8 +332,10 @@ public class Avatar : NetworkBehaviour
 		{
 			if (overlayProvider != null && Overlay != null)
 			{
-				// Hide and return the overlay to the pool.
+				// Hide and return the overlay to the pool, and cleared so the MatchStarted handler
+				// does not show it once another avatar takes it.
 				overlayProvider.GiveOverlay(Overlay);
+				Overlay = null;
 			}
 		}
 	}

@@ -40,6 +40,12 @@ public class CameraCycle : MonoBehaviour
                     NextCamera();
                 }
 
+                // The cameras after the removed one move down an index, the active one among them.
+                if (playerCamera != null && Cameras.ToList().IndexOf(playerCamera) < activeCameraIndex)
+                {
+                    activeCameraIndex--;
+                }
+
                 playerCameras.Remove(e.Player);
             };
         });

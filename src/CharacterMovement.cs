@@ -99,7 +99,7 @@ public class CharacterMovement : NetworkBehaviour
 		{
 			this.verticalLookAngle = value.Clamp(minLookAngle, maxLookAngle);
 			if (viewTransform != null)
-				viewTransform.localRotation = Quaternion.Euler(-value, 0, 0);
+				viewTransform.localRotation = Quaternion.Euler(-verticalLookAngle, 0, 0);
 		}
 	}
 	public bool AcceptsInput { get; set; }
@@ -230,7 +230,11 @@ public class CharacterMovement : NetworkBehaviour
 		if (transform.position.DistanceTo(position) < maxPositionDifference)
 			transform.position = position;
 		else
+		{
 			RpcCorrectPosition(transform.position);
+			// The rejected position is neither buffered nor passed on: the server's one is.
+			position = transform.position;
+		}
 		
 		if (correctsSimply)
 		{
@@ -340,7 +344,8 @@ public class CharacterMovement : NetworkBehaviour
 	{
 		var euler = rotation.eulerAngles;
 		transform.eulerAngles = transform.eulerAngles.ReplaceY(euler.y);
-		VerticalLookAngle = euler.x;
+		// Euler x runs 0-360 and is positive looking down; the look angle is positive looking up.
+		VerticalLookAngle = euler.x > 180f ? 360f - euler.x : -euler.x;
 		lookVector = null;
 	}
 	

@@ -209,6 +209,7 @@ public abstract class CourseSection : MonoBehaviour
                     .Select(v2 => v2.WithY(this.entryCheckpoint.position.y)),
                 () =>
                     match.PlayersByName.Values
+                    .Where(player => player.Avatar != null)
                     .Select(player => player.Avatar.GetComponent<CharacterController>().bounds));
 
             this.exitPlacement = new PlacementFinder(

@@ -106,8 +106,9 @@ public class Leaderboard : MonoBehaviour
 				Color.cyan : Color.white;
 
 			var player		= match.PlayersByName[scoreEntry.Key];
-			// Disconnected players lose their team colour, portrait and suit.
-			playerEntry.BackgroundColor = player.IsConnected && match.TeamCount > 0 ?
+			// Disconnected players lose their team colour, portrait and suit; a player on no team
+			// has no team colour.
+			playerEntry.BackgroundColor = player.IsConnected && match.TeamCount > 0 && !string.IsNullOrEmpty(player.Avatar.TeamName) ?
 				teamColors[teamNames.IndexOf(player.Avatar.TeamName)] : noTeamColor;
 			playerEntry.SetPortrait(player.IsConnected && player.Avatar.Appearance != null ?
 				player.Avatar.Appearance.LayeredPortraitTextures : new [] { disconnectedPortraitSprite });

@@ -286,7 +286,7 @@ public abstract class Match : NetworkBehaviour {
 			if (isLeaving)
 				OnPlayerLeft(new PlayerLeftEventArgs(player));
 			else if (isChangingTeams)
-				OnPlayerTeamChanged(new PlayerTeamChangedEventArgs(player, TeamsByName[previousTeamName], TeamsByName[player.TeamName]));
+				OnPlayerTeamChanged(new PlayerTeamChangedEventArgs(player, TeamsByName[previousTeamName], string.IsNullOrEmpty(player.TeamName) ? null : TeamsByName[player.TeamName]));
 		} else {
 			player = new Player(name, avatar, score, teamName);
 			PlayersByName.Add(name, player);
@@ -322,7 +322,7 @@ public abstract class Match : NetworkBehaviour {
 		SendUpdatedPlayer(player);
 		// A host's client shares this player record, so its RpcUpdatePlayer sees no change.
 		if (isClient && previousTeamName != null && previousTeamName != player.TeamName)
-			OnPlayerTeamChanged(new PlayerTeamChangedEventArgs(player, TeamsByName[previousTeamName], TeamsByName[player.TeamName]));
+			OnPlayerTeamChanged(new PlayerTeamChangedEventArgs(player, TeamsByName[previousTeamName], string.IsNullOrEmpty(player.TeamName) ? null : TeamsByName[player.TeamName]));
 	}
 
 	// Operations on match teams.

@@ -165,7 +165,8 @@ public class VelocityMatch : Match {
             }
         }
 
-        Transform spawnLocation = ChooseSpawnLocation();
+        // With every spawn point occupied, the player spawns at the point the search began from.
+        Transform spawnLocation = ChooseSpawnLocation() ?? playerSpawnLocationColliders[nextPlayerSpawnLocationIndex].transform;
         GameObject avatarObject = Instantiate(playerPrefab, spawnLocation.position, spawnLocation.rotation);
         Avatar avatar = avatarObject.GetComponent<Avatar>();
         // Without teams the avatar gets an empty team name, while the Player below gets null.
@@ -285,8 +286,8 @@ public class VelocityMatch : Match {
         Player player = PlayersByName[gameName];
         int laps = lapCountByGameName[gameName];
         // The finish bonus goes to the finished list before the count, so the finisher does not
-        // count themselves as beaten.
-        if (laps >= MatchLapCount) {
+        // count themselves as beaten. Laps after the last one finish nobody again.
+        if (laps >= MatchLapCount && !FinishedPlayerGameNames.Contains(gameName)) {
             // On the last lap, players earn points for every player they beat to the finish line.
             FinishedPlayerGameNames.Add(gameName);
             // Each player still racing counts as one beaten player, for every lap of the match.

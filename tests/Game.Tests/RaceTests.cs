@@ -255,6 +255,81 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AMercyWarpToTheNextSectionsEntryPassesOverAPlayerWhoLeft()
+		{
+			Race("GraceSpeed");
+			others[0].Disconnect();
+			Play.Until(() => MatchTests.Match.PlayersByName["GraceSpeed"].Avatar == null);
+			AskedAt(4f);
+			var wrongLane = (Answer(true) + 1) % 4;
+			for (var failure = 0; failure < 3; failure++)
+			{
+				Engine.Step(1f);
+				Land(wrongLane, 6f, 12f);
+			}
+
+			Assert.Equal(Ahead + 40f, Racer.transform.position.z, 0);
+		}
+
+		[Fact]
+		public void AWarpDestinationThatLooksDownTurnsTheViewDown()
+		{
+			Race();
+			GameObject.Find("Course/Warp Destination").transform.rotation = Quaternion.Euler(10f, 0f, 0f);
+
+			MoveTo(0f, 1f, 94f);
+			Play.Frames(40, 1f / 30f);
+			Assert.Equal(-10f, Racer.GetComponent<CharacterMovement>().VerticalLookAngle, 1);
+			Assert.True(Racer.GetComponentInChildren<Camera>().transform.forward.y < 0f);
+		}
+
+		[Fact]
+		public void APlayerSetOnNoTeamStaysOnTheBoardAndScores()
+		{
+			Race(configure: () => StateStore.Set("Match Teams", 1));
+			Racer.ChangeTeam(null);
+			Assert.Null(MatchTests.Match.PlayersByName["AdaRacer"].TeamName);
+
+			AskedAt(4f);
+			Answer(true);
+			Assert.Contains(Suit, Section<JetPackSection>().CurrentPlayers);
+			var entry = Object.FindObjectOfType<LeaderboardOverlay>().GetComponentsInChildren<LeaderboardPlayerEntry>(true).Single(e => e.GameName == "AdaRacer");
+			Assert.Equal(10, entry.Score);
+			Assert.Equal(new Color(0.5f, 0.5f, 0.5f), entry.BackgroundColor);
+		}
+
+		[Fact]
+		public void AnotherLapAfterTheLastFinishesNobodyAgain()
+		{
+			Race("GraceSpeed", () => StateStore.Set("Match Laps", 1));
+			AskedAt(4f);
+			Land(Answer(true), 6f, 12f, 18f, 24f, 30f, 36f);
+			Assert.Equal(new[] { "AdaRacer" }, MatchTests.Match.FinishedPlayerGameNames);
+			AskedAt(40f);
+			Land(Answer(true), 0f, 48f, 54f, 60f, 66f, 72f);
+			AskedAt(76f);
+			Land(Answer(true), 10f, 84f, 90f);
+			AskedAt(106f);
+			Answer(true);
+			AskedAt(4f);
+			Answer(true);
+
+			Assert.Equal(2, MatchTests.Match.GetLapCount("AdaRacer"));
+			Assert.Equal(new[] { "AdaRacer" }, MatchTests.Match.FinishedPlayerGameNames);
+		}
+
+		[Fact]
+		public void NinePlayersJoinOnEightSpawnPoints()
+		{
+			var port = Host("AdaRacer", () => StateStore.Set("Match Maximum Players", 9));
+			Play.Until(() => Joined("AdaRacer"));
+			for (var other = 2; other <= 9; other++)
+				Admit(port, "Racer" + other);
+
+			Assert.Equal(9, MatchTests.Match.PlayerCount);
+		}
+
+		[Fact]
 		public void TheLauncherLaunchesTheHostsPlayerOntoTheFarLanding()
 		{
 			Race();
@@ -295,6 +370,29 @@ namespace Game.Tests
 			Play.Frames(2);
 			Assert.Contains("Camera: AdaRacer's camera", UnityPlayer.Player.Dump());
 			Assert.DoesNotContain("Camera: Spectator Camera", UnityPlayer.Player.Dump());
+		}
+
+		[Fact]
+		public void ASpectatorWatchingALaterPlayerCyclesOnWhenAnEarlierOneLeaves()
+		{
+			var port = FreePort();
+			CommandLineTests.StartWith("-batchmode", "-dedserver", "-port", port.ToString());
+			var ada = Admit(port, "AdaRacer");
+			Admit(port, "GraceSpeed");
+			for (var press = 0; press < 2; press++)
+			{
+				UnityPlayer.Player.Run("key Space");
+				Play.Frames(2);
+			}
+			Assert.Contains("Camera: GraceSpeed's camera", UnityPlayer.Player.Dump());
+
+			ada.Disconnect();
+			Play.Until(() => MatchTests.Match.PlayersByName["AdaRacer"].Avatar == null);
+			Play.Frames(2);
+			UnityPlayer.Player.Run("key Space");
+			Play.Frames(2);
+			Assert.Contains("Camera: Spectator Camera", UnityPlayer.Player.Dump());
+			Assert.DoesNotContain("Camera: GraceSpeed's camera", UnityPlayer.Player.Dump());
 		}
 
 		[Fact]
