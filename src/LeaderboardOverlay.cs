@@ -114,6 +114,8 @@ public class LeaderboardOverlay : MonoBehaviour
 				// The first successful reply matches the rematch by room name, external address
 				// and port and records its id. Later replies only check that id.
 				int? rematchId = null; // Will be set once match is found.
+				// A second Show drops the polling handler of the first, so each stop polls once.
+				nextMatchButtonVisibilityTimer.Clear();
 				nextMatchButtonVisibilityTimer.Stopped += (sender, e) =>
 				{
 					service.RequestGameServers(match.LocalPlayer.Name, VelocityClient.Version,

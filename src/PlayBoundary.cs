@@ -66,8 +66,10 @@ public class PlayBoundary : NetworkBehaviour
     {
       // Rounds up, so 2.3 seconds left shows as 3.
       var secondsleft = Mathf.CeilToInt((float)localOutOfBoundsTimer.Duration - localOutOfBoundsTimer.ElapsedTime);
-      // The fixed "00:0" prefix gives a correct display only for single-digit seconds.
-      playBoundaryText.text = string.Format("Turn back or be teleported back to base in: 00:0{0}", secondsleft);
+      if (playBoundaryText != null)
+      {
+        playBoundaryText.text = string.Format("Turn back or be teleported back to base in: 00:{0:00}", secondsleft);
+      }
       if(playBoundaryCanvasGroup != null && playBoundaryCanvasGroup.alpha != 1.0f)
       {
         playBoundaryCanvasGroup.alpha = 1.0f;
