@@ -224,6 +224,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AHostsAvatarTakesOneModelAndOneGoopSoaker()
+		{
+			Race();
+
+			Assert.Single(Racer.GetComponentsInChildren<AvatarModel>());
+			Assert.Single(Object.FindObjectsOfType<GoopSoaker>());
+		}
+
+		[Fact]
 		public void AWarpZoneWarpsThePlayerAcrossTheGapAndGivesHerControlsBack()
 		{
 			Race();
