@@ -61,13 +61,18 @@ public class IntroductionSequence : MonoBehaviour
             // twice.
             if (!alreadyOnMainMenu && startupSequenceComplete)
             {
-                profileInitLabel.SetActive(false);
-                mainMenu.TransitionFromMenu(null, 0.1f, authenticationMenu);
-                GameObject.FindWithTag("RingAnimation").GetComponent<MenuRingStack>()
-                          .StackRing(mainMenu.ringColor, mainMenu.glowColor);
-                alreadyOnMainMenu = true;
+                OpenMainMenu();
             }
         };
+    }
+
+    void OpenMainMenu()
+    {
+        profileInitLabel.SetActive(false);
+        mainMenu.TransitionFromMenu(null, 0.1f, authenticationMenu);
+        GameObject.FindWithTag("RingAnimation").GetComponent<MenuRingStack>()
+                  .StackRing(mainMenu.ringColor, mainMenu.glowColor);
+        alreadyOnMainMenu = true;
     }
 
     void Start()
@@ -203,11 +208,7 @@ public class IntroductionSequence : MonoBehaviour
                 // Authentication that finished during the sequence opens the main menu here.
                 if (isAuthenticated)
                 {
-                    profileInitLabel.SetActive(false);
-                    mainMenu.TransitionFromMenu(null, 0.1f, authenticationMenu);
-                    GameObject.FindWithTag("RingAnimation").GetComponent<MenuRingStack>()
-                              .StackRing(mainMenu.ringColor, mainMenu.glowColor);
-                    alreadyOnMainMenu = true;
+                    OpenMainMenu();
                 }
                 else
                 {

@@ -243,10 +243,9 @@ namespace Game.Tests
 			Assert.True(Racer.GetComponent<CharacterMovement>().AcceptsInput);
 		}
 
-		[Fact]
-		public void ThreeFailedLandingsLetThePlayerThroughToTheNextSection()
+		/// <summary>Answers the start line's question and lands three times on a wrong lane of the jetpack section.</summary>
+		static void FailThreeLandings()
 		{
-			Race();
 			AskedAt(4f);
 			var wrongLane = (Answer(true) + 1) % 4;
 			for (var failure = 0; failure < 3; failure++)
@@ -254,6 +253,13 @@ namespace Game.Tests
 				Engine.Step(1f);
 				Land(wrongLane, 6f, 12f);
 			}
+		}
+
+		[Fact]
+		public void ThreeFailedLandingsLetThePlayerThroughToTheNextSection()
+		{
+			Race();
+			FailThreeLandings();
 
 			// At the next section's entry, the power off; through the next terminal on her first question.
 			Assert.Equal(Ahead + 40f, Racer.transform.position.z, 0);
@@ -269,13 +275,7 @@ namespace Game.Tests
 			Race("GraceSpeed");
 			others[0].Disconnect();
 			Play.Until(() => MatchTests.Match.PlayersByName["GraceSpeed"].Avatar == null);
-			AskedAt(4f);
-			var wrongLane = (Answer(true) + 1) % 4;
-			for (var failure = 0; failure < 3; failure++)
-			{
-				Engine.Step(1f);
-				Land(wrongLane, 6f, 12f);
-			}
+			FailThreeLandings();
 
 			Assert.Equal(Ahead + 40f, Racer.transform.position.z, 0);
 		}
