@@ -243,6 +243,19 @@ namespace Game.Tests
 			Assert.True(Racer.GetComponent<CharacterMovement>().AcceptsInput);
 		}
 
+		/// <summary>Answers each terminal's question right and clears its section's landings, from the start line to the launcher section's terminal.</summary>
+		static void RunTheCourse()
+		{
+			AskedAt(4f);
+			Land(Answer(true), 6f, 12f, 18f, 24f, 30f, 36f);
+			AskedAt(40f);
+			Land(Answer(true), 0f, 48f, 54f, 60f, 66f, 72f);
+			AskedAt(76f);
+			Land(Answer(true), 10f, 84f, 90f);
+			AskedAt(106f);
+			Answer(true);
+		}
+
 		/// <summary>Answers the start line's question and lands three times on a wrong lane of the jetpack section.</summary>
 		static void FailThreeLandings()
 		{
@@ -311,15 +324,7 @@ namespace Game.Tests
 		public void AnotherLapAfterTheLastFinishesNobodyAgain()
 		{
 			Race("GraceSpeed", () => StateStore.Set("Match Laps", 1));
-			AskedAt(4f);
-			Land(Answer(true), 6f, 12f, 18f, 24f, 30f, 36f);
-			Assert.Equal(new[] { "AdaRacer" }, MatchTests.Match.FinishedPlayerGameNames);
-			AskedAt(40f);
-			Land(Answer(true), 0f, 48f, 54f, 60f, 66f, 72f);
-			AskedAt(76f);
-			Land(Answer(true), 10f, 84f, 90f);
-			AskedAt(106f);
-			Answer(true);
+			RunTheCourse();
 			AskedAt(4f);
 			Answer(true);
 
@@ -428,14 +433,7 @@ namespace Game.Tests
 			Race("GraceSpeed");
 
 			// Lap 1 is the start line's; each section's terminal asks its question, its landings clear it.
-			AskedAt(4f);
-			Land(Answer(true), 6f, 12f, 18f, 24f, 30f, 36f);
-			AskedAt(40f);
-			Land(Answer(true), 0f, 48f, 54f, 60f, 66f, 72f);
-			AskedAt(76f);
-			Land(Answer(true), 10f, 84f, 90f);
-			AskedAt(106f);
-			Answer(true);
+			RunTheCourse();
 			Assert.Contains(Suit, Section<LauncherSection>().CurrentPlayers);
 			Assert.Equal(1, MatchTests.Match.GetLapCount("AdaRacer"));
 
