@@ -436,7 +436,7 @@ public class VelocityServer : GameServer
         var clientVerion = new Version(request.version);
         var gameName = request.gameName;
 
-        var preExistingPlayer = !DisconnectedPlayersByGameName.ContainsKey(gameName);
+        var isNewPlayer = !DisconnectedPlayersByGameName.ContainsKey(gameName);
 
         Team team;
         // An unknown team name leaves team null, which skips the team-full check.
@@ -447,10 +447,10 @@ public class VelocityServer : GameServer
         // The checks run in order and the first one that fails decides the denial code.
         if (clientVerion < RequiredClientVersion) errorCode = DenialResponse.ErrorCode.IncompatibleVersion;
         else if (ActiveConnectionsByGameName.ContainsKey(gameName)) errorCode = DenialResponse.ErrorCode.DetectedDuplicatePlayerId;
-        else if (preExistingPlayer && match.PlayerCount >= match.PlayerCapacity) errorCode = DenialResponse.ErrorCode.TooManyConnectedPlayers;
+        else if (isNewPlayer && match.PlayerCount >= match.PlayerCapacity) errorCode = DenialResponse.ErrorCode.TooManyConnectedPlayers;
         else if (match.GameRoom.passwordProtected && request.password != matchPassword) errorCode = DenialResponse.ErrorCode.InvalidPassword;
-        else if (preExistingPlayer && match.HasTeams && (team != null && team.PlayerNames.Count >= match.TeamCapacity)) errorCode = DenialResponse.ErrorCode.TeamIsFull;
-        else if (preExistingPlayer && (match.Phase == MatchPhase.Play || match.Phase == MatchPhase.PlayFinishing) || match.Phase == MatchPhase.Over) errorCode = DenialResponse.ErrorCode.MatchAlreadyBegan;
+        else if (isNewPlayer && match.HasTeams && (team != null && team.PlayerNames.Count >= match.TeamCapacity)) errorCode = DenialResponse.ErrorCode.TeamIsFull;
+        else if (isNewPlayer && (match.Phase == MatchPhase.Play || match.Phase == MatchPhase.PlayFinishing) || match.Phase == MatchPhase.Over) errorCode = DenialResponse.ErrorCode.MatchAlreadyBegan;
         else if (match.FinishedPlayerGameNames.Contains(gameName)) errorCode = DenialResponse.ErrorCode.PlayerAlreadyFinished;
 
         return errorCode;
