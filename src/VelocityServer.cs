@@ -172,9 +172,9 @@ public class VelocityServer : GameServer
 		                            string[] responseFields = response.Split(new[] { "|" });
 		                            match.SetRematchEndpoint(responseFields[1], int.Parse(responseFields[3]));
 	                        	}
-	                        	catch (Exception e2)
+	                        	catch (Exception exception)
 	                        	{
-                           			Debug.LogErrorFormat("Failed to parse new game room response.\n[Response] {0}\n[Exception] {1}", response, e2);
+                           			Debug.LogErrorFormat("Failed to parse new game room response.\n[Response] {0}\n[Exception] {1}", response, exception);
 	                        	}
 	                        },
 	                        error =>
@@ -209,9 +209,9 @@ public class VelocityServer : GameServer
 	                                		string[] responseFields = response.Split(new[] { "|" });
 	                                		match.SetRematchEndpoint(responseFields[1], int.Parse(responseFields[3]));
 	                                	}
-	                                	catch (Exception e3)
+	                                	catch (Exception exception)
 	                                	{
-     			                        	Debug.LogErrorFormat("Failed to parse new game room response.\n[Response] {0}\n[Exception] {1}", response, e3);
+     			                        	Debug.LogErrorFormat("Failed to parse new game room response.\n[Response] {0}\n[Exception] {1}", response, exception);
 	                                	}
 	                                },
 	                                error =>
@@ -433,7 +433,7 @@ public class VelocityServer : GameServer
     {
         var errorCode = DenialResponse.ErrorCode.NoError;
 
-        var clientVerion = new Version(request.version);
+        var clientVersion = new Version(request.version);
         var gameName = request.gameName;
 
         var isNewPlayer = !DisconnectedPlayersByGameName.ContainsKey(gameName);
@@ -442,10 +442,10 @@ public class VelocityServer : GameServer
         // An unknown team name leaves team null, which skips the team-full check.
         match.TeamsByName.TryGetValue(request.teamName, out team);
 
-        Debug.LogFormat("[{0} {1}] Player join requested for {2} with version {3} for team {4}.", match.Phase, DateTime.Now, gameName, clientVerion, request.teamName);
+        Debug.LogFormat("[{0} {1}] Player join requested for {2} with version {3} for team {4}.", match.Phase, DateTime.Now, gameName, clientVersion, request.teamName);
 
         // The checks run in order and the first one that fails decides the denial code.
-        if (clientVerion < RequiredClientVersion) errorCode = DenialResponse.ErrorCode.IncompatibleVersion;
+        if (clientVersion < RequiredClientVersion) errorCode = DenialResponse.ErrorCode.IncompatibleVersion;
         else if (ActiveConnectionsByGameName.ContainsKey(gameName)) errorCode = DenialResponse.ErrorCode.DetectedDuplicatePlayerId;
         else if (isNewPlayer && match.PlayerCount >= match.PlayerCapacity) errorCode = DenialResponse.ErrorCode.TooManyConnectedPlayers;
         else if (match.GameRoom.passwordProtected && request.password != matchPassword) errorCode = DenialResponse.ErrorCode.InvalidPassword;
