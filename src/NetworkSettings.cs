@@ -69,12 +69,12 @@ public static class NetworkSettings
       var bandwidthPeakFactor = requirements.Descendants("BandwidthPeakFactor").FirstOrDefault();
       if (bandwidthPeakFactor != null)
       {
-        float bandwidthPeakFactoryValue;
+        float bandwidthPeakFactorValue;
         // float.TryParse uses the current culture, so a decimal separator that does not match the
         // machine's culture fails and leaves the default.
-        if (float.TryParse(bandwidthPeakFactor.Value, out bandwidthPeakFactoryValue))
+        if (float.TryParse(bandwidthPeakFactor.Value, out bandwidthPeakFactorValue))
         {
-          connectionConfig.BandwidthPeakFactor = bandwidthPeakFactoryValue;
+          connectionConfig.BandwidthPeakFactor = bandwidthPeakFactorValue;
         }
       }
 
