@@ -137,7 +137,7 @@ public class CommandLineArguments : MonoBehaviour
                         // 1. For example, 1 gives no rematch and tolerance 0, while 3 gives
                         // rematch and tolerance 1.
                         StateStore.Set("Rematch Automatically", adminstartoverride >= 2);
-                        StateStore.Set("Idle Tolerance", (IdleTolerance)(adminstartoverride == 3 ? 1 : 0));
+                        StateStore.Set("Idle Tolerance", adminstartoverride == 3 ? IdleTolerance.Low : IdleTolerance.Default);
                         break;
                     // whether to use the development or production web service, as passed by the administrator when launching the headless server
                     // can be either "dev" to use the development web service, "prod" to use the production web service, or a URL to a custom endpoint

@@ -143,7 +143,7 @@ public class LeaderboardOverlay : MonoBehaviour
 							// Hopefully our rematch server is still in the list...
 							if (matches.Any(m =>
 								m.gameRoomId	== rematchId.Value &&
-								m.status		< 2 &&
+								m.status		< GameRoomStatus.InProgress &&
 								m.playerCount	< m.maxPlayers))
 							{
 								// Keep checking whether the rematch can be validated.
