@@ -11,14 +11,13 @@ public class DenialResponse : MessageBase
     public enum ErrorCode : byte
     {
         NoError,
-        IncompatibleVersion
-        ,
-        DetectedDuplicatePlayerId
-        ,TooManyConnectedPlayers
-        ,TeamIsFull
-        ,MatchAlreadyBegan
-        ,InvalidPassword
-        ,PlayerAlreadyFinished
+        IncompatibleVersion,
+        DetectedDuplicatePlayerId,
+        TooManyConnectedPlayers,
+        TeamIsFull,
+        MatchAlreadyBegan,
+        InvalidPassword,
+        PlayerAlreadyFinished
     }
 
     public ErrorCode code;
