@@ -302,8 +302,7 @@ public class VelocityClient : GameClient
 		base.Start();
 
 		// Hold up play until requirements are retrieved & everything else is ready.
-		Requisition initialRequiredControlsLock = ControlsLock.Require();
-		this.initialRequiredControlsLock = initialRequiredControlsLock;
+		this.initialRequiredControlsLock = ControlsLock.Require();
 
 		// Get the controls requirements.
 		GameService gameService = FindObjectOfType<GameService>();
