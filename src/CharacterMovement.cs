@@ -137,12 +137,11 @@ public class CharacterMovement : NetworkBehaviour
 		time = FindObjectOfType<TimeProvider>();
 		movementBuffer = new TimestampedBuffer<MovementState>((a, b, t) =>
 		{
-			var t2 = t;
 			return new MovementState(
-				VectorExtensions.Lerp(t2, a.Position, b.Position),
-				FloatExtensions.Lerp(t2, a.HorizontalRotation, b.HorizontalRotation),
-				FloatExtensions.Lerp(t2, a.VerticalRotation, b.VerticalRotation),
-				VectorExtensions.Lerp(t2, a.Velocity, b.Velocity));
+				VectorExtensions.Lerp(t, a.Position, b.Position),
+				FloatExtensions.Lerp(t, a.HorizontalRotation, b.HorizontalRotation),
+				FloatExtensions.Lerp(t, a.VerticalRotation, b.VerticalRotation),
+				VectorExtensions.Lerp(t, a.Velocity, b.Velocity));
 		});
 	}
 	
