@@ -151,7 +151,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerProgressedMessage.sectionIndex = e.SectionIndex;
                 // Message ids 58, 59 and 60 must match the handlers registered on the client for
                 // these message types.
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 58, playerProgressedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerProgressedInSection, playerProgressedMessage);
             };
             this.PlayerRegressed += (sender, e) =>
             {
@@ -160,7 +160,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerRegressedMessage.mercyLimitReached = e.MercyLimitReached;
                 playerRegressedMessage.triggersRequired = e.TriggersRequired;
                 playerRegressedMessage.sectionIndex = e.SectionIndex;
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 59, playerRegressedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerRegressedInSection, playerRegressedMessage);
             };
             this.PlayerWarped += (sender, e) =>
             {
@@ -168,7 +168,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerWarpedMessage.gameName = e.GameName;
                 playerWarpedMessage.relief = e.Relief;
                 playerWarpedMessage.sectionIndex = e.SectionIndex;
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 60, playerWarpedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerWarpedInSection, playerWarpedMessage);
             };
 
             // Allow sections to recognize when players rejoin.
