@@ -206,7 +206,7 @@ public abstract class CourseSection : MonoBehaviour
             this.entryPlacement = new PlacementFinder(
                 () =>
                     EnumerateHexagonalPositions(this.entryCheckpoint.position.WithoutY(), searchRadius * Vector2.right, 2)
-                    .Select(v2 => v2.WithY(this.entryCheckpoint.position.y)),
+                    .Select(position => position.WithY(this.entryCheckpoint.position.y)),
                 () =>
                     match.PlayersByName.Values
                     .Where(player => player.Avatar != null)
@@ -215,7 +215,7 @@ public abstract class CourseSection : MonoBehaviour
             this.exitPlacement = new PlacementFinder(
                 () =>
                     EnumerateHexagonalPositions(this.exitCheckpoint.position.WithoutY(), searchRadius * Vector2.right, 2)
-                    .Select(v2 => v2.WithY(this.exitCheckpoint.position.y)),
+                    .Select(position => position.WithY(this.exitCheckpoint.position.y)),
                 () =>
                     match.PlayersByName.Values
                     .Where(player => player.Avatar != null)
