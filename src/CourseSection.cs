@@ -313,9 +313,9 @@ public abstract class CourseSection : MonoBehaviour
             return;
         }
 
-        var shouldPreventReprieve = source != RegressionSource.IncorrectAnswer;
+        var countsTowardMercy = source != RegressionSource.IncorrectAnswer;
 
-        if (shouldPreventReprieve)
+        if (countsTowardMercy)
         {
             ++this.regressionCountByPlayerSuit[suit];
         }
@@ -327,7 +327,7 @@ public abstract class CourseSection : MonoBehaviour
         // Mercy completion puts the player at the next section's entry and turns this section's
         // power off. The player stays in this section's player set until they answer at the next
         // terminal.
-        if (shouldPreventReprieve && this.regressionCountByPlayerSuit[suit] >= this.mercyCompletionAfterRegressionCount)
+        if (countsTowardMercy && this.regressionCountByPlayerSuit[suit] >= this.mercyCompletionAfterRegressionCount)
         {
             this.nextSection.WarpPlayerToCheckpoint(suit, Checkpoint.Entry);
             this.OnPlayerWarped(new PlayerWarpedEventArgs(suit.Avatar, RegressionRelief.Mercy, this));
