@@ -151,7 +151,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerProgressedMessage.sectionIndex = e.SectionIndex;
                 // Message ids 58, 59 and 60 must match the handlers registered on the client for
                 // these message types.
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 58, playerProgressedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerProgressedInSection, playerProgressedMessage);
             };
             this.PlayerRegressed += (sender, e) =>
             {
@@ -160,7 +160,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerRegressedMessage.mercyLimitReached = e.MercyLimitReached;
                 playerRegressedMessage.triggersRequired = e.TriggersRequired;
                 playerRegressedMessage.sectionIndex = e.SectionIndex;
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 59, playerRegressedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerRegressedInSection, playerRegressedMessage);
             };
             this.PlayerWarped += (sender, e) =>
             {
@@ -168,7 +168,7 @@ public abstract class CourseSection : MonoBehaviour
                 playerWarpedMessage.gameName = e.GameName;
                 playerWarpedMessage.relief = e.Relief;
                 playerWarpedMessage.sectionIndex = e.SectionIndex;
-                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, 60, playerWarpedMessage);
+                NetworkServer.SendToClientOfPlayer(e.Avatar.gameObject, (short)CustomNetworkMsgType.PlayerWarpedInSection, playerWarpedMessage);
             };
 
             // Allow sections to recognize when players rejoin.
@@ -206,7 +206,7 @@ public abstract class CourseSection : MonoBehaviour
             this.entryPlacement = new PlacementFinder(
                 () =>
                     EnumerateHexagonalPositions(this.entryCheckpoint.position.WithoutY(), searchRadius * Vector2.right, 2)
-                    .Select(v2 => v2.WithY(this.entryCheckpoint.position.y)),
+                    .Select(position => position.WithY(this.entryCheckpoint.position.y)),
                 () =>
                     match.PlayersByName.Values
                     .Where(player => player.Avatar != null)
@@ -215,7 +215,7 @@ public abstract class CourseSection : MonoBehaviour
             this.exitPlacement = new PlacementFinder(
                 () =>
                     EnumerateHexagonalPositions(this.exitCheckpoint.position.WithoutY(), searchRadius * Vector2.right, 2)
-                    .Select(v2 => v2.WithY(this.exitCheckpoint.position.y)),
+                    .Select(position => position.WithY(this.exitCheckpoint.position.y)),
                 () =>
                     match.PlayersByName.Values
                     .Where(player => player.Avatar != null)
@@ -313,9 +313,9 @@ public abstract class CourseSection : MonoBehaviour
             return;
         }
 
-        var shouldPreventReprieve = source != RegressionSource.IncorrectAnswer;
+        var countsTowardMercy = source != RegressionSource.IncorrectAnswer;
 
-        if (shouldPreventReprieve)
+        if (countsTowardMercy)
         {
             ++this.regressionCountByPlayerSuit[suit];
         }
@@ -327,7 +327,7 @@ public abstract class CourseSection : MonoBehaviour
         // Mercy completion puts the player at the next section's entry and turns this section's
         // power off. The player stays in this section's player set until they answer at the next
         // terminal.
-        if (shouldPreventReprieve && this.regressionCountByPlayerSuit[suit] >= this.mercyCompletionAfterRegressionCount)
+        if (countsTowardMercy && this.regressionCountByPlayerSuit[suit] >= this.mercyCompletionAfterRegressionCount)
         {
             this.nextSection.WarpPlayerToCheckpoint(suit, Checkpoint.Entry);
             this.OnPlayerWarped(new PlayerWarpedEventArgs(suit.Avatar, RegressionRelief.Mercy, this));
