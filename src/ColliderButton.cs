@@ -41,7 +41,7 @@ public class ColliderButton : MonoBehaviour
 				if (input.Raycast(claimedID.Value, out hit))
 				{
 					if (hit.collider == collider)
-						OnPressed(EventArgs.Empty);
+						OnReleased(EventArgs.Empty);
 				}
 				claimedID = null;
 			}
@@ -49,17 +49,17 @@ public class ColliderButton : MonoBehaviour
 		else if (input.ClaimIntersectingInteraction(collider, out outID, true))
 		{
 			claimedID = outID;
-			OnPressing(EventArgs.Empty);
+			OnPressed(EventArgs.Empty);
 		}
 	}
 	
-	private void OnPressing(EventArgs e)
+	private void OnPressed(EventArgs e)
 	{
 		if (Pressed != null)
 			Pressed(this, e);
 	}
 	
-	private void OnPressed(EventArgs e)
+	private void OnReleased(EventArgs e)
 	{
 		if (Released != null)
 			Released(this, e);
