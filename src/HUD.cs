@@ -423,8 +423,8 @@ public class HUD : MonoBehaviour
 							
 							// Rounding up keeps the display from reading 00:00 while time is still
 							// left. Example: 75.3 seconds becomes 76, shown as "01:16".
-							var elapsedTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
-							this.timeText.text = string.Format("{0:D2}:{1:D2}", (int)elapsedTime.TotalMinutes, elapsedTime.Seconds);
+							var remainingTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
+							this.timeText.text = string.Format("{0:D2}:{1:D2}", (int)remainingTime.TotalMinutes, remainingTime.Seconds);
 						}
 					break;
 				}
@@ -476,8 +476,8 @@ public class HUD : MonoBehaviour
 					
 					case MatchPhase.PlayFinishing:
 
-						var elapsedTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
-						var formattedTime = string.Format("{0:D2}:{1:D2}", (int)elapsedTime.TotalMinutes, elapsedTime.Seconds);
+						var remainingTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
+						var formattedTime = string.Format("{0:D2}:{1:D2}", (int)remainingTime.TotalMinutes, remainingTime.Seconds);
 						this.timeText.text = formattedTime;
 					break;
 				}
@@ -642,8 +642,8 @@ public class HUD : MonoBehaviour
 							    this.timeboxCanvasGroup.gameObject.SetActive(true);
 							    this.timeText.gameObject.SetActive(true);
 							
-							    var elapsedTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
-							    this.timeText.text = string.Format("{0:D2}:{1:D2}", (int)elapsedTime.TotalMinutes, elapsedTime.Seconds);
+							    var remainingTime = TimeSpan.FromSeconds(Mathf.Ceil(this.match.SecondsRemainingInCurrentPhase));
+							    this.timeText.text = string.Format("{0:D2}:{1:D2}", (int)remainingTime.TotalMinutes, remainingTime.Seconds);
 						    }
 
                             this.starterAudio.PlayOneShot(this.starterShot);
