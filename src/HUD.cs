@@ -605,12 +605,12 @@ public class HUD : MonoBehaviour
 	                    this.crowdWallaAudio.Play();
 			            var rand = new System.Random();
 					    var randomTimeIntervalWait = rand.Next(2, 16);
-					    var catTimer = new Timer(this.time, randomTimeIntervalWait);
-					    catTimer.Stopped += (catSender, cate) =>
+					    var chantTimer = new Timer(this.time, randomTimeIntervalWait);
+					    chantTimer.Stopped += (chantSender, chantArgs) =>
 					    {
 	                	    this.crowdChantAudio.Play();
 	            	    };
-					    catTimer.Start();
+					    chantTimer.Start();
 					
 	                    if (this.match.Phase == MatchPhase.Play)
 	                    {
