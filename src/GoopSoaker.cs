@@ -166,7 +166,7 @@ public class GoopSoaker : MonoBehaviour {
     private void StartSpewingEverywhere() {
         GoopStartSpewing msg = new GoopStartSpewing();
         msg.netID = GetComponentInParent<GoopDrencherNetworkHandler>().netId;
-        NetworkServer.SendToAll((short)64, msg);
+        NetworkServer.SendToAll((short)CustomNetworkMsgType.GoopStartSpewing, msg);
         StartSpewingRPC();
     }
 
@@ -190,7 +190,7 @@ public class GoopSoaker : MonoBehaviour {
         GoopStopSpewing msg = new GoopStopSpewing();
         msg.netID = GetComponentInParent<GoopDrencherNetworkHandler>().netId;
         msg.remaining = remainingAvailableGoop;
-        NetworkServer.SendToAll((short)65, msg);
+        NetworkServer.SendToAll((short)CustomNetworkMsgType.GoopStopSpewing, msg);
         StopSpewingRPC(remainingAvailableGoop);
     }
 
