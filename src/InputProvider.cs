@@ -331,7 +331,7 @@ public class InputProvider : MonoBehaviour
                 return true;
             }
         }
-        else if (GetRay(id).Cast(out hit, float.PositiveInfinity, -5))
+        else if (GetRay(id).Cast(out hit, float.PositiveInfinity, Physics.DefaultRaycastLayers))
         {
             raycasts[id] = hit;
             return true;
@@ -349,7 +349,7 @@ public class InputProvider : MonoBehaviour
             return raycastAlls[id];
         }
 
-        var allHits = GetRay(id).CastAll(float.PositiveInfinity, -5);
+        var allHits = GetRay(id).CastAll(float.PositiveInfinity, Physics.DefaultRaycastLayers);
         raycastAlls.Add(id, allHits);
         return allHits;
     }
