@@ -5,9 +5,9 @@ using UnityEngine;
 /// </summary>
 public interface IControlScheme {
   /// <summary>
-  /// Gets or sets a value indicating whether or not control of the player is allowed.
+  /// Gets or sets a value indicating whether or not control of the player is locked.
   /// </summary>
-  /// <value><c>true</c> if control of the player is allowed; otherwise, <c>false</c>.</value>
+  /// <value><c>true</c> if control of the player is locked; otherwise, <c>false</c>.</value>
   bool IsLocked { get; set; }
 
   /// <summary>
