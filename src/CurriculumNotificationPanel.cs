@@ -21,7 +21,7 @@ public class CurriculumNotificationPanel : MonoBehaviour {
             {
                 gameObject.SetActive(true);
                 var activeTimer = new Timer(time, 3f, 0f);
-                activeTimer.Stopped += (htSender, htE) => 
+                activeTimer.Stopped += (sender, e) => 
                 {
                     FadeOutCurriculumNotification();
                 };
