@@ -107,8 +107,8 @@ public class DualFieldControlScheme : MonoBehaviour, IControlScheme {
 	{
 		yield return null;
 		if (this.isLocked) yield break;
-		var lifted = this.input.GetUnclaimedInteractions(false);
-		for (var i = 0; i < lifted.Length; i++) this.input.ClaimInteraction(lifted[i].id);
+		var unclaimed = this.input.GetUnclaimedInteractions(false);
+		for (var i = 0; i < unclaimed.Length; i++) this.input.ClaimInteraction(unclaimed[i].id);
 		this.moveControl.enabled = true;
 		this.viewControl.enabled = true;
 	}
