@@ -20,7 +20,7 @@ public class GoopProvider : MonoBehaviour {
         }, (goop) => {
             goop.Clear();
             goop.gameObject.SetActive(false);
-        }, (gameObject) => {
+        }, (goop) => {
             
         });
         for (int i = 0; i < preinstantiantedProjectileCount; i++) {
