@@ -69,8 +69,8 @@ public class SuperSpeedOverlay : MonoBehaviour
             {
                 if (e.IsLocalPlayer)
                 {
-                    var speed = e.Player.Avatar.GetComponent<SuperSpeed>();
-                    speed.overlay = this;
+                    var superSpeed = e.Player.Avatar.GetComponent<SuperSpeed>();
+                    superSpeed.overlay = this;
                 }
             };
             hudAnimation.GetComponent<CanvasGroup>().alpha = 1f;
