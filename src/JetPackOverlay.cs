@@ -35,8 +35,6 @@ public class JetPackOverlay : MonoBehaviour {
         // normalizedTime.
         slideState.speed = 0.0f;
         isShowing = false;
-        slideState = slideAnimation["Tick Slide"];
-        slideState.speed = 0.0f;
         // Hide runs last so every child starts inactive until the jetpack is enabled.
         Hide();
     }
