@@ -192,18 +192,18 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 // Immediately create a new game room if we did not receive any game server reflections from the game coordinator.
                 string gameRoomName = playerProfile.GameName + "'s room";
                 string missionName = "Space Arena";
-                int roomType = 2;
-                string clientNames = "-1";
-                int gameLengthInMinutes = 0;
+                int duration = 2;
+                string password = "-1";
+                int adminStartOverride = 0;
                 System.Version clientVersion = VelocityClient.Version;
                 int maxPlayers = 16;
-                int gameDurationInMinutes = 30;
+                int playerThreshold = 30;
                 string referenceName = gameService.ServiceReferenceName;
-                string classification = "free";
-                int status = -1;
-                int playerCount = -1;
-                int gameLength = -1;
-                int[] userAccessIds = new int[]{-1};
+                string teamMode = "free";
+                int worldId = -1;
+                int packId = -1;
+                int topicId = -1;
+                int[] skillIds = new int[]{-1};
 
                 if (instanceNotAvailableReturned == false)
                 {
@@ -214,9 +214,9 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 // late server reply cannot start a join or a retry once the player has left this
                 // menu.
                 joinRoomWhenInstanceReady = true;
-                gameService.RequestNewGameRoom(gameRoomName, missionName, roomType, clientNames, gameLengthInMinutes,
-                    clientVersion, maxPlayers, referenceName, gameDurationInMinutes, classification,
-                    status, playerCount, gameLength, userAccessIds,
+                gameService.RequestNewGameRoom(gameRoomName, missionName, duration, password, adminStartOverride,
+                    clientVersion, maxPlayers, referenceName, playerThreshold, teamMode,
+                    worldId, packId, topicId, skillIds,
 
                 // Response handler to act on the instance creation service response.
                 (string response) =>
@@ -333,18 +333,18 @@ public class PlayMenu : MonoBehaviour, IMenu {
 
         string gameRoomName = playerProfile.GameName + "'s room";
         string missionName = "Space Arena";
-        int roomType = 2;
-        string clientNames = "-1";
-        int gameLengthInMinutes = 0;
+        int duration = 2;
+        string password = "-1";
+        int adminStartOverride = 0;
         System.Version clientVersion = VelocityClient.Version;
         int maxPlayers = 16;
-        int gameDurationInMinutes = 30;
+        int playerThreshold = 30;
         string referenceName = gameService.ServiceReferenceName;
-        string classification = "free";
-        int status = -1;
-        int playerCount = -1;
-        int gameLength = -1;
-        int[] userAccessIds = new int[] { -1 };
+        string teamMode = "free";
+        int worldId = -1;
+        int packId = -1;
+        int topicId = -1;
+        int[] skillIds = new int[] { -1 };
 
         // Room list requests in RoomResultsMenu are switched off while a room is being created.
         // The button is disabled so the player cannot send a second create request.
@@ -357,9 +357,9 @@ public class PlayMenu : MonoBehaviour, IMenu {
         }
 
         // Response handler to act on the instance creation service response.
-        gameService.RequestNewGameRoom(gameRoomName, missionName, roomType, clientNames, gameLengthInMinutes,
-            clientVersion, maxPlayers, referenceName, gameDurationInMinutes, classification,
-            status, playerCount, gameLength, userAccessIds,
+        gameService.RequestNewGameRoom(gameRoomName, missionName, duration, password, adminStartOverride,
+            clientVersion, maxPlayers, referenceName, playerThreshold, teamMode,
+            worldId, packId, topicId, skillIds,
         (string response) =>
         {
             if (response.Contains("InstanceNotAvailableException"))
