@@ -85,7 +85,7 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 ringStack.ZoomRing(false);
 
 				Timer t = backMenu.TransitionFromMenu(null, 0.1f, this);
-				OnTransitioningFromMenu(new MenuTransitionEventArgs(backMenu, t));
+				OnTransitioningToMenu(new MenuTransitionEventArgs(backMenu, t));
 			};
 		} else {
 			Debug.LogWarning(string.Format(
@@ -499,10 +499,6 @@ public class PlayMenu : MonoBehaviour, IMenu {
 		t.Start();
 
 		return t;
-	}
-
-	private void OnTransitioningFromMenu (MenuTransitionEventArgs e) {
-		if (TransitioningToMenu != null) TransitioningToMenu(this, e);
 	}
 
 	private void OnTransitioningToMenu (MenuTransitionEventArgs e) {
