@@ -139,22 +139,22 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 		// longer appears in the owned list, then refreshes the counts and labels.
 		this.playerProfile.OwnedRewardsChanged += (PlayerProfile profile, IEnumerable<KeyValuePair<int, int>> ownedCountByRewardId) => {
 
-			bool boostPadAssigned = false;
-			bool cloakAssigned = false;
+			bool leftSlotAssigned = false;
+			bool rightSlotAssigned = false;
 
 			foreach(KeyValuePair<int, int> pair in ownedCountByRewardId) {
 				
 				// A slot name that LookupPowerUpIdByName doesn't know maps to 0. It never matches
 				// a reward id, so that slot is always cleared.
 				if(LookupPowerUpIdByName(this.playerProfile.PowerUpSlotLeft) == pair.Key) {
-					boostPadAssigned = true;
+					leftSlotAssigned = true;
 				}
 				if(LookupPowerUpIdByName(this.playerProfile.PowerUpSlotRight) == pair.Key) {
-					cloakAssigned = true;
+					rightSlotAssigned = true;
 				}
 			}
-			if(!boostPadAssigned) this.playerProfile.PowerUpSlotLeft = string.Empty;
-			if(!cloakAssigned) this.playerProfile.PowerUpSlotRight = string.Empty;
+			if(!leftSlotAssigned) this.playerProfile.PowerUpSlotLeft = string.Empty;
+			if(!rightSlotAssigned) this.playerProfile.PowerUpSlotRight = string.Empty;
 			// Saves right away so a cleared slot is written out even if the game exits before the
 			// next save.
 			PlayerPrefs.Save();
@@ -257,7 +257,7 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 	/// <summary>
 	/// Must stay the exact inverse of LookupPowerUpIdByName. An unknown id gives an empty string.
 	/// </summary>
-	private string LookupPoweUpNameById(int thePowerUpId) {
+	private string LookupPowerUpNameById(int thePowerUpId) {
 		switch (thePowerUpId) {
 		case 3804:
 			return "Shield";
@@ -654,8 +654,8 @@ public class PowerUpsMenu : MonoBehaviour, IMenu {
 				// Start from a copy of the current owned counts so that power-ups not in this
 				// batch keep their quantities when the whole map is replaced below.
 				Dictionary<int, int> newlyOwnedRewards = new Dictionary<int, int>(playerProfile.OwnedRewardIds.Count());
-				foreach(KeyValuePair<int, int> purchasedReward in this.playerProfile.OwnedRewardIds) {
-					newlyOwnedRewards[purchasedReward.Key] = purchasedReward.Value;
+				foreach(KeyValuePair<int, int> ownedReward in this.playerProfile.OwnedRewardIds) {
+					newlyOwnedRewards[ownedReward.Key] = ownedReward.Value;
 				}
 
 				// Each batched entry is charged quantity times the reward's TokenPrice and added
