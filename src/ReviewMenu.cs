@@ -162,10 +162,10 @@ public class ReviewMenu : MonoBehaviour, IMenu
             string[] playerPrefGameReports = PlayerPrefsX.GetStringArray("VL_GameReports", "|", new string[0]);
             foreach (string gameReport in playerPrefGameReports)
             {
-                GameReport g;
+                GameReport parsedReport;
                 try
                 {
-                    g = GameReport.Parse(gameReport);
+                    parsedReport = GameReport.Parse(gameReport);
                 }
                 catch (ArgumentException e)
                 {
@@ -175,7 +175,7 @@ public class ReviewMenu : MonoBehaviour, IMenu
                     continue;
                 }
 
-                if (g.ProfileID == playerProfile.ProfileId)
+                if (parsedReport.ProfileID == playerProfile.ProfileId)
                     gameReports.Add(gameReport);
             }
 
@@ -340,16 +340,14 @@ public class ReviewMenu : MonoBehaviour, IMenu
                     // question gets its own slot, 0, 1, 2, ..., in report order, even when loads
                     // finish out of order.
                     int index = incorrectAnswerCount;
-                    // A local copy is made so the callback keeps this iteration's report.
-                    QuestionReport tmpQuestionReport = questionReport;
-                    tmpQuestionReport.LoadQuestion(
+                    questionReport.LoadQuestion(
                         questionHeight,
                         answerHeight,
                         this,
                         question =>
                         {
                             incorrectlyAnsweredQuestions[index] = question;
-                            incorrectlyAnsweredQuestionReports[index] = tmpQuestionReport;
+                            incorrectlyAnsweredQuestionReports[index] = questionReport;
                             incrementLoadCount();
                         });
                 };
@@ -451,8 +449,8 @@ public class ReviewMenu : MonoBehaviour, IMenu
 
     public Timer TransitionFromMenu(Action<float> transitioner, float seconds, IMenu previousMenu)
     {
-        Timer to1 = new Timer(time, seconds);
-        to1.Stopped += (sender, e) =>
+        Timer timer = new Timer(time, seconds);
+        timer.Stopped += (sender, e) =>
         {
             RectTransform rectTransform = reportListPanelGameObject.GetComponent<RectTransform>();
             // The list panel width is the screen width minus height / 2.5, converted into canvas
@@ -465,9 +463,9 @@ public class ReviewMenu : MonoBehaviour, IMenu
             ShowSavedGameReports();
         };
 
-        to1.Start();
+        timer.Start();
 
-        return to1;
+        return timer;
     }
 
     public void TransitionTo(IMenu menu, Timer timer)
