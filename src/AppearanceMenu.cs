@@ -473,10 +473,10 @@ using System.Xml.Linq;
                     // An empty equipped list means nothing has been saved yet. A preset and a
                     // matching space suit are picked, previewed and saved straight away, so later
                     // code can rely on one reward per category.
-                    int[] defaultPressets = {3434, 3435, 3842, 3843};
+                    int[] defaultPresets = {3434, 3435, 3842, 3843};
                     // The integer overload of Random.Range excludes its upper bound, so any of the
                     // four presets can be picked.
-                    int defaultPresetId = defaultPressets[UnityEngine.Random.Range(0, defaultPressets.Length)];
+                    int defaultPresetId = defaultPresets[UnityEngine.Random.Range(0, defaultPresets.Length)];
                     int defaultSpaceSuitId = 0;
 
                     // The suit follows the preset: ids 3434 and 3842 get 3760, and every other
@@ -599,8 +599,8 @@ using System.Xml.Linq;
                     suitImagePool.Release(activeSuitImages.First());
 
                 // background
-                Image basesImage = suitImagePool.Fetch();
-                basesImage.sprite = RewardsService.rewardsService.GetRewardSprite(previewBackground);
+                Image backgroundImage = suitImagePool.Fetch();
+                backgroundImage.sprite = RewardsService.rewardsService.GetRewardSprite(previewBackground);
                 
                 // spacesuit
                 Image suitImage = suitImagePool.Fetch();
@@ -1522,25 +1522,25 @@ using System.Xml.Linq;
                 // display reward using the same match, "NoColor", first order.
                 selectedSkinColor = color;
 
-                IEnumerable<EarReward> v1 = selectedDisplayEar.Variants.Cast<EarReward>();
-                EarReward earColor = v1.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
-                EarReward noColor1 = v1.FirstOrDefault(h => "NoColor" == h.Color.Name);
-                previewEar = earColor ?? noColor1 ?? v1.First();
+                IEnumerable<EarReward> earVariants = selectedDisplayEar.Variants.Cast<EarReward>();
+                EarReward earColor = earVariants.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
+                EarReward noColorEar = earVariants.FirstOrDefault(h => "NoColor" == h.Color.Name);
+                previewEar = earColor ?? noColorEar ?? earVariants.First();
                 
-                IEnumerable<NoseReward> v2 = selectedDisplayNose.Variants.Cast<NoseReward>();
-                NoseReward noseColor = v2.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
-                NoseReward noColor2 = v2.FirstOrDefault(h => "NoColor" == h.Color.Name);
-                previewNose = noseColor ?? noColor2 ?? v2.First();
+                IEnumerable<NoseReward> noseVariants = selectedDisplayNose.Variants.Cast<NoseReward>();
+                NoseReward noseColor = noseVariants.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
+                NoseReward noColorNose = noseVariants.FirstOrDefault(h => "NoColor" == h.Color.Name);
+                previewNose = noseColor ?? noColorNose ?? noseVariants.First();
 
-                IEnumerable<MouthReward> v3 = selectedDisplayMouth.Variants.Cast<MouthReward>();
-                MouthReward mouthColor = v3.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
-                MouthReward noColor3 = v3.FirstOrDefault(h => "NoColor" == h.Color.Name);
-                previewMouth = mouthColor ?? noColor3 ?? v3.First();
+                IEnumerable<MouthReward> mouthVariants = selectedDisplayMouth.Variants.Cast<MouthReward>();
+                MouthReward mouthColor = mouthVariants.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
+                MouthReward noColorMouth = mouthVariants.FirstOrDefault(h => "NoColor" == h.Color.Name);
+                previewMouth = mouthColor ?? noColorMouth ?? mouthVariants.First();
 
-                IEnumerable<HeadReward> v4 = selectedDisplayHead.Variants.Cast<HeadReward>();
-                HeadReward headColor = v4.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
-                HeadReward noColor4 = v4.FirstOrDefault(h => "NoColor" == h.Color.Name);
-                previewHead = headColor ?? noColor4 ?? v4.First();
+                IEnumerable<HeadReward> headVariants = selectedDisplayHead.Variants.Cast<HeadReward>();
+                HeadReward headColor = headVariants.FirstOrDefault(h => selectedSkinColor == h.Color.Color);
+                HeadReward noColorHead = headVariants.FirstOrDefault(h => "NoColor" == h.Color.Name);
+                previewHead = headColor ?? noColorHead ?? headVariants.First();
                 DisplayAvatarPortrait();
             }
         }
