@@ -285,8 +285,7 @@ public class CurriculumMenu : MonoBehaviour, IMenu {
 			selectAllSkillsButtonGameObject.GetComponentInChildren<Text>().text = allSkillIdsSelected ? "Deselect all" : "Select all"; 
 			
 			// Now set the SkillIds property.
-			int[] sskillIdsArray = skillIds.ToArray();
-			playerProfile.SkillIds = sskillIdsArray;
+			playerProfile.SkillIds = skillIds.ToArray();
 					
 			ValidateCurriculumSelection();
 		}
