@@ -49,7 +49,7 @@ public class ControlsMenu : MonoBehaviour, IMenu {
 		};
 
 		// Get the music audio source to adjust the volume as needed
-		musicAudioSource = provider.GetComponent<AudioSource>() as AudioSource;
+		musicAudioSource = provider.GetComponent<AudioSource>();
 
 		// Turn off the panel
 		controlsPanelGameObject.SetActive(false);

@@ -143,7 +143,7 @@ public class IntroductionSequence : MonoBehaviour
                               .Lerp(unstackedScale, stackedScale);
             // The glow moves only during the last glowTransitionDuration seconds of each fall;
             // e.g. fall 2 s and glow 0.5 s gives glow from 1.5 s to 2 s.
-            float glowProgress = ((float)fallTimer.ElapsedTime)
+            float glowProgress = fallTimer.ElapsedTime
                 .InverseLerp(fallDuration - glowTransitionDuration, fallDuration);
 
             if (glowProgress > 0)
@@ -184,7 +184,7 @@ public class IntroductionSequence : MonoBehaviour
         {
             // Each cycle holds the image for brandingImageDuration, then crossfades over the rest
             // of the timer.
-            float transitionProgress = ((float)brandTimer.ElapsedTime).InverseLerp(brandingImageDuration, brandTimer.Duration.Value);
+            float transitionProgress = brandTimer.ElapsedTime.InverseLerp(brandingImageDuration, brandTimer.Duration.Value);
 
             if (transitionProgress > 0)
             {

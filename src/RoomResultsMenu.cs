@@ -231,7 +231,7 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
     private void RequestGameServerList()
     {
         resultsIn = false;
-        gameService.RequestGameServers(playerProfile.GameName, VelocityClient.Version, (Action<int, IEnumerable<GameRoom>>)((matchCount, matches) =>
+        gameService.RequestGameServers(playerProfile.GameName, VelocityClient.Version, (matchCount, matches) =>
         {
             if (requestRooms)
             {
@@ -239,11 +239,11 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 resultsLabelText.text = string.Empty;
                 ReprocessGameServerList(new List<GameRoom>(matches));
             }
-        }), (Action<string>)(errorMessage =>
+        }, errorMessage =>
         {
             Debug.LogErrorFormat("Failed to retrieve game servers for player {0}.\n[Error] {1}",
                 playerProfile.GameName, errorMessage);
-        }));
+        });
     }
 
     private void ReprocessGameServerList(List<GameRoom> newResults)
