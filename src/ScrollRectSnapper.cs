@@ -317,21 +317,21 @@ public class ScrollRectSnapper : MonoBehaviour
     int GetChildIndexNearestCenter()
     {
         int i;
-        float lastClosenessToCenter = float.MaxValue;
+        float lastDistanceToCenter = float.MaxValue;
 
         for (i = 0; i < scrollRect.content.childCount; ++i)
         {
-            float closenessToCenter =
+            float distanceToCenter =
                 Mathf.Abs(scrollRect.content.GetChild(i).
                                                 position.ToLocalPoint(scrollRect.transform).x);
 
-            if (closenessToCenter > lastClosenessToCenter)
+            if (distanceToCenter > lastDistanceToCenter)
             {
                 break;
             }
             else
             {
-                lastClosenessToCenter = closenessToCenter;
+                lastDistanceToCenter = distanceToCenter;
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-/// <summary>Provides data for events wherein a <see cref="SnappingScrollRect"/> completes scrolling transitions or a <see cref="SnappableMenu"/> completes snapping.</summary>
+/// <summary>Provides data for events wherein a <see cref="ScrollRectSnapper"/> completes scrolling transitions or a <see cref="SnappableMenu"/> completes snapping.</summary>
 public class SnappedEventArgs : EventArgs
 {
     #region Constructors
