@@ -301,7 +301,7 @@ public class PlayMenu : MonoBehaviour, IMenu {
                     // A room is joined only when its status is below 2, it has a free slot and it
                     // has no password. The first match wins, and the loop breaks so that only one
                     // scene load starts.
-                    if (openGameRoom.status < 2 && openGameRoom.playerCount < openGameRoom.maxPlayers && !openGameRoom.passwordProtected)
+                    if (openGameRoom.status < GameRoomStatus.InProgress && openGameRoom.playerCount < openGameRoom.maxPlayers && !openGameRoom.passwordProtected)
                     {
                         StateStore.Set("Join Host", gameService.GameplayHost);
                         StateStore.Set("Join Port", openGameRoom.port);

@@ -350,7 +350,7 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 continue;
             }
             
-            var isFull = gameRoom.playerCount == gameRoom.maxPlayers || gameRoom.status == 2;
+            var isFull = gameRoom.playerCount == gameRoom.maxPlayers || gameRoom.status == GameRoomStatus.InProgress;
             if(isFull && !gameRoom.clientNames.Contains(playerProfile.GameName))
             {
                 // Bail, because this room is full and the player isn't already in it.
