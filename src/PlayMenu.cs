@@ -85,7 +85,7 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 ringStack.ZoomRing(false);
 
 				Timer t = backMenu.TransitionFromMenu(null, 0.1f, this);
-				OnTransitioningFromMenu(new MenuTransitionEventArgs(backMenu, t));
+				OnTransitioningToMenu(new MenuTransitionEventArgs(backMenu, t));
 			};
 		} else {
 			Debug.LogWarning(string.Format(
@@ -192,18 +192,18 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 // Immediately create a new game room if we did not receive any game server reflections from the game coordinator.
                 string gameRoomName = playerProfile.GameName + "'s room";
                 string missionName = "Space Arena";
-                int roomType = 2;
-                string clientNames = "-1";
-                int gameLengthInMinutes = 0;
+                int duration = 2;
+                string password = "-1";
+                int adminStartOverride = 0;
                 System.Version clientVersion = VelocityClient.Version;
                 int maxPlayers = 16;
-                int gameDurationInMinutes = 30;
+                int playerThreshold = 30;
                 string referenceName = gameService.ServiceReferenceName;
-                string classification = "free";
-                int status = -1;
-                int playerCount = -1;
-                int gameLength = -1;
-                int[] userAccessIds = new int[]{-1};
+                string teamMode = "free";
+                int worldId = -1;
+                int packId = -1;
+                int topicId = -1;
+                int[] skillIds = new int[]{-1};
 
                 if (instanceNotAvailableReturned == false)
                 {
@@ -214,9 +214,9 @@ public class PlayMenu : MonoBehaviour, IMenu {
                 // late server reply cannot start a join or a retry once the player has left this
                 // menu.
                 joinRoomWhenInstanceReady = true;
-                gameService.RequestNewGameRoom(gameRoomName, missionName, roomType, clientNames, gameLengthInMinutes,
-                    clientVersion, maxPlayers, referenceName, gameDurationInMinutes, classification,
-                    status, playerCount, gameLength, userAccessIds,
+                gameService.RequestNewGameRoom(gameRoomName, missionName, duration, password, adminStartOverride,
+                    clientVersion, maxPlayers, referenceName, playerThreshold, teamMode,
+                    worldId, packId, topicId, skillIds,
 
                 // Response handler to act on the instance creation service response.
                 (string response) =>
@@ -301,7 +301,7 @@ public class PlayMenu : MonoBehaviour, IMenu {
                     // A room is joined only when its status is below 2, it has a free slot and it
                     // has no password. The first match wins, and the loop breaks so that only one
                     // scene load starts.
-                    if (openGameRoom.status < 2 && openGameRoom.playerCount < openGameRoom.maxPlayers && !openGameRoom.passwordProtected)
+                    if (openGameRoom.status < GameRoomStatus.InProgress && openGameRoom.playerCount < openGameRoom.maxPlayers && !openGameRoom.passwordProtected)
                     {
                         StateStore.Set("Join Host", gameService.GameplayHost);
                         StateStore.Set("Join Port", openGameRoom.port);
@@ -333,18 +333,18 @@ public class PlayMenu : MonoBehaviour, IMenu {
 
         string gameRoomName = playerProfile.GameName + "'s room";
         string missionName = "Space Arena";
-        int roomType = 2;
-        string clientNames = "-1";
-        int gameLengthInMinutes = 0;
+        int duration = 2;
+        string password = "-1";
+        int adminStartOverride = 0;
         System.Version clientVersion = VelocityClient.Version;
         int maxPlayers = 16;
-        int gameDurationInMinutes = 30;
+        int playerThreshold = 30;
         string referenceName = gameService.ServiceReferenceName;
-        string classification = "free";
-        int status = -1;
-        int playerCount = -1;
-        int gameLength = -1;
-        int[] userAccessIds = new int[] { -1 };
+        string teamMode = "free";
+        int worldId = -1;
+        int packId = -1;
+        int topicId = -1;
+        int[] skillIds = new int[] { -1 };
 
         // Room list requests in RoomResultsMenu are switched off while a room is being created.
         // The button is disabled so the player cannot send a second create request.
@@ -357,9 +357,9 @@ public class PlayMenu : MonoBehaviour, IMenu {
         }
 
         // Response handler to act on the instance creation service response.
-        gameService.RequestNewGameRoom(gameRoomName, missionName, roomType, clientNames, gameLengthInMinutes,
-            clientVersion, maxPlayers, referenceName, gameDurationInMinutes, classification,
-            status, playerCount, gameLength, userAccessIds,
+        gameService.RequestNewGameRoom(gameRoomName, missionName, duration, password, adminStartOverride,
+            clientVersion, maxPlayers, referenceName, playerThreshold, teamMode,
+            worldId, packId, topicId, skillIds,
         (string response) =>
         {
             if (response.Contains("InstanceNotAvailableException"))
@@ -499,10 +499,6 @@ public class PlayMenu : MonoBehaviour, IMenu {
 		t.Start();
 
 		return t;
-	}
-
-	private void OnTransitioningFromMenu (MenuTransitionEventArgs e) {
-		if (TransitioningToMenu != null) TransitioningToMenu(this, e);
 	}
 
 	private void OnTransitioningToMenu (MenuTransitionEventArgs e) {

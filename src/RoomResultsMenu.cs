@@ -231,7 +231,7 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
     private void RequestGameServerList()
     {
         resultsIn = false;
-        gameService.RequestGameServers(playerProfile.GameName, VelocityClient.Version, (Action<int, IEnumerable<GameRoom>>)((matchCount, matches) =>
+        gameService.RequestGameServers(playerProfile.GameName, VelocityClient.Version, (matchCount, matches) =>
         {
             if (requestRooms)
             {
@@ -239,11 +239,11 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 resultsLabelText.text = string.Empty;
                 ReprocessGameServerList(new List<GameRoom>(matches));
             }
-        }), (Action<string>)(errorMessage =>
+        }, errorMessage =>
         {
             Debug.LogErrorFormat("Failed to retrieve game servers for player {0}.\n[Error] {1}",
                 playerProfile.GameName, errorMessage);
-        }));
+        });
     }
 
     private void ReprocessGameServerList(List<GameRoom> newResults)
@@ -350,7 +350,7 @@ public class RoomResultsMenu : MonoBehaviour, IMenu
                 continue;
             }
             
-            var isFull = gameRoom.playerCount == gameRoom.maxPlayers || gameRoom.status == 2;
+            var isFull = gameRoom.playerCount == gameRoom.maxPlayers || gameRoom.status == GameRoomStatus.InProgress;
             if(isFull && !gameRoom.clientNames.Contains(playerProfile.GameName))
             {
                 // Bail, because this room is full and the player isn't already in it.
