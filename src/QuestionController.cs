@@ -61,7 +61,7 @@ public class QuestionController : NetworkBehaviour
         });
 
         // This listener receives answer messages from clients and reports them to the match.
-        NetworkServer.RegisterHandler(55, networkMessage =>
+        NetworkServer.RegisterHandler((short)CustomNetworkMsgType.AnswerQuestion, networkMessage =>
         {
             var message = networkMessage.ReadMessage<AnswerMessage>();
             var avatar = match.PlayersByName[message.player].Avatar;
@@ -207,9 +207,7 @@ public class QuestionController : NetworkBehaviour
         loadingQuestion = false;
 
         // Trigger event.
-        var currentAvatar = localAvatar; // Necessary because of captured variables.
-        var currentQuestion = QuestionPresented; // Necessary because of captured variables.
-        OnAskedQuestion(new AskedQuestionEventArgs(currentAvatar, currentQuestion.Value));
+        OnAskedQuestion(new AskedQuestionEventArgs(localAvatar, QuestionPresented.Value));
 
         PlayerPrefs.Save(); // To ensure an unfinished game report is recorded when asking a question.
         Resources.UnloadUnusedAssets();
@@ -255,7 +253,7 @@ public class QuestionController : NetworkBehaviour
         message.color = answerColor;
         message.source = source;
         message.sectionIndex = sectionIndex;
-        client.SendMessage(55, message);
+        client.SendMessage((short)CustomNetworkMsgType.AnswerQuestion, message);
     }
 
     private void OnAskingQuestion(AskingQuestionEventArgs e)
