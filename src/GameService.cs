@@ -102,9 +102,9 @@ public abstract class GameService :
 	}
 
 	/// <summary>
-	/// Requests the game servers for the specified game and version.
+	/// Requests the game servers for the specified version, on behalf of the player with the specified game name.
 	/// </summary>
-	/// <param name="gameName">Game name.</param>
+	/// <param name="gameName">The player's game name.</param>
 	/// <param name="version">Version.</param>
 	/// <param name="callback">Success callback giving the response to the command.</param>
 	/// <param name="errback">Failure callback giving information about encountered errors.</param>
@@ -118,9 +118,9 @@ public abstract class GameService :
 	}
 
 	/// <summary>
-	/// Requests the game servers for the specified game and version.
+	/// Requests the game servers for the specified version, on behalf of the player with the specified game name.
 	/// </summary>
-	/// <param name="gameName">Game name.</param>
+	/// <param name="gameName">The player's game name.</param>
 	/// <param name="version">Version.</param>
 	/// <param name="callback">Callback.</param>
 	/// <param name="errback">Errback.</param>
@@ -301,12 +301,12 @@ public abstract class GameService :
 		var gameTimeInSeconds = (int) report.GameDuration.TotalSeconds;
 
 		// The field order and constants are positional. A duration of 0 seconds sets the flag
-		// after 60 to 1.
+		// after Disconnect to 1.
 		SendCommand(command,
 			delimiter.Join(
-				-1, report.GameName, string.Empty, missionId, 7, gameTimeInSeconds,
-				missionId, 1, report.GameScore, missionId, 60, gameTimeInSeconds == 0 ? 1 : 0,
-				-4, report.GameName, report.ToPipedServiceString(), string.Empty, "|"
+				(int) ReportSection.Information, report.GameName, string.Empty, missionId, (int) Statistic.TimeOnTask, gameTimeInSeconds,
+				missionId, (int) Statistic.TotalScore, report.GameScore, missionId, (int) Statistic.Disconnect, gameTimeInSeconds == 0 ? 1 : 0,
+				(int) ReportSection.Statistics, report.GameName, report.ToPipedServiceString(), string.Empty, "|"
 			),
 			callback, errback
 		);
