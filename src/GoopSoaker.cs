@@ -118,7 +118,7 @@ public class GoopSoaker : MonoBehaviour {
     }
 
     private void RefillOnCorrectAnswer(object sender, PlayerAnsweredQuestionEventArgs e) {
-        if (netHandler.isServer && e.Answerer == avatar && e.AnswerIsCorrect && e.QuestionSource == PointsSource.Terminal) {
+        if (netHandler.isServer && e.Answerer == avatar && e.AnswerIsCorrect && e.PointsSource == PointsSource.Terminal) {
             this.Refill(Capacity / 3);
         }
     }

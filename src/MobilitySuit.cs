@@ -457,7 +457,7 @@ public class MobilitySuit : NetworkBehaviour
 				askingQuestionRequiredDisruptionImmunity = null;
 			}
 
-			switch(e.QuestionSource)
+			switch(e.PointsSource)
 			{
 				case PointsSource.Terminal:
 					// Answering a terminal question grants the same post-disable immunity as

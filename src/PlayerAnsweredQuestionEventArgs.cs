@@ -17,7 +17,7 @@ public class PlayerAnsweredQuestionEventArgs : EventArgs
         SectionIndex = sectionIndex;
         AnswerColor = color;
         AnswerIsCorrect = correct;
-        QuestionSource = source;
+        PointsSource = source;
         Report = report;
     }
     #endregion
@@ -27,7 +27,7 @@ public class PlayerAnsweredQuestionEventArgs : EventArgs
     public int SectionIndex { get; set; }
     public PowerColor AnswerColor { get; set; }
     public bool AnswerIsCorrect { get; set; }
-    public PointsSource QuestionSource { get; set; }
+    public PointsSource PointsSource { get; set; }
     public QuestionReport Report { get; set; }
     #endregion Properties
 }
