@@ -394,11 +394,11 @@ public class RewardsService : MonoBehaviour
     var www = new WWW(url, null, headers);
     // callback runs only after the new manifest has been parsed and installed. A request failure
     // goes only to errback.
-    this.RequestXml(www, (Action<XDocument>)((xml) =>
+    this.RequestXml(www, (xml) =>
     {
       UpdateManifest(xml);
       callback();
-    }), errback);
+    }, errback);
   }
 
   /// <summary>Sets the rewards manifest based on the given XML.</summary>
@@ -466,8 +466,7 @@ public class RewardsService : MonoBehaviour
     Sprite sprite;
     // A name without a sprite gets missingRewardSprite, so callers always get that fallback rather
     // than a lookup failure.
-    Sprite spriteToReturn = this.SpritesByName.TryGetValue(spriteName, out sprite) ? sprite : this.missingRewardSprite;
-    return spriteToReturn;
+    return this.SpritesByName.TryGetValue(spriteName, out sprite) ? sprite : this.missingRewardSprite;
   }
 
   /// <summary>Gets the sprite for the given reward.</summary>
@@ -625,7 +624,7 @@ public class RewardsService : MonoBehaviour
     www.SetRequestHeader("Content-Type", "text/xml");
     // Parse failures are caught and sent to errback. An exception thrown by callback itself is
     // also routed there.
-    this.RequestXml(www, (Action<XDocument>) ((response) =>
+    this.RequestXml(www, (response) =>
     {
       try
       {
@@ -635,7 +634,7 @@ public class RewardsService : MonoBehaviour
       {
         errback(exception);
       }
-    }), errback);
+    }, errback);
   }
 
   /// <summary>Requests the player's equipped rewards from the server.</summary>
@@ -648,7 +647,7 @@ public class RewardsService : MonoBehaviour
     var www = UnityWebRequest.Get(url);
     www.SetRequestHeader("Authorization", AuthorizationString);
     www.SetRequestHeader("Content-Type", "text/xml");
-    this.RequestXml(www, (Action<XDocument>) ((response) =>
+    this.RequestXml(www, (response) =>
     {
       try
       {
@@ -660,7 +659,7 @@ public class RewardsService : MonoBehaviour
       {
         errback(exception);
       }
-    }), errback);
+    }, errback);
   }
 
   /// <summary>Requests the player's owned rewards from the server.</summary>
@@ -673,7 +672,7 @@ public class RewardsService : MonoBehaviour
     var www = UnityWebRequest.Get(url);
     www.SetRequestHeader("Authorization", AuthorizationString);
     www.SetRequestHeader("Content-Type", "text/xml");
-    this.RequestXml(www, (Action<XDocument>) ((response) =>
+    this.RequestXml(www, (response) =>
     {
       try
       {
@@ -684,7 +683,7 @@ public class RewardsService : MonoBehaviour
       {
         errback(exception);
       }
-    }), errback);
+    }, errback);
   }
 
   /// <summary>Requests the player's locker of token balance and rewards from the server.</summary>
@@ -697,7 +696,7 @@ public class RewardsService : MonoBehaviour
     var www = UnityWebRequest.Get(url);
     www.SetRequestHeader("Authorization", AuthorizationString);
     www.SetRequestHeader("Content-Type", "text/xml");
-    this.RequestXml(www, (Action<XDocument>) ((response) =>
+    this.RequestXml(www, (response) =>
     {
       try
       {
@@ -711,7 +710,7 @@ public class RewardsService : MonoBehaviour
       {
         errback(exception);
       }
-    }), errback);
+    }, errback);
   }
 
   /// <summary>Requests the rewards by catgories that can be purchased from the server.</summary>
@@ -726,7 +725,7 @@ public class RewardsService : MonoBehaviour
     var www = UnityWebRequest.Get(url);
     www.SetRequestHeader("Authorization", AuthorizationString);
     www.SetRequestHeader("Content-Type", "text/xml");
-    this.RequestXml(www, (Action<XDocument>) ((response) =>
+    this.RequestXml(www, (response) =>
     {
       try
       {
@@ -748,6 +747,6 @@ public class RewardsService : MonoBehaviour
       {
         errback(exception);
       }
-    }), errback);
+    }, errback);
   }
 }
