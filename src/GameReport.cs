@@ -171,11 +171,11 @@ public class GameReport {
 			
 			List<ScoreReport> scoreReports = new List<ScoreReport>();
 			foreach(string s in fields[8].Split(StringSplitOptions.RemoveEmptyEntries, new string[]{"[ScoreReport: "})) {
-				string qrstring = "[ScoreReport: " + s;
-				if(qrstring.EndsWith(", ")) {
-					qrstring = qrstring.Substring(0, qrstring.Length - (", ").Length);
+				string srstring = "[ScoreReport: " + s;
+				if(srstring.EndsWith(", ")) {
+					srstring = srstring.Substring(0, srstring.Length - (", ").Length);
 				}
-				scoreReports.Add(ScoreReport.Parse(qrstring));
+				scoreReports.Add(ScoreReport.Parse(srstring));
 			}
 			
 			return new GameReport(
