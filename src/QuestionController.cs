@@ -215,7 +215,7 @@ public class QuestionController : NetworkBehaviour
     }
 
     /// <summary>
-    /// This function is called client-side by QuestionUIController when the question GUI is opened and the player
+    /// This function is called client-side by QuestionAnswerPresenter when the question GUI is opened and the player
     /// presses an answer button.
     /// </summary>
     public void AnswerQuestion(int answerID, PowerColor answerColor)

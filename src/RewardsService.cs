@@ -136,7 +136,7 @@ public class RewardsService : MonoBehaviour
     var domRewardColors = xml.Descendants("colors").FirstOrDefault();
     if (domRewardColors != null)
     {
-      // Colours are read before any category, because rewards refer to them by ID at line 173.
+      // Colours are read before any category, because rewards refer to them by ID.
       foreach (var domRewardColor in domRewardColors.Descendants("color"))
       {
         try
