@@ -218,9 +218,9 @@ public static class MonoBehaviourExtensions
 	/// </summary>
 	public static void AfterFrame(this MonoBehaviour monoBehaviour, Action action) => monoBehaviour.StartCoroutine(AwaitYieldInstruction(new WaitForEndOfFrame(), action));
 	
-	private static IEnumerator AwaitYieldInstruction(YieldInstruction yieldInstrustion, Action action)
+	private static IEnumerator AwaitYieldInstruction(YieldInstruction yieldInstruction, Action action)
 	{
-		yield return yieldInstrustion;
+		yield return yieldInstruction;
 		action();
 	}
 	

@@ -11,7 +11,7 @@ using System.Text;
 /// Should be attached to an initial scene only.
 /// Private fields use PlayerPrefs to persist state that survives between sessions and also independent player profiles on a single machine.
 /// Properties with the same name as private fields, but capitalized, offer a mediated accesss interface to those fields.
-/// ONLY this class's properties should access player prefs; direct usage of player prefs outside of this class¡¯ code DO NOT belong in this script!
+/// ONLY this class's properties should access player prefs; direct usage of player prefs outside of this class' code DO NOT belong in this script!
 /// </summary>
 public class PlayerProfile : MonoBehaviour
 {
@@ -51,7 +51,7 @@ public class PlayerProfile : MonoBehaviour
     public delegate void OwnedRewardsChangedEventHandler(PlayerProfile profile, IEnumerable<KeyValuePair<int, int>> ownedCountByRewardId);
 
     // Invoked when the Equipped Reward Ids setter is executed.
-    // Handlers will be given the new set of id¡¯s for equipped rewards by the setter.
+    // Handlers will be given the new set of id's for equipped rewards by the setter.
     // This event could be redundantly invoked if the collection passed to the setter equals the current contents of the backing field. 
     public event EquippedRewardsChangedEventHandler EquippedRewardsChanged;
     public delegate void EquippedRewardsChangedEventHandler(PlayerProfile profile, IEnumerable<int> equippedRewardIds);
@@ -370,7 +370,7 @@ public class PlayerProfile : MonoBehaviour
     }
 
     /// <summary>
-    /// Gets or sets the set of id¡¯s for the rewards the player is making use of.
+    /// Gets or sets the set of id's for the rewards the player is making use of.
     /// Changed is invoked in the setter.
     /// </summary>
     public IEnumerable<int> EquippedRewardIds
